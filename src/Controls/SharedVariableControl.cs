@@ -34,6 +34,77 @@ namespace Opsive.GraphDesigner.Editor.Controls
 	    public override bool UseLabel { get { return false; } }
 
 	    /// <summary>
+	    /// Returns the control that is used for the SharedVariable: the variable popup, the dynamic name field, the local value fields and the toggle shared button.
+	    /// </summary>
+	    /// <param name="input">Container for all of the TypeControl data.</param>
+	    /// <returns>The represented value.</returns>
+	    protected override VisualElement GetControl(TypeControlInput input)
+	    {
+		    var typeInput = new TypeInput();
+		    typeInput.control = this;
+		    typeInput.input = input;
+		    typeInput.sharedVariable = input.Value as SharedVariable;
+		    typeInput.variableName = typeInput.sharedVariable?.Name;
+		    var scope = typeInput.sharedVariable == null ? SharedVariable.SharingScope.Empty : typeInput.sharedVariable.Scope;
+		    var fieldName = ObjectNames.NicifyVariableName(input.Field != null ? input.Field.Name : input.Type.Name);
+		    var tooltip = input.Field != null ? Opsive.Shared.Editor.Utility.EditorUtility.GetTooltip(input.Field) : null;
+
+		    var container = new VisualElement();
+		    var horizontalContainer = new VisualElement();
+		    horizontalContainer.AddToClassList("horizontal-layout");
+		    container.Add(horizontalContainer);
+
+		    var choices = GetAllSharedVariables(input.UnityObject as IGraph, typeInput.sharedVariable, input.Type != typeof(SharedVariable), typeInput.overrideType, ref typeInput.selectedIndex);
+		    if (scope == SharedVariable.SharingScope.Dynamic) {
+			    typeInput.selectedIndex = choices.Count - 1;
+		    }
+		    typeInput.popupField = new PopupField<string>(choices, typeInput.selectedIndex);
+		    typeInput.popupField.RegisterValueChangedCallback(typeInput.OnVariableNameChanged);
+		    typeInput.labelPopupControl = new LabelControl(fieldName, tooltip, typeInput.popupField, LabelControl.WidthAdjustment.FillWidth);
+		    typeInput.labelPopupControl.style.flexGrow = 1;
+		    horizontalContainer.Add(typeInput.labelPopupControl);
+
+		    typeInput.dynamicTextfield = new DynamicVariableTextField(c_DynamicVariableName);
+		    typeInput.dynamicTextfield.isDelayed = true;
+		    typeInput.dynamicTextfield.SetValueWithoutNotify(scope == SharedVariable.SharingScope.Dynamic ? typeInput.variableName : string.Empty);
+		    typeInput.dynamicTextfield.RegisterValueChangedCallback(typeInput.OnDynamicVariableNameChanged);
+		    typeInput.labelDynamicTextControl = new LabelControl(fieldName, tooltip, typeInput.dynamicTextfield, LabelControl.WidthAdjustment.FillWidth);
+		    typeInput.labelDynamicTextControl.style.flexGrow = 1;
+		    horizontalContainer.Add(typeInput.labelDynamicTextControl);
+
+		    typeInput.selfFields = new VisualElement();
+		    typeInput.selfFields.style.flexGrow = 1;
+		    horizontalContainer.Add(typeInput.selfFields);
+		    if (scope == SharedVariable.SharingScope.Self) {
+			    AddSelfFields(typeInput.selfFields, input.Field, input.Type, input.UnityObject, typeInput.sharedVariable, input.OnChangeEvent);
+		    }
+		    typeInput.labelPopupControl.style.display = (scope != SharedVariable.SharingScope.Self && scope != SharedVariable.SharingScope.Dynamic) ? DisplayStyle.Flex : DisplayStyle.None;
+		    typeInput.labelDynamicTextControl.style.display = scope == SharedVariable.SharingScope.Dynamic ? DisplayStyle.Flex : DisplayStyle.None;
+		    typeInput.selfFields.style.display = scope == SharedVariable.SharingScope.Self ? DisplayStyle.Flex : DisplayStyle.None;
+
+		    typeInput.toggleSharedButton = new IconButton(Opsive.Shared.Editor.Utility.EditorUtility.LoadAsset<Texture>(c_DarkToggleSharedIcon), Opsive.Shared.Editor.Utility.EditorUtility.LoadAsset<Texture>(c_LightToggleSharedIcon));
+		    typeInput.toggleSharedButton.name = "toggle-shared";
+		    typeInput.toggleSharedButton.tooltip = "Toggle between a shared and a local value.";
+		    typeInput.toggleSharedButton.clicked += typeInput.ToggleShared;
+		    typeInput.toggleSharedButton.style.display = (typeInput.requireShared && scope != SharedVariable.SharingScope.Dynamic) ? DisplayStyle.None : DisplayStyle.Flex;
+		    if (typeInput.sharedVariable != null) {
+			    UpdateToggleSharedButtonBackground(typeInput.toggleSharedButton, typeInput.sharedVariable);
+		    }
+		    horizontalContainer.Add(typeInput.toggleSharedButton);
+
+		    typeInput.sharedVariableAddAction = typeInput.OnVariableAdded;
+		    typeInput.sharedVariableRemovedAction = typeInput.OnVariableRemoved;
+		    typeInput.sharedVariableRenameAction = typeInput.OnVariableRenamed;
+		    typeInput.sharedVariableChangeTypeAction = typeInput.OnVariableTypeChanged;
+		    typeInput.sharedVariableReorderAction = typeInput.OnVariablesReordered;
+		    typeInput.sharedVariableToggledAction = typeInput.OnVariableToggled;
+		    typeInput.sharedVariableSharedValueChanged = typeInput.OnSharedValueChanged;
+		    container.RegisterCallback<AttachToPanelEvent>(typeInput.OnAttachToPanel);
+		    container.RegisterCallback<DetachFromPanelEvent>(typeInput.OnDetachFromPanel);
+		    return container;
+	    }
+
+	    /// <summary>
 	    /// Updates the background color for the toggle shared button.
 	    /// </summary>
 	    private void UpdateToggleSharedButtonBackground(IconButton button, SharedVariable sharedVariable)

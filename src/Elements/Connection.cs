@@ -2,7 +2,6 @@ namespace Opsive.GraphDesigner.Editor.Elements
 {
     using Opsive.GraphDesigner.Editor.Events;
     using Opsive.GraphDesigner.Editor.Manipulators;
-    using Opsive.GraphDesigner.Editor.Utility;
     using Opsive.GraphDesigner.Editor.Views;
     using Opsive.GraphDesigner.Runtime;
     using Opsive.Shared.Editor.UIElements;

@@ -81,7 +81,7 @@ namespace Opsive.GraphDesigner.Editor.Elements
         /// <param name="runtimeNode">The runtime version of the node.</param>
         public EditorNode(GraphWindow graphWindow, object runtimeNode) : base(graphWindow.GraphView)
         {
-            m_Layer = (int)Layer.Node;
+            m_Layer = (int)Elements.Layer.Node;
             m_GraphWindow = graphWindow;
 
             style.alignItems = Align.Center;

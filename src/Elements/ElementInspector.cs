@@ -1,4 +1,3 @@
-using Opsive.GraphDesigner.Editor.Utility;
 using Opsive.GraphDesigner.Runtime;
 using Opsive.Shared.Editor.UIElements;
 using Opsive.Shared.Editor.UIElements.Controls;

@@ -1,4 +1,3 @@
-using Opsive.GraphDesigner.Editor.Managers;
 using Opsive.GraphDesigner.Runtime;
 using System;
 using UnityEditor;

@@ -1,6 +1,4 @@
 using Opsive.Shared.Editor.UIElements;
-using Opsive.GraphDesigner.Editor.Phantom;
-using Opsive.GraphDesigner.Editor.UIElements;
 using Opsive.GraphDesigner.Editor.Views;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,3 @@
-using Opsive.GraphDesigner.Editor.Phantom;
-using Opsive.GraphDesigner.Editor.UIElements;
 using Opsive.GraphDesigner.Editor.Views;
 using UnityEngine;
 using UnityEngine.UIElements;

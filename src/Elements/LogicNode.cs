@@ -3,8 +3,6 @@ using Opsive.Shared.Editor.UIElements.Controls;
 using Opsive.Shared.Editor.Utility;
 using Opsive.Shared.Utility;
 using Opsive.GraphDesigner.Editor.Controls.WatchedFields;
-using Opsive.GraphDesigner.Editor.Phantom;
-using Opsive.GraphDesigner.Editor.Utility;
 using System;
 using System.Reflection;
 using UnityEditor;

@@ -3,7 +3,6 @@ using Opsive.GraphDesigner.Runtime;
 using Opsive.GraphDesigner.Runtime.Variables;
 using Opsive.Shared.Editor.UIElements;
 using Opsive.Shared.Editor.UIElements.Controls;
-using Opsive.Shared.Editor.UIElements.Settings;
 using Opsive.Shared.Editor.Utility;
 using Opsive.Shared.Utility;
 using System;
@@ -1300,7 +1299,7 @@ namespace Opsive.GraphDesigner.Editor.Elements
         /// </summary>
         public void UpdateSelection()
         {
-            if (m_Scope != SharedVariable.SharingScope.RuntimeGameObject) {
+            if (m_Scope != SharedVariable.SharingScope.GameObject) {
                 return;
             }
 
@@ -1394,7 +1393,7 @@ namespace Opsive.GraphDesigner.Editor.Elements
                         return null;
                     }
                     return graphWindow.Graph as ISharedVariableContainer;
-                case SharedVariable.SharingScope.RuntimeGameObject:
+                case SharedVariable.SharingScope.GameObject:
                     var graphWindow2 = m_EditorWindow as GraphWindow;
                     GameObject gameObject;
                     // If the window is open then use that Game Object instead. This will remove the editor need to select the object.

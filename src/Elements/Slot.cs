@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using UnityEditor;
 using UnityEngine;
 using UnityEngine.UIElements;
+using EditorUtility = Opsive.Shared.Editor.Utility.EditorUtility;
 
 namespace Opsive.GraphDesigner.Editor.Elements
 {

@@ -2,6 +2,7 @@ using Opsive.Shared.Editor.Utility;
 using UnityEditor;
 using UnityEngine;
 using UnityEngine.UIElements;
+using EditorUtility = Opsive.Shared.Editor.Utility.EditorUtility;
 
 namespace Opsive.GraphDesigner.Editor.Elements
 {
