@@ -249,7 +249,7 @@ namespace Opsive.GraphDesigner.Editor.Elements
         {
             // The UI element is positioned to the left of its expected position so the connection can be drawn around it (connect the correct side).
             // The editor node should be positioned directly in the center.
-            SetPosition((snapPosition ? m_GraphView.GridBackground.SnapPosition(newPos)
+            base.SetPosition((snapPosition ? m_GraphView.GridBackground.SnapPosition(newPos)
                             : new Vector2(newPos.x, newPos.y)) - new Vector2(width / 2, 0));
         }
 

@@ -22,8 +22,10 @@ namespace UnityEngine
         public static int CeilToInt(float value) { return (int)System.Math.Ceiling(value); }
         public static float Sqrt(float value) { return (float)System.Math.Sqrt(value); }
         public static float Pow(float value, float power) { return (float)System.Math.Pow(value, power); }
+        public static float Tan(float f) { return (float)System.Math.Tan(f); }
         public static float Sign(float value) { return value >= 0f ? 1f : -1f; }
         public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
+        public static float LerpUnclamped(float a, float b, float t) { return a + (b - a) * t; }
         public static bool Approximately(float a, float b) { return Abs(b - a) < Max(1E-06f * Max(Abs(a), Abs(b)), Epsilon * 8f); }
     }
 }

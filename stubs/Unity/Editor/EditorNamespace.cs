@@ -1,5 +1,0 @@
-// Stand-in for the Unity editor: anchors the UnityEditor namespace.
-namespace UnityEditor
-{
-    internal static class EditorNamespace { }
-}

@@ -1,0 +1,148 @@
+// Stand-in for the Unity engine: element extensions (coordinates, manipulators), mouse capture, the panel interface and style sheets.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.UIElements
+{
+    public static class VisualElementExtensions
+    {
+        public static Vector2 WorldToLocal(this VisualElement ele, Vector2 p)
+        {
+            if (ele == null) { throw new ArgumentNullException(nameof(ele)); }
+            return ele.WorldMatrix().Inverse().Apply(p);
+        }
+
+        public static Vector2 LocalToWorld(this VisualElement ele, Vector2 p)
+        {
+            if (ele == null) { throw new ArgumentNullException(nameof(ele)); }
+            return ele.WorldMatrix().Apply(p);
+        }
+
+        public static Rect WorldToLocal(this VisualElement ele, Rect r)
+        {
+            if (ele == null) { throw new ArgumentNullException(nameof(ele)); }
+            return ele.WorldMatrix().Inverse().Apply(r);
+        }
+
+        public static Rect LocalToWorld(this VisualElement ele, Rect r)
+        {
+            if (ele == null) { throw new ArgumentNullException(nameof(ele)); }
+            return ele.WorldMatrix().Apply(r);
+        }
+
+        public static Vector2 ChangeCoordinatesTo(this VisualElement src, VisualElement dest, Vector2 point)
+        {
+            return dest.WorldToLocal(src.LocalToWorld(point));
+        }
+
+        public static Rect ChangeCoordinatesTo(this VisualElement src, VisualElement dest, Rect rect)
+        {
+            return (dest.WorldMatrix().Inverse() * src.WorldMatrix()).Apply(rect);
+        }
+
+        public static void AddManipulator(this VisualElement ele, IManipulator manipulator)
+        {
+            if (manipulator != null) { manipulator.target = ele; }
+        }
+
+        public static void RemoveManipulator(this VisualElement ele, IManipulator manipulator)
+        {
+            if (manipulator != null && manipulator.target == ele) { manipulator.target = null; }
+        }
+
+        /// <summary>Makes the element absolute with zero offsets, so it covers its parent.</summary>
+        public static void StretchToParentSize(this VisualElement elem)
+        {
+            if (elem == null) { throw new ArgumentNullException(nameof(elem)); }
+            var s = elem.style;
+            s.position = Position.Absolute;
+            s.left = 0;
+            s.top = 0;
+            s.right = 0;
+            s.bottom = 0;
+        }
+    }
+
+    public static class PointerId
+    {
+        public static readonly int mousePointerId = 0;
+    }
+
+    public static class MouseCaptureController
+    {
+        internal static IEventHandler s_Capture;
+
+        public static bool HasMouseCapture(this IEventHandler handler) { return handler != null && s_Capture == handler; }
+
+        /// <summary>Routes later mouse events to the handler; the previous holder gets MouseCaptureOutEvent.</summary>
+        public static void CaptureMouse(this IEventHandler handler)
+        {
+            if (handler == null || s_Capture == handler) { return; }
+            var old = s_Capture;
+            s_Capture = handler;
+            if (old != null) {
+                using (var e = MouseCaptureOutEvent.GetPooled(old, handler)) { EventDispatcher.Dispatch(e); }
+            }
+        }
+
+        public static void ReleaseMouse(this IEventHandler handler)
+        {
+            if (handler != null && s_Capture == handler) { ReleaseMouse(); }
+        }
+
+        public static void ReleaseMouse()
+        {
+            var old = s_Capture;
+            if (old == null) { return; }
+            s_Capture = null;
+            using (var e = MouseCaptureOutEvent.GetPooled(old, null)) { EventDispatcher.Dispatch(e); }
+        }
+    }
+
+    public static class PointerCaptureHelper
+    {
+        /// <summary>The element of the panel holding the pointer's capture, or null (only the mouse pointer exists here).</summary>
+        public static IEventHandler GetCapturingElement(this IPanel panel, int pointerId)
+        {
+            if (pointerId != PointerId.mousePointerId) { return null; }
+            var handler = MouseCaptureController.s_Capture;
+            if (handler is VisualElement element && element.panel != panel) { return null; }
+            return handler;
+        }
+    }
+
+    public interface IPanel : IDisposable
+    {
+        VisualElement visualTree { get; }
+        FocusController focusController { get; }
+        VisualElement Pick(Vector2 point);
+    }
+
+    /// <summary>A style sheet asset; kept as an object, its rules are not parsed.</summary>
+    public class StyleSheet : ScriptableObject
+    {
+        /// <summary>Where the sheet was loaded from, when known.</summary>
+        public string assetPath { get; set; }
+    }
+
+    public class VisualElementStyleSheetSet
+    {
+        private readonly VisualElement m_Element;
+        private readonly List<StyleSheet> m_Sheets = new List<StyleSheet>();
+
+        internal VisualElementStyleSheetSet(VisualElement element) { m_Element = element; }
+
+        public int count { get { return m_Sheets.Count; } }
+        public StyleSheet this[int index] { get { return m_Sheets[index]; } }
+
+        public void Add(StyleSheet styleSheet)
+        {
+            if (styleSheet == null) { throw new ArgumentNullException(nameof(styleSheet)); }
+            if (!m_Sheets.Contains(styleSheet)) { m_Sheets.Add(styleSheet); }
+        }
+
+        public bool Remove(StyleSheet styleSheet) { return m_Sheets.Remove(styleSheet); }
+        public bool Contains(StyleSheet styleSheet) { return m_Sheets.Contains(styleSheet); }
+        public void Clear() { m_Sheets.Clear(); }
+    }
+}
