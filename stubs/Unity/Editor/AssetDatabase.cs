@@ -287,6 +287,7 @@ namespace UnityEditor
                 case ".uss":
                     var styleSheet = ScriptableObject.CreateInstance<StyleSheet>();
                     styleSheet.assetPath = Key(fullPath);
+                    styleSheet.ReadRules(File.ReadAllText(fullPath));
                     asset = styleSheet;
                     break;
                 case ".png":

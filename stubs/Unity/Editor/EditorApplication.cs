@@ -89,7 +89,6 @@ namespace UnityEditor
             foreach (var window in new List<EditorWindow>(EditorWindow.OpenWindows)) {
                 if (window != null) { window.InvokeMessage("OnInspectorUpdate"); }
             }
-            Time.HostAdvance(milliseconds / 1000f);
             HostInput.Tick(milliseconds);
         }
     }

@@ -65,11 +65,6 @@ namespace Opsive.Shared.Editor.UIElements
         /// </summary>
         public string SelectedEntry { get { var index = m_Objects.IndexOf(m_SelectedObject); return m_SelectedObject != null && index >= 0 ? m_Names[index] : null; } }
 
-        /// <summary>
-        /// The screen position the window opened at.
-        /// </summary>
-        public Vector2 Position { get => m_Position; }
-
         private FilterWindow(string title, Vector2 position, object selectedObject, Action<object, Type, Vector2> onSelection, Action onClose)
         {
             m_Title = title;

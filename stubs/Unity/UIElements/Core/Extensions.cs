@@ -118,11 +118,45 @@ namespace UnityEngine.UIElements
         VisualElement Pick(Vector2 point);
     }
 
-    /// <summary>A style sheet asset; kept as an object, its rules are not parsed.</summary>
+    /// <summary>
+    /// A style sheet asset. Of its text only the simplest rules are read (one class, name or type selector per rule,
+    /// comma lists allowed), and layout uses only their flex-grow and flex-direction: nothing else is parsed.
+    /// </summary>
     public class StyleSheet : ScriptableObject
     {
+        private readonly List<KeyValuePair<string, Dictionary<string, string>>> m_Rules = new List<KeyValuePair<string, Dictionary<string, string>>>();
+
         /// <summary>Where the sheet was loaded from, when known.</summary>
         public string assetPath { get; set; }
+
+        /// <summary>Reads the rules of the sheet's text (called by the asset database when it loads a .uss file).</summary>
+        internal void ReadRules(string text)
+        {
+            text = System.Text.RegularExpressions.Regex.Replace(text, @"/\*.*?\*/", string.Empty, System.Text.RegularExpressions.RegexOptions.Singleline);
+            foreach (System.Text.RegularExpressions.Match rule in System.Text.RegularExpressions.Regex.Matches(text, @"([^{}]+)\{([^}]*)\}")) {
+                var declarations = new Dictionary<string, string>();
+                foreach (var declaration in rule.Groups[2].Value.Split(';')) {
+                    var colon = declaration.IndexOf(':');
+                    if (colon > 0) { declarations[declaration.Substring(0, colon).Trim()] = declaration.Substring(colon + 1).Trim(); }
+                }
+                foreach (var selector in rule.Groups[1].Value.Split(',')) {
+                    m_Rules.Add(new KeyValuePair<string, Dictionary<string, string>>(selector.Trim(), declarations));
+                }
+            }
+        }
+
+        /// <summary>The value of the last rule of this sheet that matches the element and sets the property, or null.</summary>
+        internal string Find(VisualElement element, string property)
+        {
+            string value = null;
+            foreach (var rule in m_Rules) {
+                var selector = rule.Key;
+                var matches = selector.StartsWith(".") ? element.ClassListContains(selector.Substring(1))
+                            : selector.StartsWith("#") ? element.name == selector.Substring(1) : element.GetType().Name == selector;
+                if (matches && rule.Value.TryGetValue(property, out var found)) { value = found; }
+            }
+            return value;
+        }
     }
 
     public class VisualElementStyleSheetSet

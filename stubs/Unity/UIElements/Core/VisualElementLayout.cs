@@ -181,8 +181,40 @@ namespace UnityEngine.UIElements
 
         private bool IsAbsolute { get { return style.position.IsSet && style.position.value == Position.Absolute; } }
         private bool IsDisplayNone { get { return style.display.IsSet && style.display.value == DisplayStyle.None; } }
-        private bool IsRow { get { var d = ResolvedStyle.En(style.flexDirection, FlexDirection.Column); return d == FlexDirection.Row || d == FlexDirection.RowReverse; } }
-        private bool IsReverse { get { var d = ResolvedStyle.En(style.flexDirection, FlexDirection.Column); return d == FlexDirection.RowReverse || d == FlexDirection.ColumnReverse; } }
+        private bool IsRow { get { var d = FlexDirectionValue(); return d == FlexDirection.Row || d == FlexDirection.RowReverse; } }
+        private bool IsReverse { get { var d = FlexDirectionValue(); return d == FlexDirection.RowReverse || d == FlexDirection.ColumnReverse; } }
+
+        /// <summary>The value of a property from the style sheets of this element and its ancestors (nearest and last sheet win), or null.</summary>
+        private string SheetValue(string property)
+        {
+            for (var element = this; element != null; element = element.parent) {
+                if (element.m_StyleSheets == null) { continue; }
+                for (int i = element.m_StyleSheets.count - 1; i >= 0; --i) {
+                    var value = element.m_StyleSheets[i]?.Find(this, property);
+                    if (value != null) { return value; }
+                }
+            }
+            return null;
+        }
+
+        /// <summary>The inline flex direction, else the style sheets', else column.</summary>
+        private FlexDirection FlexDirectionValue()
+        {
+            if (style.flexDirection.IsSet) { return style.flexDirection.value; }
+            switch (SheetValue("flex-direction")) {
+                case "row": return FlexDirection.Row;
+                case "row-reverse": return FlexDirection.RowReverse;
+                case "column-reverse": return FlexDirection.ColumnReverse;
+                default: return FlexDirection.Column;
+            }
+        }
+
+        /// <summary>The inline flex grow, else the style sheets', else 0.</summary>
+        private float FlexGrowValue()
+        {
+            if (style.flexGrow.IsSet) { return style.flexGrow.value; }
+            return float.TryParse(SheetValue("flex-grow"), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var grow) ? grow : 0;
+        }
 
         /// <summary>The size this element asks for: set sizes, a text's size, the extent of its children, or 16 x 16 when empty.</summary>
         internal virtual Vector2 MeasureContent()
@@ -284,13 +316,13 @@ namespace UnityEngine.UIElements
                 sizes[i] = set.IsSet ? set.value.Resolve(mainSize) : (row ? c.m_Measured.x : c.m_Measured.y);
                 if (c.style.flexBasis.IsSet) { sizes[i] = c.style.flexBasis.value.Resolve(mainSize); }
                 used += sizes[i] + c.MainMargins(row, rect.width);
-                grow += ResolvedStyle.Num(c.style.flexGrow, 0);
+                grow += c.FlexGrowValue();
             }
             var free = mainSize - used;
             var offset = 0f;
             if (free > 0 && grow > 0) {
                 for (int i = 0; i < flow.Count; ++i) {
-                    sizes[i] += free * ResolvedStyle.Num(flow[i].style.flexGrow, 0) / grow;
+                    sizes[i] += free * flow[i].FlexGrowValue() / grow;
                 }
             } else if (free > 0) {
                 var justify = ResolvedStyle.En(s.justifyContent, Justify.FlexStart);

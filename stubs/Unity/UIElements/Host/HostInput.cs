@@ -14,10 +14,11 @@ namespace UnityEngine.UIElements
         /// <summary>The host clock in milliseconds.</summary>
         public static long TimeMs { get { return s_TimeMs; } }
 
-        /// <summary>Advances the clock, runs due scheduled items of attached elements, then lays out each panel.</summary>
+        /// <summary>Advances the clock (the engine's Time too), runs due scheduled items of attached elements, then lays out each panel.</summary>
         public static void Tick(long milliseconds = 16)
         {
             s_TimeMs += Math.Max(0, milliseconds);
+            Time.HostAdvance(Math.Max(0, milliseconds) / 1000f);
             ScheduledItem.RunDue(s_TimeMs);
             LayoutAll();
         }

@@ -36,6 +36,7 @@ namespace Opsive.Shared.Editor.UIElements.Controls
         private IList m_ItemsSource;
         private int m_SelectedIndex = -1;
         private bool m_ShowReorderKnob = true;
+        private bool m_EnableReorder = true;
         private float m_ElementHeightBuffer;
 
         // The drag in progress.
@@ -54,7 +55,7 @@ namespace Opsive.Shared.Editor.UIElements.Controls
         public VisualElement DropBar { get => m_DropBar; }
         public bool HighlightSelectedItem { get; set; } = true;
         public bool HighlightHoveredItem { get; set; }
-        public bool EnableReorder { get; set; } = true;
+        public bool EnableReorder { get => m_EnableReorder; set { m_EnableReorder = value; UpdateRowStyles(); } }
         public bool ReorderItemSource { get; set; } = true;
         public ReorderableListReorderCallbacks ReorderCallbacks { get; set; }
         public float ElementHeightBuffer { get => m_ElementHeightBuffer; set { m_ElementHeightBuffer = value; UpdateRowStyles(); } }
