@@ -123,6 +123,10 @@ namespace Opsive.GraphDesigner.Editor
 		/// <param name="graph">The graph that was serialized.</param>
 		private void OnGraphSerialized(IGraph graph)
 		{
+			// Only the loaded graph's ids are kept; other windows serialize their own graphs.
+			if (graph.GetHashCode() != m_GraphID) {
+				return;
+			}
 			GraphUniqueID = graph.UniqueID;
 			m_GraphID = graph.GetHashCode();
 		}

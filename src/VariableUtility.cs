@@ -265,7 +265,7 @@ namespace Opsive.GraphDesigner.Editor
                             sharedVariableGroup.Order = graph.Subgraph.SharedVariableGroups[i].Order;
                             // Copies the member list so editing this graph's group does not change
                             // the subgraph's list.
-                            sharedVariableGroup.Members = new List<string>(graph.Subgraph.SharedVariableGroups[i].Members);
+                            sharedVariableGroup.Members = new List<string>(graph.Subgraph.SharedVariableGroups[i].Members ?? new List<string>());
                             groups[firstNull] = sharedVariableGroup;
                             changeMade = true;
                         }

@@ -57,6 +57,7 @@ namespace Example
             var name = Name;
             m_Model = GraphModel.Copy(other);
             m_Model.Name = name;
+            Serialize();
         }
 
         public void Serialize()
@@ -135,6 +136,7 @@ namespace Example
             var name = Name;
             m_Model = GraphModel.Copy(other);
             m_Model.Name = name;
+            Serialize();
         }
 
         public void Serialize() { m_Data = Model.Save(); }

@@ -35,7 +35,8 @@ namespace Example
         protected GraphEditor(GraphWindow window)
         {
             m_Window = window;
-            // Errors are checked again whenever the graph has been saved or the settings changed, until the window closes.
+            // Errors are checked again whenever a graph is loaded, the graph saved or the settings changed, until the window closes.
+            window.OnGraphChange += (graph) => OnCheckForErrors?.Invoke();
             Action<IGraph> onSerialized = (graph) => { if (graph == Graph) { OnCheckForErrors?.Invoke(); } };
             Action onSettingsChanged = () => OnCheckForErrors?.Invoke();
             GraphEventHandler.RegisterEvent(GraphEventType.GraphSerialized, onSerialized);

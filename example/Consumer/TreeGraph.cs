@@ -36,7 +36,7 @@ namespace Example
     /// Runs its children one after another.
     /// </summary>
     [NodeDescription("Runs its children one after another, left to right.")]
-    public class Sequence : TreeTask, IParentNode
+    public class Sequence : TreeTask, IParentNode, IInspectorSelectableNode
     {
         public int MaxChildCount { get => int.MaxValue; }
     }
@@ -64,6 +64,8 @@ namespace Example
         [Tooltip("The prefab spawned at the end.")] public EntityPrefabReference Prefab;
         [Tooltip("The subgraph run at the end.")] public TreeSubgraph Subgraph;
         [SharedVariableOverridesList] public List<SharedVariableOverride> Overrides;
+        [Tooltip("Other nodes of the tree.")] public ILogicNode[] Targets;
+        [Tooltip("Sequences to pick by clicking them.")] public IInspectorSelectableNode[] Picks;
 
         public override void Reset()
         {
@@ -116,6 +118,7 @@ namespace Example
         public virtual void Reset() { }
     }
 
+    [NodeDescription("Logs its text.")]
     public class Log : StackableTask
     {
         public string Text;

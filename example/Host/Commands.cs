@@ -138,6 +138,10 @@ namespace Example.Host
                 }
                 ShowWindow("Settings: " + args[0], root);
             });
+            Add("pref", "pref <key> true|false", "Sets an editor preference.", args => {
+                Need(args, 2, "pref <key> true|false");
+                EditorPrefs.SetBool(args[0], args[1] == "true");
+            });
             Add("windows", "windows", "Lists the open windows.", args => {
                 var index = 0;
                 foreach (var (name, panel) in Panels()) {
@@ -153,6 +157,23 @@ namespace Example.Host
             });
             Add("tree", "tree [target]", "Prints the current window's visual tree: type #name \"text\" (x,y wxh).", args => {
                 Ui.Print(m_Out, args.Length > 0 ? Target(args[0]).element : Panel.visualTree);
+            });
+            Add("color", "color <target>", "Prints the background colour (RGBA) set on the element or the nearest element around it.", args => {
+                Need(args, 1, "color <target>");
+                var element = Target(args[0]).element;
+                while (element.hierarchy.parent != null && element.style.backgroundColor.keyword != StyleKeyword.Undefined) {
+                    element = element.hierarchy.parent;
+                }
+                var color = element.style.backgroundColor.value;
+                m_Out.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0:0.##} {1:0.##} {2:0.##} {3:0.##}", color.r, color.g, color.b, color.a));
+            });
+            Add("drawn", "drawn", "Prints the lines and quads drawn since the last 'drawn': count, colour, first vertical lines' x.", args => {
+                foreach (var group in GL.HostDrawn.GroupBy(p => (p.Mode, p.Colors.Count > 0 ? p.Colors[0] : Color.clear))) {
+                    var xs = group.Where(p => p.Vertices.Count == 2 && p.Vertices[0].x == p.Vertices[1].x).Select(p => p.Vertices[0].x.ToString("0.#", CultureInfo.InvariantCulture)).Take(3);
+                    m_Out.WriteLine(string.Format(CultureInfo.InvariantCulture, "  {0} {1} {2:0.###} {3:0.###} {4:0.###} {5:0.###}{6}", group.Count(), group.Key.Mode == GL.LINES ? "lines" : "quads",
+                                                  group.Key.Item2.r, group.Key.Item2.g, group.Key.Item2.b, group.Key.Item2.a, xs.Any() ? " at x " + string.Join(", ", xs) : string.Empty));
+                }
+                GL.HostDrawn.Clear();
             });
 
             // Input.
@@ -182,12 +203,21 @@ namespace Example.Host
                 HostInput.MouseMove(Panel, point);
                 Under(point);
             });
-            Add("drag", "drag <target> <dx> <dy>|to <target> [modifiers]", "Drags with the left button.", args => {
-                Need(args, 3, "drag <target> <dx> <dy> [modifiers] | drag <target> to <target> [modifiers]");
+            Add("drag", "drag <target> <dx> <dy>|to <target> [middle] [modifiers]", "Drags with the left (or middle) button.", args => {
+                Need(args, 3, "drag <target> <dx> <dy> [middle] [modifiers] | drag <target> to <target> [middle] [modifiers]");
                 FocusWindow();
                 var from = Target(args[0]).point;
                 var to = args[1] == "to" ? Target(args[2]).point : from + new Vector2(Number(args[1]), Number(args[2]));
-                HostInput.Drag(Panel, from, to, 0, Modifiers(args.Skip(3)));
+                HostInput.Drag(Panel, from, to, args.Contains("middle") ? 2 : 0, Modifiers(args.Skip(3).Where(a => a != "middle")));
+            });
+            Add("press", "press <target> [middle] [modifiers]", "Presses and holds a mouse button ('hover' moves, 'tick' waits, 'release' lets go).", args => {
+                Need(args, 1, "press <target> [middle] [modifiers]");
+                FocusWindow();
+                HostInput.MouseDown(Panel, Target(args[0]).point, args.Contains("middle") ? 2 : 0, Modifiers(args.Skip(1).Where(a => a != "middle")));
+            });
+            Add("release", "release <target> [middle]", "Releases the held mouse button.", args => {
+                Need(args, 1, "release <target> [middle]");
+                HostInput.MouseUp(Panel, Target(args[0]).point, args.Contains("middle") ? 2 : 0);
             });
             Add("wheel", "wheel <target> <dy> [modifiers]", "Turns the mouse wheel at the target.", args => {
                 Need(args, 2, "wheel <target> <dy> [modifiers]");
@@ -215,8 +245,12 @@ namespace Example.Host
                 Need(args, 1, "context <target>");
                 FocusWindow();
                 var (element, point) = Target(args[0]);
-                var menu = HostInput.ContextMenu(element, point) ?? throw new HostException("No contextual menu there.");
-                m_Menu = menu;
+                var shown = GenericMenu.LastShown;
+                var menu = HostInput.ContextMenu(element, point);
+                if (menu == null && GenericMenu.LastShown != shown) {
+                    return; // A right click that shows a GenericMenu: it is listed after the command.
+                }
+                m_Menu = menu ?? throw new HostException("No contextual menu there.");
                 m_Out.WriteLine("Menu:");
                 foreach (var item in menu.MenuItems()) {
                     if (item is DropdownMenuAction action) {
@@ -257,15 +291,16 @@ namespace Example.Host
                     EditorUtility.HostDialogAnswers.Enqueue(args[0] == "yes" || args[0] == "ok");
                 }
             });
+            Add("pick-color", "pick-color <r> <g> <b>", "Picks a colour (0-1 each) in the open colour picker.", args => {
+                Need(args, 3, "pick-color <r> <g> <b>");
+                UIElementsUtility.HostPickColor(new Color(Number(args[0]), Number(args[1]), Number(args[2]), 1));
+            });
 
             // Play mode and undo.
             Add("play", "play", "Enters play mode.", args => EditorApplication.isPlaying = true);
             Add("stop", "stop", "Leaves play mode.", args => EditorApplication.isPlaying = false);
             Add("pause", "pause", "Pauses or resumes play mode.", args => EditorApplication.isPaused = !EditorApplication.isPaused);
-            Add("step", "step", "Plays one frame while paused.", args => {
-                EditorApplication.Step();
-                RunFrame();
-            });
+            Add("step", "step", "Plays one frame while paused.", args => EditorApplication.Step());
             Add("undo", "undo", "Undoes the last change.", args => Undo.PerformUndo());
             Add("redo", "redo", "Redoes the last undone change.", args => Undo.PerformRedo());
             Add("tick", "tick [ms]", "Lets time pass (one editor frame, 100 ms by default).", args => Tick(args.Length > 0 ? (long)Number(args[0]) : 100));
@@ -292,9 +327,10 @@ namespace Example.Host
         /// </summary>
         private void Tick(long milliseconds)
         {
-            if (EditorApplication.isPlaying && !EditorApplication.isPaused) {
+            if (EditorApplication.isPlaying && (!EditorApplication.isPaused || EditorApplication.HostStepRequested)) {
                 RunFrame();
             }
+            EditorApplication.HostStepRequested = false;
             EditorApplication.HostTick(milliseconds);
         }
 
@@ -442,7 +478,8 @@ namespace Example.Host
             var component = graph as GraphComponent;
             var asset = graph as Subgraph;
             var store = component != null ? component.SavedData : asset?.SavedData;
-            m_Out.WriteLine(graph.GetType().Name + " '" + graph.Name + "' on " + graph.Parent.name + (component != null ? " (index " + component.Index + ")" : string.Empty));
+            m_Out.WriteLine(graph.GetType().Name + " '" + graph.Name + "' on " + graph.Parent.name + (component != null ? " (index " + component.Index + ")" : string.Empty) +
+                            (EditorUtility.IsDirty(graph as Object) ? " (marked changed)" : string.Empty));
             if (component != null && component.Subgraph != null) {
                 m_Out.WriteLine("  uses subgraph " + (component.Subgraph as Object).name + "; its nodes:");
                 store = (component.Subgraph as Subgraph).SavedData;
@@ -500,16 +537,23 @@ namespace Example.Host
                 if (value == null || (value is string text && text.Length == 0) || (value is System.Collections.ICollection collection && collection.Count == 0)) {
                     continue;
                 }
-                var shown = value is ILogicNode reference ? "node " + reference.Index : value is Opsive.GraphDesigner.Runtime.Variables.SharedVariable variable ?
-                            (string.IsNullOrEmpty(variable.Name) ? Convert.ToString(variable.GetValue(), CultureInfo.InvariantCulture) : variable.Scope + "/" + variable.Name) :
-                            value is Object unityObject ? unityObject.name :
-                            value is Unity.Entities.Serialization.EntityPrefabReference prefab ? AssetDatabase.GUIDToAssetPath(prefab.AssetGUID.ToString()) :
-                            Convert.ToString(value, CultureInfo.InvariantCulture);
+                var shown = Shown(value);
                 if (!string.IsNullOrEmpty(shown) && shown != value.GetType().ToString()) {
                     fields.Add(field.Name + "=" + shown);
                 }
             }
             return fields.Count == 0 ? string.Empty : " {" + string.Join(", ", fields) + "}";
+        }
+
+        private static string Shown(object value)
+        {
+            return value == null ? "null" : value is ILogicNode reference ? "node " + reference.Index : value is Opsive.GraphDesigner.Runtime.Variables.SharedVariable variable ?
+                   (string.IsNullOrEmpty(variable.Name) ? Convert.ToString(variable.GetValue(), CultureInfo.InvariantCulture) : variable.Scope + "/" + variable.Name) :
+                   value is Object unityObject ? unityObject.name :
+                   value is Unity.Entities.Serialization.EntityPrefabReference prefab ? AssetDatabase.GUIDToAssetPath(prefab.AssetGUID.ToString()) :
+                   value is Opsive.GraphDesigner.Runtime.Variables.SharedVariableOverride entry ? Shown(entry.Source) + "->" + Shown(entry.Override) :
+                   value is System.Collections.IList list ? "[" + string.Join(", ", list.Cast<object>().Select(Shown)) + "]" :
+                   Convert.ToString(value, CultureInfo.InvariantCulture);
         }
 
         private static string Point(Vector2 point)

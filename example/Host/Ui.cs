@@ -55,7 +55,8 @@ namespace Example.Host
             if (!IsShown(element)) {
                 return;
             }
-            if (element.name == target || (element is TextElement text && text.text == target) || element.GetType().Name == target) {
+            if (element.name == target || (element is TextElement text && text.text == target) || element.GetType().Name == target ||
+                (element is Image image && image.image != null && image.image.name == target)) {
                 matches.Add(element);
             }
             for (int i = 0; i < element.hierarchy.childCount; ++i) {
@@ -98,6 +99,9 @@ namespace Example.Host
             if (!element.enabledInHierarchy) {
                 line += " disabled";
             }
+            if (element.ClassListContains("selected")) {
+                line += " selected";
+            }
             output.WriteLine(line);
             for (int i = 0; i < element.hierarchy.childCount; ++i) {
                 var child = element.hierarchy[i];
@@ -114,6 +118,9 @@ namespace Example.Host
         {
             if (element is TextElement textElement && !string.IsNullOrEmpty(textElement.text)) {
                 return textElement.text;
+            }
+            if (element is Image image && image.image != null) {
+                return image.image.name + (image.tintColor != Color.white ? " tinted" : string.Empty);
             }
             var valueProperty = element.GetType().GetProperty("value", BindingFlags.Public | BindingFlags.Instance);
             if (valueProperty != null && valueProperty.GetIndexParameters().Length == 0 && !(element is TextElement)) {

@@ -271,9 +271,9 @@ namespace Opsive.GraphDesigner.Editor.Controls
                     // Arrays cannot shrink in place, so a new shorter array replaces the stored
                     // value.
                     if (m_Field.FieldType.IsArray) {
-                        var values = fieldValues as ILogicNode[];
-                        ArrayUtility.RemoveAt(ref values, index);
-                        m_Value = values;
+                        var values = new ArrayList(fieldValues);
+                        values.RemoveAt(index);
+                        m_Value = values.ToArray(fieldValues.GetType().GetElementType());
                     } else {
                         fieldValues.RemoveAt(index);
                         m_Value = fieldValues;
@@ -374,7 +374,9 @@ namespace Opsive.GraphDesigner.Editor.Controls
                             values = Array.CreateInstance(Serializer.GetElementType(m_Field.FieldType, false), 1) as ILogicNode[];
                         } else {
                             // Assignment appends; the same node can be added more than once.
-                            Array.Resize(ref values, values.Length + 1);
+                            var grown = Array.CreateInstance(values.GetType().GetElementType(), values.Length + 1) as ILogicNode[];
+                            values.CopyTo(grown, 0);
+                            values = grown;
                         }
                         values[values.Length - 1] = node;
                         m_Value = values;

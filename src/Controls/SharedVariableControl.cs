@@ -86,7 +86,7 @@ namespace Opsive.GraphDesigner.Editor.Controls
 		    typeInput.toggleSharedButton.name = "toggle-shared";
 		    typeInput.toggleSharedButton.tooltip = "Toggle between a shared and a local value.";
 		    typeInput.toggleSharedButton.clicked += typeInput.ToggleShared;
-		    typeInput.toggleSharedButton.style.display = (typeInput.requireShared && scope != SharedVariable.SharingScope.Dynamic) ? DisplayStyle.None : DisplayStyle.Flex;
+		    typeInput.toggleSharedButton.style.display = ((typeInput.requireShared && scope != SharedVariable.SharingScope.Dynamic) || typeInput.sharedVariable == null) ? DisplayStyle.None : DisplayStyle.Flex;
 		    if (typeInput.sharedVariable != null) {
 			    UpdateToggleSharedButtonBackground(typeInput.toggleSharedButton, typeInput.sharedVariable);
 		    }
@@ -208,6 +208,7 @@ namespace Opsive.GraphDesigner.Editor.Controls
 	    {
 		    var variableNames = new List<string>();
 		    variableNames.Add(c_NonSelectedVariableName);
+		    selectedIndex = 0;
 		    
 		    if (graph != null) {
 			    // Containers are scanned graph, GameObject, scene, then project, and that order
@@ -537,7 +538,9 @@ namespace Opsive.GraphDesigner.Editor.Controls
 				    input.OnChangeEvent(sharedVariable);
 				    variableName = string.Empty;
 			    } else {
-				    sharedVariable = updatedVariable;
+				    if (sharedVariable != null && sharedVariable.Name == updatedVariable.Name && sharedVariable.Scope == updatedVariable.Scope) {
+					    sharedVariable = updatedVariable;
+				    }
 				    var graph = input.UnityObject as IGraph;
 				    choices = SharedVariableControl.GetAllSharedVariables(graph, sharedVariable, input.Type != typeof(SharedVariable), overrideType, ref selectedIndex);
 			    }

@@ -831,10 +831,11 @@ namespace Opsive.GraphDesigner.Editor.Elements
             var newNode = m_GraphView.AddNode(selectedObject, baseType, position);
             // The new node takes the place of whichever end was missing.
             var outputEditorNode = m_OutputSlot == null ? newNode : m_OutputSlot.EditorNode;
-            var connection = m_GraphView.CreateConnection(outputEditorNode, m_InputSlot == null ? newNode : m_InputSlot.EditorNode);
-            if (m_GraphView.Connect(connection)) {
-                m_GraphView.GraphWindow.SerializeGraph(false, true);
-            }
+            var inputEditorNode = m_InputSlot == null ? newNode : m_InputSlot.EditorNode;
+            // The new node stays unconnected when the graph refuses the connection.
+            var connection = m_GraphView.GraphWindow.GraphEditor.CanConnect(outputEditorNode.RuntimeNode, inputEditorNode.RuntimeNode) ? m_GraphView.CreateConnection(outputEditorNode, inputEditorNode) : null;
+            m_GraphView.Connect(connection);
+            m_GraphView.GraphWindow.SerializeGraph(false, true);
         }
 
         /// <summary>

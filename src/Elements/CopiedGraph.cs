@@ -98,6 +98,10 @@ namespace Opsive.GraphDesigner.Editor.Elements
                     if (!graphWindow.Graph.IsNodeEnabled(false, (int)index)) {
                         m_DisabledNodes.Add(m_EventNodeProperties[m_EventNodeProperties.Count - 1].GuidString);
                     }
+                    // An attached event node has no connection element: its link is kept as one.
+                    if (!graphWindow.GraphEditor.IsTree && eventNode.Node.ConnectedIndex != ushort.MaxValue) {
+                        m_NodeConnections.Add(new EditorData.NodeTransition(eventNode.Guid.ToString(), graphWindow.Graph.LogicNodeProperties[eventNode.Node.ConnectedIndex].GuidString));
+                    }
                 } else if (element is Connection) {
                     var connection = element as Connection;
                     // A connection is stored by the GUIDs of its two end nodes; it is reconnected
@@ -265,9 +269,13 @@ namespace Opsive.GraphDesigner.Editor.Elements
                             }
                         }
                     }
-                } else {
+                } else if (outputNodeGuid != m_NodeConnections[i].OutputNodeGuid) {
+                    // Only a pasted event node is connected; an event node that was not pasted keeps its node.
                     var eventNode = (rightEditorNode as EventNode);
                     eventNode.Node.ConnectedIndex = leftNode.Node.Index;
+                    if (!graphWindow.GraphEditor.IsTree) {
+                        eventNode.AttachNode(leftNode.Node.Index);
+                    }
                     connected = true;
                 }
 
@@ -281,7 +289,7 @@ namespace Opsive.GraphDesigner.Editor.Elements
 
             // Create the groups.
             for (int i = 0; i < m_NodeGroups.Count; ++i) {
-                var nodeGroup = m_NodeGroups[i];
+                var nodeGroup = new GroupProperties(m_NodeGroups[i]);
                 var rect = nodeGroup.Rect;
                 // Pasted groups are offset by 10 pixels on each axis so they do not sit exactly on
                 // top of the source group.

@@ -332,7 +332,7 @@ namespace Opsive.GraphDesigner.Editor.Elements
                 if (logicNode == null) {
                     continue;
                 }
-                if (groupRect.Overlaps(logicNode.GetRect())) {
+                if (groupRect.Overlaps(new Rect(logicNode.GetPosition(), logicNode.layout.size))) {
                     m_ContainedNodes.Add(logicNode);
                 }
             }
@@ -342,7 +342,7 @@ namespace Opsive.GraphDesigner.Editor.Elements
                 if (eventNode == null) {
                     continue;
                 }
-                if (groupRect.Overlaps(eventNode.GetRect())) {
+                if (groupRect.Overlaps(new Rect(eventNode.GetPosition(), eventNode.layout.size))) {
                     m_ContainedNodes.Add(eventNode);
                 }
             }

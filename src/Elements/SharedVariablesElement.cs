@@ -854,6 +854,8 @@ namespace Opsive.GraphDesigner.Editor.Elements
                         fixOrder = true;
                     }
                 }
+            } else {
+                MoveGroups(variableContainer, m_ListData.FindIndex(element => element.Object is SharedVariable && element.Index == index), 1);
             }
 
             Serialize();
@@ -879,11 +881,26 @@ namespace Opsive.GraphDesigner.Editor.Elements
             var sharedVariable = sharedVariables[index];
             ArrayUtility.RemoveAt(ref sharedVariables, index);
             variableContainer.SharedVariables = sharedVariables;
+            // The variable leaves its group and the groups below its row move up one row.
+            Array.ForEach(variableContainer.SharedVariableGroups ?? new SharedVariableGroup[0], group => group.Remove(sharedVariable));
+            MoveGroups(variableContainer, m_ListData.FindIndex(element => element.Object is SharedVariable && element.Index == index), -1);
 
             Serialize();
             GraphEventHandler.Invoke(GraphEventType.SharedVariableRemove, sharedVariable, variableContainer);
             GraphEventHandler.Invoke(GraphEventType.SharedVariableContainerChanged, this, variableContainer);
             Refresh(false);
+        }
+
+        /// <summary>
+        /// Moves the groups below the list row by the number of rows.
+        /// </summary>
+        private void MoveGroups(ISharedVariableContainer variableContainer, int row, int rows)
+        {
+            for (int i = 0; variableContainer.SharedVariableGroups != null && i < variableContainer.SharedVariableGroups.Length; ++i) {
+                if (variableContainer.SharedVariableGroups[i].Order > row) {
+                    variableContainer.SharedVariableGroups[i].Order += rows;
+                }
+            }
         }
 
         /// <summary>
@@ -944,8 +961,10 @@ namespace Opsive.GraphDesigner.Editor.Elements
             Undo.RecordObject(variableContainer as Object, "Remove Group");
 
             var sharedVariableGroups = variableContainer.SharedVariableGroups;
+            var order = sharedVariableGroups[index].Order;
             ArrayUtility.RemoveAt(ref sharedVariableGroups, index);
             variableContainer.SharedVariableGroups = sharedVariableGroups;
+            MoveGroups(variableContainer, order, -1);
 
             Serialize();
             GraphEventHandler.Invoke(GraphEventType.SharedVariableContainerChanged, this, variableContainer);
@@ -1197,12 +1216,13 @@ namespace Opsive.GraphDesigner.Editor.Elements
         {
             // Membership is matched by variable name, not by reference. Renames must update the
             // group's member list too, or the variable drops out of its group.
-            if (sharedVariable == null || m_VariableContainer?.SharedVariableGroups == null) {
+            var variableContainer = GetNestedVariableContainer();
+            if (sharedVariable == null || variableContainer?.SharedVariableGroups == null) {
                 return null;
             }
 
-            for (int i = 0; i < m_VariableContainer.SharedVariableGroups.Length; ++i) {
-                var group = m_VariableContainer.SharedVariableGroups[i];
+            for (int i = 0; i < variableContainer.SharedVariableGroups.Length; ++i) {
+                var group = variableContainer.SharedVariableGroups[i];
                 if (group.Members != null && group.Members.Contains(sharedVariable.Name)) {
                     return group;
                 }
@@ -1315,6 +1335,7 @@ namespace Opsive.GraphDesigner.Editor.Elements
                 return;
             }
 
+            m_VariableContainer = null;
             m_ReorderableList.Refresh(null);
         }
 
@@ -1324,7 +1345,8 @@ namespace Opsive.GraphDesigner.Editor.Elements
         /// <param name="updateContainer">Update the variable container?</param>
         public void Refresh(bool updateContainer)
         {
-            if (updateContainer) {
+            // An inspector (no window) keeps the container it was opened on.
+            if (updateContainer && m_EditorWindow != null) {
                 m_VariableContainer = GetVariableContainer(false);
                 if (m_VariableContainer != null) {
                     // Update any containers references within the list element.
@@ -1344,8 +1366,9 @@ namespace Opsive.GraphDesigner.Editor.Elements
                 // 1 gives [v0, G, v1, v2]. An Order below zero or beyond the current count appends
                 // the group at the end. Groups are inserted in array order, so each later Order is
                 // read against a list that already holds the earlier groups.
+                // The rows hold the objects that edits change: a subgraph's when the graph points at one.
                 m_ListData = new List<ListElement>();
-                var sharedVariables = m_VariableContainer.SharedVariables;
+                var sharedVariables = GetNestedVariableContainer().SharedVariables;
                 if (sharedVariables != null) {
                     for (int i = 0; i < sharedVariables.Length; ++i) {
                         if (sharedVariables[i] == null) {
@@ -1355,7 +1378,7 @@ namespace Opsive.GraphDesigner.Editor.Elements
                     }
                 }
                 // All elements are in their respective lists. They need to be sorted by the order value.
-                var sharedVariableGroups = m_VariableContainer.SharedVariableGroups;
+                var sharedVariableGroups = GetNestedVariableContainer().SharedVariableGroups;
                 if (sharedVariableGroups != null) {
                     for (int i = 0; i < sharedVariableGroups.Length; ++i) {
                         var group = sharedVariableGroups[i];
@@ -1391,6 +1414,10 @@ namespace Opsive.GraphDesigner.Editor.Elements
                     var graphWindow = m_EditorWindow as GraphWindow;
                     if (graphWindow == null) {
                         return null;
+                    }
+                    // A graph that points at a subgraph shows the subgraph's variables.
+                    if (graphWindow.Graph is IGraphComponent graphComponent && graphComponent.Subgraph != null) {
+                        VariableUtility.SyncSubgraphVariables(graphComponent);
                     }
                     return graphWindow.Graph as ISharedVariableContainer;
                 case SharedVariable.SharingScope.GameObject:
@@ -1495,11 +1522,16 @@ namespace Opsive.GraphDesigner.Editor.Elements
             var graphWindow = m_EditorWindow as GraphWindow;
             // A subgraph container is serialized as well as the outer container, so edits made
             // through the nested container persist.
-            if (graphWindow != null && graphWindow.Graph is IGraphComponent graphComponent && graphComponent.Subgraph != null) {
+            var graphComponent = graphWindow?.Graph as IGraphComponent;
+            if (graphComponent != null && graphComponent.Subgraph != null) {
                 graphComponent.Subgraph.Serialize();
             }
             m_VariableContainer.Serialize();
             Shared.Editor.Utility.EditorUtility.SetDirty(m_VariableContainer as Object);
+            // The graph then takes the subgraph's edited variables.
+            if (graphComponent != null && graphComponent.Subgraph != null) {
+                VariableUtility.SyncSubgraphVariables(graphComponent);
+            }
         }
 
         /// <summary>

@@ -304,7 +304,7 @@ namespace Opsive.GraphDesigner.Editor.Elements
 
             // The connection element is removed from the graph view as well as from this slot's
             // list.
-            m_GraphView.RemoveElement(m_Connections[m_Connections.IndexOf(connection)]);
+            m_GraphView.RemoveElement(m_Connections[m_Connections.IndexOf(connection)], true);
             m_Connections.Remove(connection);
             if (m_Connections.Count == 0) {
                 m_Container.RemoveFromClassList("slot-container-highlight");

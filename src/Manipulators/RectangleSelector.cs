@@ -31,10 +31,11 @@ namespace Opsive.GraphDesigner.Editor.Manipulators
         private Vector3 m_StartGraphPosition;
         private List<ISelectable> m_NewSelection = new List<ISelectable>();
         /// <summary>
-        /// Reused each pass to track which selectables the rectangle touched, so anything outside
-        /// it can be dropped from the selection.
+        /// Reused each pass to hold the selection the rectangle asks for, so anything else can be
+        /// dropped from the selection.
         /// </summary>
         private HashSet<ISelectable> m_ModifiedSelectables = new HashSet<ISelectable>();
+        private List<ISelectable> m_StartSelection = new List<ISelectable>();
 
         protected override bool CanPan { get { return true; } }
         protected override bool RequireMouseDown { get { return true; } }
@@ -110,6 +111,8 @@ namespace Opsive.GraphDesigner.Editor.Manipulators
             {
                 m_GraphView.ClearSelection();
             }
+            m_StartSelection.Clear();
+            m_StartSelection.AddRange(m_GraphView.Selection);
 
             m_GraphView.Add(m_Rectangle);
             m_StartGraphPosition = m_GraphView.ViewTransform.position;
@@ -181,20 +184,15 @@ namespace Opsive.GraphDesigner.Editor.Manipulators
             }
 
             var selection = m_GraphView.Selection;
+            // The selection at the press (empty without the action key) with the covered elements toggled.
             m_ModifiedSelectables.Clear();
-            foreach (var selectable in m_NewSelection)
+            m_ModifiedSelectables.UnionWith(m_StartSelection);
+            m_ModifiedSelectables.SymmetricExceptWith(m_NewSelection);
+            foreach (var selectable in m_ModifiedSelectables)
             {
-                // With the action key, dragging over an already selected element deselects it;
-                // without it, the element stays selected.
-                if (selection.Contains(selectable))
-                {
-                    if (actionKey) {
-                        m_GraphView.RemoveFromSelection(selectable);
-                    }
-                } else {
+                if (!selection.Contains(selectable)) {
                     m_GraphView.AddToSelection(selectable);
                 }
-                m_ModifiedSelectables.Add(selectable);
             }
             if (selection != null)
             {

@@ -627,7 +627,7 @@ namespace Opsive.GraphDesigner.Editor.Views
             if (nodes != null) {
                 for (int i = 0; i < nodes.Count; ++i) {
                     if (!m_NodeByGuid.ContainsKey(nodes[i])) {
-                        m_GraphWindow.EditorData.SelectedNodes.RemoveAt(i);
+                        m_GraphWindow.EditorData.SelectedNodes.RemoveAt(i--);
                         continue;
                     }
                     AddToSelection(m_NodeByGuid[nodes[i]], false);
@@ -1379,11 +1379,10 @@ namespace Opsive.GraphDesigner.Editor.Views
 
             var eventNodeAttribute = nodeType2.GetCustomAttribute<AutoAddEventNode>();
             if (eventNodeAttribute != null) {
-                AddEventNode(eventNodeAttribute.EventNodeType, node.Index);
                 // Auto-added event nodes go above the new node. The gap is
                 // c_InitialEventNodeOffset for trees and c_InitialAttachedEventNodeOffset
                 // otherwise.
-                AddEditorEventNodeProperties(new NodeProperties(Guid.NewGuid(), nodeProperties.Position - new Vector2(0, m_GraphWindow.GraphEditor.IsTree ? c_InitialEventNodeOffset : c_InitialAttachedEventNodeOffset)));
+                CreateEditorEventNode(AddEventNode(eventNodeAttribute.EventNodeType, node.Index), new NodeProperties(Guid.NewGuid(), nodeProperties.Position - new Vector2(0, m_GraphWindow.GraphEditor.IsTree ? c_InitialEventNodeOffset : c_InitialAttachedEventNodeOffset)), true);
             } else if (node.Index == 0) {
                 // Event nodes must be added if this is the first added node.
                 EventNode initialEventNode = null;
@@ -1911,7 +1910,8 @@ namespace Opsive.GraphDesigner.Editor.Views
             if (Mathf.Approximately(m_SelectionTime, Time.realtimeSinceStartup)) {
                 return;
             }
-            if (evt.modifiers != EventModifiers.Shift) {
+            // The action key keeps the selection for the rectangle selector to toggle.
+            if (evt.modifiers != EventModifiers.Shift && !evt.actionKey) {
                 ClearSelection();
                 m_GraphWindow.EditorData.ClearSelection();
                 m_GraphWindow.ElementInspector.ClearFields(true);
@@ -2230,6 +2230,8 @@ namespace Opsive.GraphDesigner.Editor.Views
                             }
 
                             if (eventNode.ConnectedIndex != ushort.MaxValue && editorNode.OutputSlot != null) {
+                                // The node keeps one parent: its other event node or parent node is disconnected.
+                                RemoveConnections(m_NodeByNodeIndex[eventNode.ConnectedIndex], Direction.Input);
                                 editorNode.OutputSlot.ConnectTo(m_NodeByNodeIndex[eventNode.ConnectedIndex].InputSlot);
                             }
 
@@ -2249,18 +2251,20 @@ namespace Opsive.GraphDesigner.Editor.Views
                 if (eventLogicNode.InputSlot.Connections != null && eventLogicNode.InputSlot.Connections.Count > 0) {
                     // The parent is connected to an event node.
                     var connectedEventNode = eventLogicNode.InputSlot.Connections[0].Output.EditorNode as EventNode;
-                    if (connectedEventNode.Node.GetType() == eventNodeType) {
+                    if (connectedEventNode == null) {
+                        // A parent node: the event node takes its place.
+                        RemoveConnections(eventLogicNode, Direction.Input);
+                    } else if (connectedEventNode.Node.GetType() == eventNodeType) {
                         // Don't create a new node - update the existing node.
                         connectedEventNode.SetPosition(node.GetPosition() - new Vector2(0, 50));
-                        var index = m_GraphWindow.GraphEditor.GetNodeIndex(node.RuntimeNode);
+                        var index = m_GraphWindow.GraphEditor.GetNodeIndex(connectedEventNode.RuntimeNode);
                         var properties = m_GraphWindow.Graph.EventNodeProperties[index];
                         properties.Position = connectedEventNode.GetPosition();
                         m_GraphWindow.Graph.EventNodeProperties[index] = properties;
                         connectedEventNode.OutputSlot.Connections[0].MarkDirtyRepaint();
                         return;
                     }
-                    // clearGraph is true, so only the editor element goes and no undo is recorded.
-                    RemoveElement(connectedEventNode, true);
+                    RemoveElement(connectedEventNode);
                 }
             }
 
@@ -2271,6 +2275,7 @@ namespace Opsive.GraphDesigner.Editor.Views
             }
 
             CreateEditorEventNode(eventNode, new NodeProperties(Guid.NewGuid(), position), true);
+            m_GraphWindow.SerializeGraph(false, false);
         }
 
         /// <summary>
@@ -2314,6 +2319,11 @@ namespace Opsive.GraphDesigner.Editor.Views
 
                 // Only an event node of this exact type that points at this node index matches.
                 if (eventNode.GetType() == eventNodeType && eventNode.ConnectedIndex == connectedIndex) {
+                    // Its element goes with it.
+                    if (m_NodeByGuid.TryGetValue(m_GraphWindow.Graph.EventNodeProperties[i].GuidString, out var editorNode)) {
+                        RemoveElement(editorNode);
+                        return;
+                    }
                     m_GraphWindow.GraphEditor.Remove(eventNode);
                     return;
                 }

@@ -363,13 +363,16 @@ namespace Opsive.GraphDesigner.Editor.Views
             m_GraphDropdown.text = graph == null ? "(Select Graph)" : graph.ToString();
             m_GraphDropdown.SetEnabled(graph != null);
             // With no graph or no parent, the parent dropdown shows the selected GameObject's name
-            // or a placeholder, and the lock icon is reset to unlocked.
+            // or a placeholder. The lock icon tells whether a lock is kept.
             if (graph == null || graph.Parent == null) {
                 m_ParentsDropdown.text = Selection.activeGameObject != null ? Selection.activeGameObject.name : "(Select GameObject)";
-                m_LockButton.Image.image = EditorUtility.LoadAsset<Texture>(EditorGUIUtility.isProSkin ? c_DarkUnlockIcon : c_LightUnlockIcon);
             } else {
                 m_ParentsDropdown.text = graph.Parent.name;
             }
+            var selectedIndex = 0;
+            m_VariableSearch.SetPopupFieldChoices(VariableChoices(ref selectedIndex));
+            var locked = m_GraphWindow.EditorData.LockInstanceID != 0;
+            m_LockButton.Image.image = EditorUtility.LoadAsset<Texture>(EditorGUIUtility.isProSkin ? (locked ? c_DarkLockIcon : c_DarkUnlockIcon) : (locked ? c_LightLockIcon : c_LightUnlockIcon));
         }
 
         /// <summary>
@@ -430,9 +433,8 @@ namespace Opsive.GraphDesigner.Editor.Views
             if (m_GraphWindow.GraphEditor.SubgraphType.IsAssignableFrom(m_GraphWindow.Graph.GetType())) {
                 var fileName = UnityEditor.EditorUtility.SaveFilePanel("Save Prefab", "Assets", m_GraphWindow.Graph.Name.Replace(" ", "") + ".prefab", "prefab");
                 // A cancelled panel returns an empty string, which is skipped here. Otherwise the
-                // chosen path must be longer than the data path before the substring below is
-                // taken.
-                if (fileName.Length > 0 && Application.dataPath.Length < fileName.Length) {
+                // chosen path must lie within the data path before the substring below is taken.
+                if (fileName.Length > 0 && fileName.StartsWith(Application.dataPath + "/")) {
                     var prefabInstance = new GameObject();
                     var graph = prefabInstance.AddComponent(m_GraphWindow.GraphEditor.GraphType) as IGraph;
                     graph.Name = m_GraphWindow.Graph.Name;
@@ -456,7 +458,7 @@ namespace Opsive.GraphDesigner.Editor.Views
                 }
             } else {
                 var fileName = UnityEditor.EditorUtility.SaveFilePanel("Save Subgraph", "Assets", m_GraphWindow.Graph.Name.Replace(" ", "") + ".asset", "asset");
-                if (fileName.Length > 0 && Application.dataPath.Length < fileName.Length) {
+                if (fileName.Length > 0 && fileName.StartsWith(Application.dataPath + "/")) {
                     var graph = ScriptableObject.CreateInstance(m_GraphWindow.GraphEditor.SubgraphType) as IGraph;
                     graph.Name = m_GraphWindow.Graph.Name;
                     graph.Clone(m_GraphWindow.Graph);
@@ -484,7 +486,17 @@ namespace Opsive.GraphDesigner.Editor.Views
             var selectedIndex = m_VariableSearch.index;
             // selectedIndex is passed by reference, so the rebuilt list can report where the
             // current choice now sits.
-            m_VariableSearch.SetPopupFieldChoices(SharedVariableControl.GetAllSharedVariables(m_GraphWindow.Graph, null, ref selectedIndex));
+            m_VariableSearch.SetPopupFieldChoices(VariableChoices(ref selectedIndex));
+        }
+
+        /// <summary>
+        /// The find choices: the variables of the graph, then the dynamic entry.
+        /// </summary>
+        private List<string> VariableChoices(ref int selectedIndex)
+        {
+            var choices = SharedVariableControl.GetAllSharedVariables(m_GraphWindow.Graph, null, ref selectedIndex);
+            choices.Add(SharedVariableControl.DynamicVariableName);
+            return choices;
         }
 
         /// <summary>
@@ -495,7 +507,7 @@ namespace Opsive.GraphDesigner.Editor.Views
         private void OnVariableRemove(SharedVariable removedVariable, ISharedVariableContainer sharedVariableContainer)
         {
             var selectedIndex = m_VariableSearch.index;
-            m_VariableSearch.SetPopupFieldChoices(SharedVariableControl.GetAllSharedVariables(m_GraphWindow.Graph, null, ref selectedIndex));
+            m_VariableSearch.SetPopupFieldChoices(VariableChoices(ref selectedIndex));
             // Reset the search if the removed variable was being searched.
             if (string.IsNullOrEmpty(m_VariableSearch.value) || m_VariableSearch.value != removedVariable.Name) {
                 return;
@@ -512,7 +524,7 @@ namespace Opsive.GraphDesigner.Editor.Views
         private void OnVariableRename(string prevName, SharedVariable updatedVariable, ISharedVariableContainer sharedVariableContainer)
         {
             var selectedIndex = m_VariableSearch.index;
-            var choices = SharedVariableControl.GetAllSharedVariables(m_GraphWindow.Graph, null, ref selectedIndex);
+            var choices = VariableChoices(ref selectedIndex);
             m_VariableSearch.SetPopupFieldChoices(choices);
             // Reselects by the refreshed index, so a renamed variable stays chosen under its new
             // name.
@@ -526,7 +538,7 @@ namespace Opsive.GraphDesigner.Editor.Views
         private void OnVariableReorder(ISharedVariableContainer sharedVariableContainer)
         {
             var selectedIndex = m_VariableSearch.index;
-            var choices = SharedVariableControl.GetAllSharedVariables(m_GraphWindow.Graph, null, ref selectedIndex);
+            var choices = VariableChoices(ref selectedIndex);
             m_VariableSearch.SetPopupFieldChoices(choices);
             // After a reorder, the same variable stays selected at its new position.
             m_VariableSearch.SetValueWithoutNotify(choices[selectedIndex]);

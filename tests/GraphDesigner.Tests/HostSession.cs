@@ -23,6 +23,8 @@ namespace Opsive.GraphDesigner.Tests
             foreach (var window in new System.Collections.Generic.List<EditorWindow>(EditorWindow.OpenWindows)) {
                 window.Close();
             }
+            EditorApplication.isPlaying = false;
+            EditorApplication.isPaused = false;
             Selection.activeObject = null;
             EditorSceneManager.NewScene(NewSceneSetup.EmptyScene);
             m_Project = Path.Combine(Path.GetTempPath(), "graph-tests-" + Guid.NewGuid().ToString("N"));

@@ -41,7 +41,7 @@ namespace Opsive.GraphDesigner.Editor.Controls.WatchedFields
             // Undo is recorded before serializing so the toggle can be undone as one step.
             Shared.Editor.Utility.EditorUtility.RecordUndoDirtyObject(graphWindow.Graph as UnityEngine.Object, add ? "Add Watched Field" : "Remove Watched Field");
             graphWindow.SerializeGraph(true, true);
-            graphWindow.GraphView.OnGraphChange();
+            graphWindow.GraphView.OnGraphChange?.Invoke();
 
             LogicNode graphNode;
             // The node may have no view on the canvas; only the model is updated then.

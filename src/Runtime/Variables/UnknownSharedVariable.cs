@@ -7,7 +7,7 @@ namespace Opsive.GraphDesigner.Runtime.Variables
     /// Stands in for a serialized variable whose type no longer exists. It keeps the serialized data so that saving the
     /// container again does not lose the variable.
     /// </summary>
-    [Serializable]
+    [Serializable, HideInFilterWindow]
     public class UnknownSharedVariable : SharedVariable
     {
         [NonSerialized] private Serialization m_Data;

@@ -75,7 +75,11 @@ namespace UnityEditor
             if (!Application.isPlaying) { return; }
             isPaused = true;
             Time.HostAdvance(Time.unscaledDeltaTime > 0 ? Time.unscaledDeltaTime : 0.02f);
+            HostStepRequested = true;
         }
+
+        /// <summary>Set by Step: the host plays the frame on its next tick and clears it.</summary>
+        public static bool HostStepRequested { get; set; }
 
         /// <summary>Host hook: one editor frame. Runs the delayed calls, update, OnInspectorUpdate of the open windows, then the UI tick.</summary>
         public static void HostTick(long milliseconds = 100)

@@ -34,6 +34,8 @@ namespace UnityEngine.UIElements
             highButton.name = "unity-high-button";
             highButton.AddToClassList(highButtonUssClassName);
             highButton.clicked += () => ScrollPage(1f);
+            // The editor theme gives the step buttons a fixed size.
+            lowButton.style.width = highButton.style.width = 16;
             Add(lowButton);
             Add(slider);
             Add(highButton);

@@ -120,7 +120,7 @@ namespace UnityEngine.UIElements
 
     /// <summary>
     /// A style sheet asset. Of its text only the simplest rules are read (one class, name or type selector per rule,
-    /// comma lists allowed), and layout uses only their flex-grow and flex-direction: nothing else is parsed.
+    /// comma lists allowed), and layout uses only their flex-grow, flex-direction and position: nothing else is parsed.
     /// </summary>
     public class StyleSheet : ScriptableObject
     {

@@ -215,7 +215,7 @@ namespace UnityEngine.UIElements
         public float paddingLeft { get { return Len(S.paddingLeft, ParentWidth, 0); } }
         public float paddingRight { get { return Len(S.paddingRight, ParentWidth, 0); } }
         public float paddingTop { get { return Len(S.paddingTop, ParentWidth, 0); } }
-        public Position position { get { return En(S.position, Position.Relative); } }
+        public Position position { get { return S.position.IsSet ? S.position.value : m_Element.SheetValue("position") == "absolute" ? Position.Absolute : Position.Relative; } }
         public float right { get { return ParentWidth - m_Element.layout.xMax; } }
         public float top { get { return m_Element.layout.y; } }
         public FontStyle unityFontStyleAndWeight { get { return En(S.unityFontStyleAndWeight, FontStyle.Normal); } }
@@ -230,6 +230,6 @@ namespace UnityEngine.UIElements
             }
         }
         public WhiteSpace whiteSpace { get { return En(S.whiteSpace, WhiteSpace.Normal); } }
-        public float width { get { return m_Element.layout.width; } }
+        public float width { get { return m_Element.HostLaidOut ? m_Element.layout.width : float.NaN; } }
     }
 }

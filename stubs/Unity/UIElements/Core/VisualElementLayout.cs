@@ -75,6 +75,7 @@ namespace UnityEngine.UIElements
 
         /// <summary>The rectangle given by the last layout pass, relative to the parent.</summary>
         public Rect layout { get { return m_Layout; } }
+        internal bool HostLaidOut { get { return m_LaidOut; } }
 
         /// <summary>The layout rectangle inside padding and borders, in the element's own coordinates.</summary>
         public Rect contentRect
@@ -179,13 +180,13 @@ namespace UnityEngine.UIElements
 
         // ---- Layout pass ----
 
-        private bool IsAbsolute { get { return style.position.IsSet && style.position.value == Position.Absolute; } }
+        private bool IsAbsolute { get { return resolvedStyle.position == Position.Absolute; } }
         private bool IsDisplayNone { get { return style.display.IsSet && style.display.value == DisplayStyle.None; } }
         private bool IsRow { get { var d = FlexDirectionValue(); return d == FlexDirection.Row || d == FlexDirection.RowReverse; } }
         private bool IsReverse { get { var d = FlexDirectionValue(); return d == FlexDirection.RowReverse || d == FlexDirection.ColumnReverse; } }
 
         /// <summary>The value of a property from the style sheets of this element and its ancestors (nearest and last sheet win), or null.</summary>
-        private string SheetValue(string property)
+        internal string SheetValue(string property)
         {
             for (var element = this; element != null; element = element.parent) {
                 if (element.m_StyleSheets == null) { continue; }
