@@ -66,6 +66,9 @@ namespace Opsive.GraphDesigner.Tests
                     Assert.Matches("\"Add Variable\"[^\n]*disabled", s.Run("type DefaultTextField " + name + "\ntree SplitButton"));
                 }
                 Assert.DoesNotMatch("\"Add Variable\"[^\n]*disabled", s.Run("type DefaultTextField Pace\ntree SplitButton"));
+                // Enter adds as the button does, and only for a name that the button takes.
+                Assert.Contains("variable p (Int32)", s.Run("click DefaultTextField\nkey p\nkey Return\npick Int32\ndata Agent"));
+                Assert.DoesNotContain("Filter window", s.Run("click DefaultTextField\nkey p\nkey Return"));
                 Assert.DoesNotContain("Other", s.Run("select none\n" + Add("Other", "Single") + "data Agent"));
             }
         }

@@ -148,8 +148,10 @@ namespace UnityEngine.UIElements
                 if (multiline) {
                     EditText(current + "\n");
                 } else {
+                    // A single-line field lets Enter go on to its parents, which may act on it.
                     Commit();
                     EndEditing();
+                    return;
                 }
             } else if (evt.keyCode == KeyCode.Escape) {
                 text = ValueToString(rawValue);
