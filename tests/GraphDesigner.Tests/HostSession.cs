@@ -14,6 +14,15 @@ namespace Opsive.GraphDesigner.Tests
     /// </summary>
     public sealed class HostSession : IDisposable
     {
+        /// <summary>Makes Agent with a tree graph, selects it and opens the tree graph window.</summary>
+        public const string OpenTree = "new-object Agent\nadd-graph Agent tree\nselect Agent\nmenu \"Tools/Example/Tree Graph\"\n";
+
+        /// <summary>Adds a variable of the type from the variables panel.</summary>
+        public static string AddVariable(string name, string type)
+        {
+            return "type DefaultTextField " + name + "\nclick \"Add Variable\"\npick " + type + "\n";
+        }
+
         private readonly StringWriter m_Output = new StringWriter();
         private readonly EditorHost m_Host;
         private readonly string m_Project;

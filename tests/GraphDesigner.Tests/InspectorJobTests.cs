@@ -7,12 +7,8 @@ namespace Opsive.GraphDesigner.Tests
     /// </summary>
     public class InspectorJobTests
     {
-        private const string c_Perform = "new-object Agent\nadd-graph Agent tree\nselect Agent\nmenu \"Tools/Example/Tree Graph\"\ncontext GridBackground\npick \"Create Task\"\npick Perform\n";
+        private const string c_Perform = HostSession.OpenTree + "context GridBackground\npick \"Create Task\"\npick Perform\n";
 
-        private static string AddVariable(string name, string type)
-        {
-            return "type DefaultTextField " + name + "\nclick \"Add Variable\"\npick " + type + "\n";
-        }
 
         [Fact]
         public void NodeInspectorEditsNameCommentFieldsResetsAndShowsDebugInfo()
@@ -90,8 +86,8 @@ namespace Opsive.GraphDesigner.Tests
         public void SharedVariableFieldBindsToVariablesOfEachScopeAndFollowsThem()
         {
             using (var session = new HostSession()) {
-                session.Run("new-object Agent\nadd-graph Agent tree\nselect Agent\nmenu \"Tools/Example/Tree Graph\"\n" + AddVariable("Range", "Single") + AddVariable("Label", "String") +
-                            AddVariable("Far", "Single") + "click GameObject\n" + AddVariable("Height", "Single") + "click Graph\ncontext GridBackground\npick \"Create Task\"\npick Perform\nclick LogicNode");
+                session.Run(HostSession.OpenTree + HostSession.AddVariable("Range", "Single") + HostSession.AddVariable("Label", "String") +
+                            HostSession.AddVariable("Far", "Single") + "click GameObject\n" + HostSession.AddVariable("Height", "Single") + "click Graph\ncontext GridBackground\npick \"Create Task\"\npick Perform\nclick LogicNode");
                 Assert.Contains("Popup: (none) | Range | Far | GameObject/Height | (dynamic)", session.Run("click toggle-shared\nclick \"(none)\""));
                 session.Run("pick GameObject/Height");
                 Assert.Contains("Distance=GameObject/Height}", session.Run("data Agent"));
@@ -113,7 +109,7 @@ namespace Opsive.GraphDesigner.Tests
         public void RetypingAVariableResetsOnlyTheFieldsBoundToIt()
         {
             using (var session = new HostSession()) {
-                session.Run("new-object Agent\nadd-graph Agent tree\nselect Agent\nmenu \"Tools/Example/Tree Graph\"\n" + AddVariable("Range", "Single") + AddVariable("Far", "Single") +
+                session.Run(HostSession.OpenTree + HostSession.AddVariable("Range", "Single") + HostSession.AddVariable("Far", "Single") +
                             "context GridBackground\npick \"Create Task\"\npick Perform\nclick LogicNode\nclick toggle-shared\nclick \"(none)\"\npick Range\nclick Start\nclick LogicNode");
                 // The control was built on Range; a pick of (none) must not leave Range's index behind.
                 session.Run("click Range\npick \"(none)\"\ncontext Far\npick \"Change Type\"\npick Int32");
@@ -129,8 +125,8 @@ namespace Opsive.GraphDesigner.Tests
         public void OverridesListSetsAVariableOrOwnValueForEachSubgraphVariable()
         {
             using (var session = new HostSession()) {
-                session.Run("new-subgraph Assets/Sub.asset tree\nselect Sub\nmenu \"Tools/Example/Tree Graph\"\n" + AddVariable("Power", "Single") + AddVariable("Title", "String") +
-                            "new-object Agent\nadd-graph Agent tree\nselect Agent\n" + AddVariable("Boost", "Single") + "context GridBackground\npick \"Create Task\"\npick Perform\nclick LogicNode\ntype Subgraph Sub");
+                session.Run("new-subgraph Assets/Sub.asset tree\nselect Sub\nmenu \"Tools/Example/Tree Graph\"\n" + HostSession.AddVariable("Power", "Single") + HostSession.AddVariable("Title", "String") +
+                            "new-object Agent\nadd-graph Agent tree\nselect Agent\n" + HostSession.AddVariable("Boost", "Single") + "context GridBackground\npick \"Create Task\"\npick Perform\nclick LogicNode\ntype Subgraph Sub");
                 Assert.Contains("Overrides=[Graph/Power->null, Graph/Title->null]", session.Run("data Agent"));
                 // An unset override has no toggle: there is no value to make local.
                 Assert.Contains("Only 3 elements match", session.RunFailing("click toggle-shared#4"));

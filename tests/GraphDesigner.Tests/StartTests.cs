@@ -12,7 +12,7 @@ namespace Opsive.GraphDesigner.Tests
         {
             using (var session = new HostSession()) {
                 Assert.Contains("add-graph", session.Run("help"));
-                session.Run("new-object Agent\nadd-graph Agent tree\nselect Agent\nmenu \"Tools/Example/Tree Graph\"\ncontext GridBackground\npick \"Create Task\"\npick Sequence");
+                session.Run(HostSession.OpenTree + "context GridBackground\npick \"Create Task\"\npick Sequence");
                 Assert.Contains("Sequence", session.Run("data Agent"));
 
                 session.Run("select none\nselect Agent");

@@ -10,10 +10,6 @@ namespace Opsive.GraphDesigner.Tests
     /// </summary>
     public class VariableJobTests
     {
-        private const string c_Open = "new-object Agent\nadd-graph Agent tree\nselect Agent\nmenu \"Tools/Example/Tree Graph\"\n";
-
-        private static string Add(string name, string type) { return "type DefaultTextField " + name + "\nclick \"Add Variable\"\npick " + type + "\n"; }
-
         private static string Group(string name) { return "click split-dropdown-button\npick Group\ntype DefaultTextField " + name + "\nclick \"Add Group\"\n"; }
 
         /// <summary>The names shown in the panel's list, top to bottom.</summary>
@@ -26,8 +22,8 @@ namespace Opsive.GraphDesigner.Tests
         public void ScopeTabsShowTheirContainerAndDisableWhatTheSelectionCannotHave()
         {
             using (var s = new HostSession()) {
-                s.Run(c_Open + "new-subgraph Assets/Sub.asset tree\nnew-object Guard\nadd-graph Guard tree\nnew-prefab Guard Assets/Guard.prefab\n" +
-                      Add("Speed", "Single") + "click Scene\n" + Add("Level", "String"));
+                s.Run(HostSession.OpenTree + "new-subgraph Assets/Sub.asset tree\nnew-object Guard\nadd-graph Guard tree\nnew-prefab Guard Assets/Guard.prefab\n" +
+                      HostSession.AddVariable("Speed", "Single") + "click Scene\n" + HostSession.AddVariable("Level", "String"));
                 Assert.Equal("Level", Rows(s));
                 s.Run("click Graph");
                 Assert.Equal("Speed", Rows(s));
@@ -35,7 +31,7 @@ namespace Opsive.GraphDesigner.Tests
                 var tabs = s.Run("click Scene\nselect Sub\ntree TabToolbar");
                 Assert.Matches("\"GameObject\"[^\n]*disabled", tabs);
                 Assert.Matches("\"Scene\"[^\n]*disabled", tabs);
-                Assert.Contains("variable Depth", s.Run("click Scene\n" + Add("Depth", "Int32") + "data Sub"));
+                Assert.Contains("variable Depth", s.Run("click Scene\n" + HostSession.AddVariable("Depth", "Int32") + "data Sub"));
                 tabs = s.Run("select Assets/Guard.prefab\ntree TabToolbar");
                 Assert.DoesNotMatch("\"GameObject\"[^\n]*disabled", tabs);
                 Assert.Matches("\"Scene\"[^\n]*disabled", tabs);
@@ -46,8 +42,8 @@ namespace Opsive.GraphDesigner.Tests
         public void VariablesAreMadeInEachScopeWithTheContainerMadeWhenMissing()
         {
             using (var s = new HostSession()) {
-                Assert.DoesNotContain("UnknownSharedVariable", s.Run(c_Open + Add("Speed", "Single")));
-                s.Run("click GameObject\n" + Add("Health", "Int32") + "click Scene\n" + Add("Level", "String") +
+                Assert.DoesNotContain("UnknownSharedVariable", s.Run(HostSession.OpenTree + HostSession.AddVariable("Speed", "Single")));
+                s.Run("click GameObject\n" + HostSession.AddVariable("Health", "Int32") + "click Scene\n" + HostSession.AddVariable("Level", "String") +
                       "click Project\ntype DefaultTextField Gravity\nclick \"Add Variable\"" + (ProjectSharedVariables.Instance == null ? "\nanswer yes" : string.Empty) + "\npick Vector3");
                 Assert.Contains("Gravity", Rows(s));
                 Assert.Contains("variable Speed (Single)", s.Run("data Agent"));
@@ -61,7 +57,7 @@ namespace Opsive.GraphDesigner.Tests
         public void EmptyReservedAndTakenNamesAreRefusedAndNoSelectionTakesNoVariable()
         {
             using (var s = new HostSession()) {
-                s.Run(c_Open + Add("Speed", "Single"));
+                s.Run(HostSession.OpenTree + HostSession.AddVariable("Speed", "Single"));
                 foreach (var name in new[] { "\"\"", "\"(none)\"", "Speed" }) {
                     Assert.Matches("\"Add Variable\"[^\n]*disabled", s.Run("type DefaultTextField " + name + "\ntree SplitButton"));
                 }
@@ -69,7 +65,7 @@ namespace Opsive.GraphDesigner.Tests
                 // Enter adds as the button does, and only for a name that the button takes.
                 Assert.Contains("variable p (Int32)", s.Run("click DefaultTextField\nkey p\nkey Return\npick Int32\ndata Agent"));
                 Assert.DoesNotContain("Filter window", s.Run("click DefaultTextField\nkey p\nkey Return"));
-                Assert.DoesNotContain("Other", s.Run("select none\n" + Add("Other", "Single") + "data Agent"));
+                Assert.DoesNotContain("Other", s.Run("select none\n" + HostSession.AddVariable("Other", "Single") + "data Agent"));
             }
         }
 
@@ -77,7 +73,7 @@ namespace Opsive.GraphDesigner.Tests
         public void VariablesAreRenamedDuplicatedRetypedEditedAndRemoved()
         {
             using (var s = new HostSession()) {
-                s.Run(c_Open + Add("Dist", "Single") + Add("Range", "Int32") + "context Dist\npick Duplicate\ntype FloatField 2.5\n" +
+                s.Run(HostSession.OpenTree + HostSession.AddVariable("Dist", "Single") + HostSession.AddVariable("Range", "Int32") + "context Dist\npick Duplicate\ntype FloatField 2.5\n" +
                       "context Range\npick \"Change Type\"\npick String\ncontext \"Dist (1)\"\npick Remove");
                 Assert.Equal("Dist,Range", Rows(s));
                 var data = s.Run("data Agent");
@@ -96,7 +92,7 @@ namespace Opsive.GraphDesigner.Tests
         public void GroupsAreMadeJoinedRenamedDuplicatedLeftAndRemoved()
         {
             using (var s = new HostSession()) {
-                s.Run(c_Open + Add("A", "Single") + Add("B", "Int32") + Group("G1") + "drag B 0 25");
+                s.Run(HostSession.OpenTree + HostSession.AddVariable("A", "Single") + HostSession.AddVariable("B", "Int32") + Group("G1") + "drag B 0 25");
                 Assert.Contains("variable group G1: B\n", s.Run("data Agent"));
                 s.Run("dblclick G1\ntype LabelTextFieldControl#2 Moves\nclick A\ncontext Moves\npick Duplicate");
                 Assert.Equal("A,Moves,B,Moves (1)", Rows(s));
@@ -110,7 +106,7 @@ namespace Opsive.GraphDesigner.Tests
         public void GroupRowsStayUnderTheirGroupWhenRowsAboveAreDuplicatedOrRemoved()
         {
             using (var s = new HostSession()) {
-                s.Run(c_Open + Add("A", "Single") + Add("B", "Int32") + Group("G1") + "drag B 0 25\ncontext A\npick Duplicate");
+                s.Run(HostSession.OpenTree + HostSession.AddVariable("A", "Single") + HostSession.AddVariable("B", "Int32") + Group("G1") + "drag B 0 25\ncontext A\npick Duplicate");
                 Assert.Equal("A,A (1),G1,B", Rows(s));
                 s.Run("context A\npick Remove\ncontext \"A (1)\"\npick Remove");
                 Assert.Equal("G1,B", Rows(s));
@@ -123,7 +119,7 @@ namespace Opsive.GraphDesigner.Tests
         public void PropertyBindingVariableTakesTheBoundPropertysValue()
         {
             using (var s = new HostSession()) {
-                s.Run(c_Open + Add("Title", "String") + "context Title\npick \"Enable Property Binding\"");
+                s.Run(HostSession.OpenTree + HostSession.AddVariable("Title", "String") + "context Title\npick \"Enable Property Binding\"");
                 Assert.DoesNotContain("GameObject/name", s.Run("click FilterWindowPopupField\nclose"));
                 s.Run("type Object Agent\nclick FilterWindowPopupField\npick GameObject/name");
                 Assert.Contains("variable Title (String) = Agent", s.Run("data Agent"));
@@ -137,13 +133,13 @@ namespace Opsive.GraphDesigner.Tests
             using (var s = new HostSession()) {
                 // The empty group once stopped the graph from taking the subgraph's groups.
                 s.Run("new-object Agent\nadd-graph Agent tree\nnew-subgraph Assets/Sub.asset tree\nselect Sub\nmenu \"Tools/Example/Tree Graph\"\n" +
-                      Add("Dist", "Single") + Add("Range", "Int32") + Group("Motion") + "inspect Agent\ntype Subgraph Sub\npanel \"Tree Graph\"\nselect Agent");
+                      HostSession.AddVariable("Dist", "Single") + HostSession.AddVariable("Range", "Int32") + Group("Motion") + "inspect Agent\ntype Subgraph Sub\npanel \"Tree Graph\"\nselect Agent");
                 Assert.Equal("Dist,Range,Motion", Rows(s));
                 // The graph's own value stays its own when its rows are moved.
                 var data = s.Run("type FloatField 3\ndrag Dist 0 45\ndata Sub");
                 Assert.Contains("variable Dist (Single) = 0", data);
                 Assert.Contains("variable group Motion: Dist\n", data);
-                s.Run("click split-dropdown-button\npick Variable\n" + Add("Pace", "Single"));
+                s.Run("click split-dropdown-button\npick Variable\n" + HostSession.AddVariable("Pace", "Single"));
                 Assert.Contains("variable Pace", s.Run("data Sub"));
                 s.Run("select Sub\ncontext Range\npick Remove\nselect Agent");
                 Assert.Equal("Motion,Dist,Pace", Rows(s));
@@ -156,10 +152,10 @@ namespace Opsive.GraphDesigner.Tests
         {
             using (var s = new HostSession()) {
                 s.Run("new-object Agent\nadd-graph Agent tree\nnew-object Guard\nadd-graph Guard tree\nselect Guard\nmenu \"Tools/Example/Tree Graph\"\nclick GameObject\n" +
-                      Add("Alert", "Boolean") + "select Agent\n" + Add("Health", "Int32") + "click Scene\n" + Add("Level", "String"));
-                s.Run("inspect Guard\n" + Add("Alarm", "Int32") + "context Alarm\npick \"Change Type\"\npick Single");
+                      HostSession.AddVariable("Alert", "Boolean") + "select Agent\n" + HostSession.AddVariable("Health", "Int32") + "click Scene\n" + HostSession.AddVariable("Level", "String"));
+                s.Run("inspect Guard\n" + HostSession.AddVariable("Alarm", "Int32") + "context Alarm\npick \"Change Type\"\npick Single");
                 Assert.Equal("Alert,Alarm", Rows(s));
-                s.Run("inspect \"Shared Variables\"\n" + Add("Score", "Int32") + "type IntegerField 7\npanel \"Tree Graph\"");
+                s.Run("inspect \"Shared Variables\"\n" + HostSession.AddVariable("Score", "Int32") + "type IntegerField 7\npanel \"Tree Graph\"");
                 Assert.Equal("Level,Score", Rows(s));
                 Assert.Contains("IntegerField \"7\"", s.Run("tree DynamicReorderableList"));
             }

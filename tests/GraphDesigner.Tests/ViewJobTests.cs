@@ -10,7 +10,7 @@ namespace Opsive.GraphDesigner.Tests
     /// </summary>
     public class ViewJobTests
     {
-        private const string c_Tree = "new-object Agent\nadd-graph Agent tree\nselect Agent\nmenu \"Tools/Example/Tree Graph\"\ncontext GridBackground\npick \"Create Task\"\npick Sequence\n" +
+        private const string c_Tree = HostSession.OpenTree + "context GridBackground\npick \"Create Task\"\npick Sequence\n" +
                                       "context GridBackground+-150,150\npick \"Create Task\"\npick Invert";
 
         /// <summary>The rect (x, y, w, h) on the first line of the tree that contains the text.</summary>
