@@ -55,58 +55,16 @@ namespace UnityEngine.UIElements
 
     public class PopupField<T> : BasePopupField<T, T>
     {
-        public static new readonly string ussClassName = "unity-popup-field";
-
         private int m_Index = -1;
-        private Func<T, string> m_FormatSelectedValueCallback;
-        private Func<T, string> m_FormatListItemCallback;
 
-        public PopupField() : this(null) { }
-
-        public PopupField(string label) : base(label)
-        {
-            AddToClassList(ussClassName);
-        }
-
-        public PopupField(List<T> choices, T defaultValue, Func<T, string> formatSelectedValueCallback = null, Func<T, string> formatListItemCallback = null)
-            : this(null, choices, defaultValue, formatSelectedValueCallback, formatListItemCallback) { }
-
-        public PopupField(string label, List<T> choices, T defaultValue, Func<T, string> formatSelectedValueCallback = null, Func<T, string> formatListItemCallback = null)
-            : this(label)
+        public PopupField(List<T> choices, int defaultIndex) : base(null)
         {
             if (choices == null) {
                 throw new ArgumentNullException(nameof(choices));
             }
             this.choices = choices;
-            m_FormatSelectedValueCallback = formatSelectedValueCallback;
-            m_FormatListItemCallback = formatListItemCallback;
-            SetValueWithoutNotify(defaultValue);
-        }
-
-        public PopupField(List<T> choices, int defaultIndex, Func<T, string> formatSelectedValueCallback = null, Func<T, string> formatListItemCallback = null)
-            : this(null, choices, defaultIndex, formatSelectedValueCallback, formatListItemCallback) { }
-
-        public PopupField(string label, List<T> choices, int defaultIndex, Func<T, string> formatSelectedValueCallback = null, Func<T, string> formatListItemCallback = null)
-            : this(label)
-        {
-            if (choices == null) {
-                throw new ArgumentNullException(nameof(choices));
-            }
-            this.choices = choices;
-            m_FormatSelectedValueCallback = formatSelectedValueCallback;
-            m_FormatListItemCallback = formatListItemCallback;
             index = defaultIndex;
             UpdateText();
-        }
-
-        public Func<T, string> formatSelectedValueCallback {
-            get { return m_FormatSelectedValueCallback; }
-            set { m_FormatSelectedValueCallback = value; UpdateText(); }
-        }
-
-        public Func<T, string> formatListItemCallback {
-            get { return m_FormatListItemCallback; }
-            set { m_FormatListItemCallback = value; }
         }
 
         // The index of the value within the choices (-1 when it is not one of them).
@@ -132,7 +90,7 @@ namespace UnityEngine.UIElements
         {
             var items = new List<string>();
             foreach (var choice in choices) {
-                items.Add(m_FormatListItemCallback != null ? m_FormatListItemCallback(choice) : choice?.ToString() ?? string.Empty);
+                items.Add(choice?.ToString() ?? string.Empty);
             }
             return items;
         }
@@ -160,9 +118,6 @@ namespace UnityEngine.UIElements
 
         protected override string GetValueToDisplay()
         {
-            if (m_FormatSelectedValueCallback != null) {
-                return m_FormatSelectedValueCallback(value);
-            }
             return value != null ? value.ToString() : string.Empty;
         }
     }
