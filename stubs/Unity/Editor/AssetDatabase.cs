@@ -138,17 +138,6 @@ namespace UnityEditor
             Scan(true);
         }
 
-        /// <summary>Writes the files of the in-memory assets that were marked dirty.</summary>
-        public static void SaveAssets()
-        {
-            foreach (var pair in new List<KeyValuePair<string, Object>>(s_Loaded)) {
-                if (pair.Value != null && EditorUtility.IsDirty(pair.Value) && IsWritten(pair.Value)) {
-                    WriteAssetFile(pair.Value, pair.Key);
-                    EditorUtility.ClearDirty(pair.Value);
-                }
-            }
-        }
-
         /// <summary>The asset path of the object (of its prefab for a prefab's game object or component), "" if it is not an asset.</summary>
         public static string GetAssetPath(Object assetObject)
         {

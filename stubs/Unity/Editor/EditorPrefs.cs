@@ -10,16 +10,12 @@ namespace UnityEditor
         private static T Get<T>(string key, T defaultValue) { return s_Values.TryGetValue(key, out var value) && value is T typed ? typed : defaultValue; }
 
         public static int GetInt(string key, int defaultValue = 0) { return Get(key, defaultValue); }
-        public static float GetFloat(string key, float defaultValue = 0) { return Get(key, defaultValue); }
         public static bool GetBool(string key, bool defaultValue = false) { return Get(key, defaultValue); }
         public static string GetString(string key, string defaultValue = "") { return Get(key, defaultValue); }
 
         public static void SetInt(string key, int value) { s_Values[key] = value; }
-        public static void SetFloat(string key, float value) { s_Values[key] = value; }
         public static void SetBool(string key, bool value) { s_Values[key] = value; }
-        public static void SetString(string key, string value) { s_Values[key] = value; }
 
-        public static bool HasKey(string key) { return s_Values.ContainsKey(key); }
         public static void DeleteKey(string key) { s_Values.Remove(key); }
     }
 }

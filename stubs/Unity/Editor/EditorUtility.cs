@@ -40,7 +40,6 @@ namespace UnityEditor
         public static bool IsDirty(Object target) { return target != null && s_Dirty.Contains(target); }
 
         /// <summary>Clears the dirty marks of the objects (once they are saved).</summary>
-        internal static void ClearDirty(Object target) { s_Dirty.Remove(target); }
 
         public static Object InstanceIDToObject(int instanceID) { return Object.FindByInstanceID(instanceID); }
     }

@@ -25,7 +25,6 @@ namespace UnityEngine
 
         public Transform transform => (Transform)m_Components[0];
         public Scene scene => SceneManager.SceneFromHandle(transform.root.gameObject.m_SceneHandle);
-        public bool activeSelf => m_ActiveSelf;
 
         public bool activeInHierarchy
         {
@@ -39,13 +38,6 @@ namespace UnityEngine
 
         /// <summary>True when the object is active in the hierarchy of a loaded scene: only then do its behaviours get messages.</summary>
         internal bool isLive => activeInHierarchy && scene.isLoaded;
-
-        /// <summary>Activates or deactivates the object: OnEnable/OnDisable go to the enabled behaviours of the hierarchy whose state changes.</summary>
-        public void SetActive(bool value)
-        {
-            if (m_ActiveSelf == value) { return; }
-            ApplyChange(() => m_ActiveSelf = value);
-        }
 
         /// <summary>Runs a change of activity, parent or scene, then sends OnDisable to the behaviours of the hierarchy that stopped running,
         /// and Awake (once) and OnEnable to those that started.</summary>
@@ -289,8 +281,6 @@ namespace UnityEngine
             get { return m_Parent != null ? m_Parent.localToWorldMatrix.MultiplyPoint3x4(localPosition) : localPosition; }
             set { localPosition = m_Parent != null ? m_Parent.localToWorldMatrix.inverse.MultiplyPoint3x4(value) : value; }
         }
-
-        public Transform GetChild(int index) { return m_Children[index]; }
 
         /// <summary>The children, in order (a snapshot, so the hierarchy may change while iterating).</summary>
         public IEnumerator GetEnumerator() { return m_Children.ToArray().GetEnumerator(); }

@@ -15,15 +15,10 @@ namespace UnityEngine
         public static int Clamp(int value, int min, int max) { return value < min ? min : (value > max ? max : value); }
         public static float Clamp01(float value) { return Clamp(value, 0f, 1f); }
         public static float Round(float value) { return (float)System.Math.Round(value, System.MidpointRounding.ToEven); }
-        public static int RoundToInt(float value) { return (int)System.Math.Round(value, System.MidpointRounding.ToEven); }
         public static float Floor(float value) { return (float)System.Math.Floor(value); }
-        public static int FloorToInt(float value) { return (int)System.Math.Floor(value); }
-        public static float Ceil(float value) { return (float)System.Math.Ceiling(value); }
-        public static int CeilToInt(float value) { return (int)System.Math.Ceiling(value); }
         public static float Sqrt(float value) { return (float)System.Math.Sqrt(value); }
         public static float Pow(float value, float power) { return (float)System.Math.Pow(value, power); }
         public static float Tan(float f) { return (float)System.Math.Tan(f); }
-        public static float Sign(float value) { return value >= 0f ? 1f : -1f; }
         public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
         public static float LerpUnclamped(float a, float b, float t) { return a + (b - a) * t; }
         public static bool Approximately(float a, float b) { return Abs(b - a) < Max(1E-06f * Max(Abs(a), Abs(b)), Epsilon * 8f); }

@@ -14,11 +14,6 @@ namespace Opsive.Shared.Editor.UIElements
         private static Action<Color> s_OnColorChanged;
 
         /// <summary>
-        /// Is the colour picker open (host side)?
-        /// </summary>
-        public static bool IsColorPickerOpen { get => s_OnColorChanged != null; }
-
-        /// <summary>
         /// The colour the open colour picker started with (host side).
         /// </summary>
         public static Color ColorPickerColor { get; private set; }
@@ -64,14 +59,6 @@ namespace Opsive.Shared.Editor.UIElements
             var onColorChanged = s_OnColorChanged;
             s_OnColorChanged = null;
             onColorChanged(color);
-        }
-
-        /// <summary>
-        /// Host input: closes the colour picker without picking a colour.
-        /// </summary>
-        public static void HostCloseColorPicker()
-        {
-            s_OnColorChanged = null;
         }
     }
 }

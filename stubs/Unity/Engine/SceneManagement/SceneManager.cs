@@ -101,14 +101,6 @@ namespace UnityEngine.SceneManagement
             });
         }
 
-        /// <summary>Host hook: a copy of a game object (components, serialized fields, children) made as a prefab asset: in no scene,
-        /// keeping the name, with no message sent to the copy.</summary>
-        public static GameObject HostInstantiateAsPrefabAsset(GameObject source)
-        {
-            if (source == null) { throw new ArgumentNullException(nameof(source)); }
-            return source.Clone(true);
-        }
-
         private static void EnsureScene()
         {
             if (s_Active == null) {
