@@ -320,9 +320,6 @@ namespace UnityEditor
             }
         }
 
-        /// <summary>Objects made in memory (not read from a file) are written out as text.</summary>
-        private static bool IsWritten(Object asset) { return !(asset is TextAsset) && !(asset is Texture) && !(asset is StyleSheet); }
-
         /// <summary>Writes the asset as text: its type and serialized fields (for a prefab, those of each component).</summary>
         private static void WriteAssetFile(Object asset, string key)
         {
