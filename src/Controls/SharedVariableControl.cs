@@ -208,7 +208,10 @@ namespace Opsive.GraphDesigner.Editor.Controls
 	    {
 		    var variableNames = new List<string>();
 		    variableNames.Add(c_NonSelectedVariableName);
-		    selectedIndex = 0;
+		    // A given variable decides the index; without one the caller's index is kept.
+		    if (sharedVariable != null) {
+			    selectedIndex = 0;
+		    }
 		    
 		    if (graph != null) {
 			    // Containers are scanned graph, GameObject, scene, then project, and that order

@@ -215,12 +215,14 @@ namespace Opsive.GraphDesigner.Tests
                 s.Run("pick Speed");
                 Assert.Equal(c_Orange, Color(s, "Perform"));
                 Assert.NotEqual(c_Orange, Color(s, "Counter"));
+                s.Run("context Speed\npick Rename\ntype LabelTextFieldControl Span");
+                Assert.Contains("PopupField`1 \"Span\"", s.Run("tree"));
                 s.Run("type TreeTask xyz");
                 Assert.NotEqual(c_Orange, Color(s, "Perform"));
-                s.Run("click Find\nclick Find\nclick \"(none)\"\npick \"(dynamic)\"\ntype Variable Speed");
+                s.Run("click Find\nclick Find\nclick \"(none)\"\npick \"(dynamic)\"\ntype Variable Span");
                 Assert.Equal(c_Orange, Color(s, "Perform"));
                 s.Run("click X\nclick \"Tree Graph\"\npick Patrol");
-                Assert.DoesNotContain(" Speed ", s.Run("click \"(none)\""));
+                Assert.DoesNotContain(" Span ", s.Run("click \"(none)\""));
             }
         }
 
