@@ -90,6 +90,7 @@ namespace Example.Host
             var lastFilterWindow = FilterWindow.Current;
             var lastFocused = EditorWindow.focusedWindow;
             var shown = EditorUtility.HostShown.Count;
+            var opened = AssetDatabase.HostOpenedPaths.Count;
             try {
                 command.Run(words.Skip(1).ToArray());
                 if (words[0] != "tick" && words[0] != "help" && words[0] != "quit") {
@@ -106,6 +107,9 @@ namespace Example.Host
             }
             for (int i = shown; i < EditorUtility.HostShown.Count; ++i) {
                 m_Out.WriteLine("shown: " + EditorUtility.HostShown[i]);
+            }
+            for (int i = opened; i < AssetDatabase.HostOpenedPaths.Count; ++i) {
+                m_Out.WriteLine("opened: " + AssetDatabase.HostOpenedPaths[i]);
             }
             // A menu that just opened is the next thing picked from.
             if (GenericMenu.LastShown != null && GenericMenu.LastShown != lastMenu) {

@@ -635,6 +635,8 @@ namespace Opsive.GraphDesigner.Editor.Elements
             } else {
                 m_GraphWindow.Graph.EventNodeProperties = nodeProperties;
             }
+            // The graph is serialized so the colour is kept when the graph is reloaded.
+            m_GraphWindow.SerializeGraph();
 
             // Refreshes the node's title, comment and colour from the stored properties.
             editorNode.UpdateNodeProperties(editorNode is LogicNode ? m_GraphWindow.Graph.LogicNodeProperties[nodeIndex] : m_GraphWindow.Graph.EventNodeProperties[nodeIndex]);

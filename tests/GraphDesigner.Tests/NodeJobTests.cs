@@ -154,8 +154,8 @@ namespace Opsive.GraphDesigner.Tests
                 Directory.CreateDirectory(Path.Combine(UnityEditor.AssetDatabase.ProjectRoot, "Assets/Scripts"));
                 File.WriteAllText(Path.Combine(UnityEditor.AssetDatabase.ProjectRoot, "Assets/Scripts/Counter.cs"), "namespace Example\n{\n    public class Counter : TreeTask { }\n}\n");
                 UnityEditor.AssetDatabase.Refresh();
-                s.Run("context Counter\npick \"Edit Script\"\ncontext Counter\npick \"Locate Script\"");
-                Assert.Contains("Assets/Scripts/Counter.cs", UnityEditor.AssetDatabase.HostOpenedPaths);
+                Assert.Contains("opened: Assets/Scripts/Counter.cs", s.Run("context Counter\npick \"Edit Script\""));
+                s.Run("context Counter\npick \"Locate Script\"");
                 Assert.Equal("Counter", UnityEditor.Selection.activeObject.name);
                 s.Run("select Agent");
                 // An event of the same type is moved, not added again.
@@ -164,6 +164,7 @@ namespace Opsive.GraphDesigner.Tests
                 s.Run("context Perform\npick \"Connect To/OnMessage\"");
                 // An event of another type is replaced.
                 s.Run("context Sequence\npick \"Connect To/OnMessage\"\nselect none\nselect Agent");
+                Assert.Equal("1 0 0 0.9", s.Run("color Counter").Trim());
                 var data = s.Run("data Agent");
                 Assert.Matches("node 1 Perform at [^\n]* root", data);
                 Assert.Matches("event 0 OnMessage at .* -> node 2\n.*event 1 OnMessage at .* -> node 1\n.*event 2 OnMessage at .* -> node 0\n", data);
