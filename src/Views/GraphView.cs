@@ -1039,12 +1039,8 @@ namespace Opsive.GraphDesigner.Editor.Views
         /// <returns>True if the element was removed.</returns>
         public bool RemoveFromSelection(ISelectable selectable)
         {
-            // Elements that are not flagged Selected are treated as not selected, even if they are
-            // in the list.
-            if (!selectable.Selected) {
-                return false;
-            }
-
+            // An element that cannot be flagged Selected (an attached event node) is still removed
+            // from the list.
             var ge = selectable as GraphElement;
             if (ge == null || !m_Selection.Contains(selectable)) {
                 return false;
@@ -2127,10 +2123,8 @@ namespace Opsive.GraphDesigner.Editor.Views
             nodeProperties.Position += new Vector2(10, 10);
             m_GraphWindow.Graph.AddNode(node);
 
-            var editorNode = CreateEditorEventNode(node, nodeProperties, true);
-            // Each pasted event node is selected.
-            AddToSelection(editorNode);
-            return editorNode;
+            // The paste selects the node once it is attached.
+            return CreateEditorEventNode(node, nodeProperties, true);
         }
 
         /// <summary>

@@ -136,6 +136,9 @@ namespace Opsive.GraphDesigner.Tests
                 var data = s.Run("data Agent");
                 Assert.Matches("node 2 State at [^\n]* -> 3 ", data);
                 Assert.Matches("event 0 Start at .* -> node 0\n.*event 1 OnSignal at .* -> node 1\n.*event 2 OnSignal at .* -> node 3", data);
+                // The pasted selection is copied again without the first nodes' events.
+                data = s.Run("command Copy\ncommand Paste\ndata Agent");
+                Assert.Matches("event 3 OnSignal at .* -> node 5\n$", data);
             }
         }
 
