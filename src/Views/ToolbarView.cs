@@ -67,7 +67,7 @@ namespace Opsive.GraphDesigner.Editor.Views
             m_PreviousGraphButton.style.marginRight = 0;
             m_PreviousGraphButton.clicked += () => {
                 var prevGraph = m_GraphWindow.EditorData.NavigateGraphHistory(false);
-                if (prevGraph != null && prevGraph.Parent != null) {
+                if (prevGraph as Object != null && prevGraph.Parent != null) {
                     m_GraphWindow.LoadGraph(prevGraph, false, true);
                     // Going back also makes the graph's parent the window's active object and the
                     // editor selection. Entries without a parent are not loaded.
@@ -85,7 +85,7 @@ namespace Opsive.GraphDesigner.Editor.Views
             m_NextGraphButton.style.marginLeft = 0;
             m_NextGraphButton.clicked += () => {
                 var nextGraph = m_GraphWindow.EditorData.NavigateGraphHistory(true);
-                if (nextGraph != null) {
+                if (nextGraph as Object != null) {
                     m_GraphWindow.LoadGraph(nextGraph, false, true);
                 }
             };

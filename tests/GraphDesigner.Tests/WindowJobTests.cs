@@ -44,6 +44,11 @@ namespace Opsive.GraphDesigner.Tests
                 Assert.Matches("LightPreviousIcon\" \\([^)]*\\) disabled", s.Run("tree ToolbarView"));
                 s.Run("click LightNextIcon\nclick LightNextIcon");
                 Assert.Contains("Guard - Watch", Shown(s));
+                // A removed graph is not loaded again.
+                s.Run("select Agent\nclick \"Tree Graph\"\npick Patrol\nanswer yes\ncontext GridBackground\npick \"Remove Tree Graph\"\nselect Guard\nclick LightPreviousIcon\nclick LightPreviousIcon");
+                Assert.DoesNotContain("Patrol", Shown(s));
+                s.Run("click LightPreviousIcon\nclick LightNextIcon");
+                Assert.DoesNotContain("Patrol", Shown(s));
             }
         }
 
