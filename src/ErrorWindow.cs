@@ -241,12 +241,13 @@ namespace Opsive.GraphDesigner.Editor
         /// </summary>
         private void GraphWindowClosed()
         {
-            ClearErrors();
             // Unsubscribing before the reference is nulled keeps a closed graph window from
             // calling back into this one.
             m_GraphWindow.OnGraphChange -= this.SelectGraph;
             m_GraphWindow.OnWindowClose -= this.GraphWindowClosed;
             m_GraphWindow = null;
+            // The list is cleared once the window is gone, so it asks for a graph to be opened.
+            ClearErrors();
             // Once unregistered, a graph window opened later is not picked up until OnEnable runs
             // again.
             GraphEventHandler.UnregisterEvent<GraphWindow>(GraphEventType.WindowOpen, UpdateGraphWindow);

@@ -178,8 +178,11 @@ namespace Opsive.GraphDesigner.Tests
                 Assert.Equal(c_Orange, Color(s, "Counter"));
                 s.Run("tick 1100\ntick 100");
                 Assert.NotEqual(c_Orange, Color(s, "Counter"));
+                s.Run("tick 300");
+                Assert.Equal("0.74 0.74 0.74 0.9", Color(s, "Counter"));
                 s.Run("click \"Tree Graph\"\npick Patrol\npanel \"Error Window\"");
                 Assert.Contains("does not contain any errors", s.Run("tree"));
+                Assert.Contains("Open a graph to evaluate the errors.", s.Run("panel \"Tree Graph\"\nclose\npanel \"Error Window\"\ntree"));
             }
         }
 

@@ -112,10 +112,6 @@ namespace UnityEngine.UIElements
         {
             foreach (var item in s_Active.ToArray()) {
                 if (!item.isActive || item.element.panel == null) { continue; }
-                if (item.ShouldStop(now)) {
-                    item.Pause();
-                    continue;
-                }
                 if (now < item.m_StartMs + item.m_DelayMs) { continue; }
                 if (item.m_HasRun && now - item.m_LastMs < item.m_IntervalMs) { continue; }
                 var state = new TimerState { start = item.m_HasRun ? item.m_LastMs : item.m_StartMs, now = now };
@@ -123,6 +119,8 @@ namespace UnityEngine.UIElements
                 item.m_HasRun = true;
                 if (item.m_Once) { item.Pause(); }
                 item.m_Action?.Invoke(state);
+                // A due item runs, then is removed once its stop condition holds.
+                if (item.ShouldStop(now)) { item.Pause(); }
             }
         }
     }
