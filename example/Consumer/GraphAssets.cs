@@ -78,6 +78,14 @@ namespace Example
             return true;
         }
 
+        /// <summary>
+        /// A change made in the inspector: the graph's variables follow its subgraph, or are cleared without one.
+        /// </summary>
+        protected void OnValidate()
+        {
+            Opsive.GraphDesigner.Editor.VariableUtility.SyncSubgraphVariables(this);
+        }
+
         private void Build()
         {
             m_Model = GraphModel.Load(m_Data);

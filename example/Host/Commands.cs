@@ -97,7 +97,11 @@ namespace Example.Host
                     var gui = editor != null ? editor.CreateInspectorGUI() : null;
                     if (gui == null) {
                         gui = new VisualElement();
-                        FieldInspectorView.AddFields(target, target, MemberVisibility.Public, gui, (value) => EditorUtility.SetDirty(target));
+                        FieldInspectorView.AddFields(target, target, MemberVisibility.Public, gui, (value) => {
+                            EditorUtility.SetDirty(target);
+                            // As Unity's inspector does, the object is told that a value changed.
+                            target.GetType().GetMethod("OnValidate", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(target, null);
+                        });
                     }
                     root.Add(gui);
                 }
@@ -478,6 +482,7 @@ namespace Example.Host
             var component = graph as GraphComponent;
             var asset = graph as Subgraph;
             var store = component != null ? component.SavedData : asset?.SavedData;
+            var ownStore = store;
             m_Out.WriteLine(graph.GetType().Name + " '" + graph.Name + "' on " + graph.Parent.name + (component != null ? " (index " + component.Index + ")" : string.Empty) +
                             (EditorUtility.IsDirty(graph as Object) ? " (marked changed)" : string.Empty));
             if (component != null && component.Subgraph != null) {
@@ -514,6 +519,11 @@ namespace Example.Host
             }
             foreach (var group in model.GroupProperties ?? new GroupProperties[0]) {
                 m_Out.WriteLine("  group \"" + group.Title + "\" " + Point(group.Rect.position) + " " + Point(group.Rect.size));
+            }
+            // The variables are the graph's own, also when its nodes come from a subgraph.
+            if (ownStore != store) {
+                model = GraphModel.Load(ownStore);
+                m_Out.WriteLine("  its own variables:");
             }
             foreach (var variable in model.SharedVariables ?? new Opsive.GraphDesigner.Runtime.Variables.SharedVariable[0]) {
                 m_Out.WriteLine("  variable " + variable.Name + " (" + variable.ElementType.Name + ") = " + variable.GetValue());

@@ -144,6 +144,11 @@ namespace Opsive.GraphDesigner.Tests
                 s.Run("select Sub\ncontext Range\npick Remove\nselect Agent");
                 Assert.Equal("Motion,Dist,Pace", Rows(s));
                 Assert.Contains("FloatField \"3\"", s.Run("tree DynamicReorderableList"));
+                Assert.Contains("its own variables:\n  variable Dist (Single) = 3", s.Run("data Agent"));
+                // Without a subgraph the graph keeps none of its variables.
+                s.Run("panel \"Inspector: Agent\"\ntype Subgraph none\npanel \"Tree Graph\"");
+                Assert.Equal("", Rows(s));
+                Assert.DoesNotContain("variable", s.Run("data Agent"));
             }
         }
 
