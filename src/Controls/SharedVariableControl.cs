@@ -49,6 +49,16 @@ namespace Opsive.GraphDesigner.Editor.Controls
 		    var fieldName = ObjectNames.NicifyVariableName(input.Field != null ? input.Field.Name : input.Type.Name);
 		    var tooltip = input.Field != null ? Opsive.Shared.Editor.Utility.EditorUtility.GetTooltip(input.Field) : null;
 
+		    // A row of an overrides list: the source is a variable of the subgraph, so it is named rather than picked or
+		    // toggled, and the override only accepts variables of the source's type.
+		    var variableOverride = input.UserData as SharedVariableOverride;
+		    if (variableOverride != null && variableOverride.Source != null) {
+			    if (input.Value == variableOverride.Source) {
+				    return new LabelControl(fieldName, tooltip, new Label(variableOverride.Source.Name), LabelControl.WidthAdjustment.FillWidth);
+			    }
+			    typeInput.overrideType = variableOverride.Source.ElementType;
+		    }
+
 		    var container = new VisualElement();
 		    var horizontalContainer = new VisualElement();
 		    horizontalContainer.AddToClassList("horizontal-layout");

@@ -126,14 +126,19 @@ namespace Opsive.GraphDesigner.Tests
         {
             using (var session = new HostSession()) {
                 session.Run("new-subgraph Assets/Sub.asset tree\nselect Sub\nmenu \"Tools/Example/Tree Graph\"\n" + HostSession.AddVariable("Power", "Single") + HostSession.AddVariable("Title", "String") +
-                            "new-object Agent\nadd-graph Agent tree\nselect Agent\n" + HostSession.AddVariable("Boost", "Single") + "context GridBackground\npick \"Create Task\"\npick Perform\nclick LogicNode\ntype Subgraph Sub");
+                            "new-object Agent\nadd-graph Agent tree\nselect Agent\n" + HostSession.AddVariable("Motto", "String") + HostSession.AddVariable("Boost", "Single") + "context GridBackground\npick \"Create Task\"\npick Perform\nclick LogicNode\ntype Subgraph Sub");
                 Assert.Contains("Overrides=[Graph/Power->null, Graph/Title->null]", session.Run("data Agent"));
-                // An unset override has no toggle: there is no value to make local.
-                Assert.Contains("Only 3 elements match", session.RunFailing("click toggle-shared#4"));
-                Assert.Contains("Popup: (none) | Boost", session.Run("click PopupField`1#2"));
+                // Each row names the subgraph variable it overrides: the source is neither a popup nor a toggle.
+                var rows = session.Run("tree SharedVariableOverrideElement");
+                Assert.Contains("Label \"Power\"", rows);
+                Assert.Contains("Label \"Title\"", rows);
+                // An unset override has no toggle either: there is no value to make local. Only Distance's is left.
+                Assert.Contains("Only 1 elements match", session.RunFailing("click toggle-shared#2"));
+                // The override offers only variables of the source's type.
+                Assert.Contains("Popup: (none) | Boost", session.Run("click PopupField`1#1"));
                 session.Run("pick Boost");
                 Assert.Contains("Overrides=[Graph/Power->Graph/Boost, Graph/Title->null]", session.Run("data Agent"));
-                session.Run("click toggle-shared#3\ntype Override 2.5");
+                session.Run("click toggle-shared#2\ntype Override 2.5");
                 Assert.Contains("Overrides=[Graph/Power->2.5, Graph/Title->null]", session.Run("data Agent"));
             }
         }
