@@ -83,7 +83,7 @@ namespace Example.Host
             Add("hierarchy", "hierarchy", "Prints the scene's objects, their components and hierarchy icons.", args => {
                 var row = 0;
                 foreach (var root in SceneManager.GetActiveScene().GetRootGameObjects()) {
-                    PrintHierarchy(root.transform, 0, ref row);
+                    PrintHierarchy(root, ref row);
                 }
             });
             Add("inspect", "inspect <object>", "Shows an object's inspector in a window.", args => {
@@ -456,18 +456,14 @@ namespace Example.Host
             throw new HostException("No field to type into there.");
         }
 
-        private void PrintHierarchy(Transform transform, int depth, ref int row)
+        private void PrintHierarchy(GameObject gameObject, ref int row)
         {
-            var gameObject = transform.gameObject;
             var drawn = GUI.HostDrawnTextures.Count;
-            EditorApplication.hierarchyWindowItemOnGUI?.Invoke(gameObject.GetInstanceID(), new Rect(depth * 14, row * 16, 300, 16));
+            EditorApplication.hierarchyWindowItemOnGUI?.Invoke(gameObject.GetInstanceID(), new Rect(0, row * 16, 300, 16));
             var components = gameObject.GetComponents<Component>().Where(c => !(c is Transform)).Select(c => c.GetType().Name);
-            m_Out.WriteLine(new string(' ', depth * 2 + 2) + gameObject.name + (components.Any() ? " [" + string.Join(", ", components) + "]" : string.Empty) +
+            m_Out.WriteLine("  " + gameObject.name + (components.Any() ? " [" + string.Join(", ", components) + "]" : string.Empty) +
                             (GUI.HostDrawnTextures.Count > drawn ? " (icon)" : string.Empty) + (Selection.activeObject == gameObject ? " (selected)" : string.Empty));
             row++;
-            foreach (Transform child in transform) {
-                PrintHierarchy(child, depth + 1, ref row);
-            }
         }
 
         /// <summary>

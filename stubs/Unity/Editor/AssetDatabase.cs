@@ -138,13 +138,13 @@ namespace UnityEditor
             Scan(true);
         }
 
-        /// <summary>The asset path of the object (of its prefab for a prefab's game object or component), "" if it is not an asset.</summary>
+        /// <summary>The asset path of the object (of its prefab for a prefab's component), "" if it is not an asset.</summary>
         public static string GetAssetPath(Object assetObject)
         {
             if (assetObject == null) { return string.Empty; }
             if (s_PathOf.TryGetValue(assetObject, out var path)) { return path; }
             var gameObject = assetObject is Component component ? component.gameObject : assetObject as GameObject;
-            if (gameObject != null && !ReferenceEquals(gameObject.transform.root.gameObject, assetObject) && s_PathOf.TryGetValue(gameObject.transform.root.gameObject, out path)) { return path; }
+            if (gameObject != null && !ReferenceEquals(gameObject, assetObject) && s_PathOf.TryGetValue(gameObject, out path)) { return path; }
             return string.Empty;
         }
 
@@ -280,22 +280,12 @@ namespace UnityEditor
                     asset = styleSheet;
                     break;
                 case ".png":
-                case ".jpg":
-                case ".jpeg":
                     var texture = new Texture2D(0, 0);
                     texture.LoadImage(File.ReadAllBytes(fullPath));
                     asset = texture;
                     break;
                 case ".cs":
                     asset = new MonoScript(File.ReadAllText(fullPath), Path.GetFileNameWithoutExtension(fullPath));
-                    break;
-                case ".txt":
-                case ".json":
-                case ".xml":
-                case ".bytes":
-                case ".md":
-                case ".csv":
-                    asset = TextAsset.HostFromFile(fullPath);
                     break;
                 default:
                     return null;

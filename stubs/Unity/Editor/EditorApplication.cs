@@ -28,7 +28,6 @@ namespace UnityEditor
         private static bool s_WillChangePlaymode;
         private static bool s_IsPaused;
 
-        public static CallbackFunction delayCall;
         public static CallbackFunction update;
         public static HierarchyWindowItemCallback hierarchyWindowItemOnGUI;
         public static Action<PlayModeStateChange> playModeStateChanged;
@@ -81,14 +80,10 @@ namespace UnityEditor
         /// <summary>Set by Step: the host plays the frame on its next tick and clears it.</summary>
         public static bool HostStepRequested { get; set; }
 
-        /// <summary>Host hook: one editor frame. Runs the delayed calls, update, OnInspectorUpdate of the open windows, then the UI tick.</summary>
+        /// <summary>Host hook: one editor frame. Runs update, OnInspectorUpdate of the open windows, then the UI tick.</summary>
         public static void HostTick(long milliseconds = 100)
         {
             Undo.IncrementCurrentGroup();
-            Handles.ClearDrawn();
-            var delayed = delayCall;
-            delayCall = null;
-            delayed?.Invoke();
             update?.Invoke();
             foreach (var window in new List<EditorWindow>(EditorWindow.OpenWindows)) {
                 if (window != null) { window.InvokeMessage("OnInspectorUpdate"); }

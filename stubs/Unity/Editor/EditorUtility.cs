@@ -39,8 +39,6 @@ namespace UnityEditor
 
         public static bool IsDirty(Object target) { return target != null && s_Dirty.Contains(target); }
 
-        /// <summary>Clears the dirty marks of the objects (once they are saved).</summary>
-
         public static Object InstanceIDToObject(int instanceID) { return Object.FindByInstanceID(instanceID); }
     }
 }

@@ -12,7 +12,6 @@ namespace UnityEditor
         private class Item
         {
             public string Path;
-            public bool On;
             public bool Enabled;
             public bool Separator;
             public MenuFunction Function;
@@ -37,13 +36,13 @@ namespace UnityEditor
             }
         }
 
-        public void AddItem(GUIContent content, bool on, MenuFunction func) { m_Items.Add(new Item { Path = content.text, On = on, Enabled = true, Function = func }); }
+        public void AddItem(GUIContent content, bool on, MenuFunction func) { m_Items.Add(new Item { Path = content.text, Enabled = true, Function = func }); }
 
-        public void AddItem(GUIContent content, bool on, MenuFunction2 func, object userData) { m_Items.Add(new Item { Path = content.text, On = on, Enabled = true, Function2 = func, UserData = userData }); }
+        public void AddItem(GUIContent content, bool on, MenuFunction2 func, object userData) { m_Items.Add(new Item { Path = content.text, Enabled = true, Function2 = func, UserData = userData }); }
 
         public void AddDisabledItem(GUIContent content) { AddDisabledItem(content, false); }
 
-        public void AddDisabledItem(GUIContent content, bool on) { m_Items.Add(new Item { Path = content.text, On = on }); }
+        public void AddDisabledItem(GUIContent content, bool on) { m_Items.Add(new Item { Path = content.text }); }
 
         public void AddSeparator(string path) { m_Items.Add(new Item { Path = path, Separator = true }); }
 

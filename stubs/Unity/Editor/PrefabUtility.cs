@@ -6,7 +6,7 @@ namespace UnityEditor
 {
     public sealed class PrefabUtility
     {
-        /// <summary>Saves a copy of the game object (components and children) as the prefab asset at the path and returns it.</summary>
+        /// <summary>Saves a copy of the game object (with its components) as the prefab asset at the path and returns it.</summary>
         public static GameObject SaveAsPrefabAsset(GameObject instanceRoot, string assetPath)
         {
             var prefab = Object.Instantiate(instanceRoot);

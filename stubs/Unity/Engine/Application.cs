@@ -52,19 +52,10 @@ namespace UnityEngine
 
     public static class Debug
     {
-        private const int c_MaxHostLog = 1000;
-
-        /// <summary>The last messages logged, as written to the console ("Warning: …", "Error: …", plain for logs).</summary>
-        public static readonly List<string> HostLog = new List<string>();
-
         private static void Write(LogType type, object message)
         {
             var text = message == null ? "Null" : message.ToString();
             var line = type == LogType.Log ? text : (type == LogType.Warning ? "Warning: " : "Error: ") + text;
-            lock (HostLog) {
-                HostLog.Add(line);
-                if (HostLog.Count > c_MaxHostLog) { HostLog.RemoveAt(0); }
-            }
             if (type == LogType.Log) { Console.Out.WriteLine(line); } else { Console.Error.WriteLine(line); }
         }
 

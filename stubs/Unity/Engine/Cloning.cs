@@ -10,7 +10,7 @@ namespace UnityEngine
     internal static class ObjectCloner
     {
         /// <summary>Copies the serialized fields (public, [SerializeField], [SerializeReference]) of the types between the object's type and Object.
-        /// Objects in the map (originals of the copied hierarchy) are replaced by their copies; other engine objects stay shared.</summary>
+        /// Objects in the map (originals of the copied objects) are replaced by their copies; other engine objects stay shared.</summary>
         public static void CopySerializedFields(Object from, Object to, Dictionary<Object, Object> map)
         {
             var visited = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);

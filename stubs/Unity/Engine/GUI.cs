@@ -84,19 +84,14 @@ namespace UnityEngine
 
     public class GUIUtility
     {
-        /// <summary>Host hook: the screen position of the GUI origin of the window being drawn.</summary>
-        public static Vector2 HostGUIOrigin { get; set; }
+        /// <summary>The GUI origin is the screen origin here.</summary>
+        public static Vector2 GUIToScreenPoint(Vector2 guiPoint) { return guiPoint; }
 
-        /// <summary>Device pixels per GUI point (1 unless the host sets another scale).</summary>
-        public static float pixelsPerPoint { get; set; } = 1f;
-
-        public static Vector2 GUIToScreenPoint(Vector2 guiPoint) { return guiPoint + HostGUIOrigin; }
-
-        /// <summary>Rounds a value to the nearest device pixel; internal as in the engine, callers find it by reflection.</summary>
+        /// <summary>Rounds a value to the nearest device pixel (one per GUI point here); internal as in the engine, callers find it by reflection.</summary>
         internal static float RoundToPixelGrid(float v)
         {
             const float offset = 0.48f;
-            return Mathf.Floor(v * pixelsPerPoint + offset) / pixelsPerPoint;
+            return Mathf.Floor(v + offset);
         }
     }
 

@@ -4,7 +4,6 @@ namespace UnityEngine
     public static class Mathf
     {
         public const float Epsilon = 1.401298E-45f;
-        public const float PI = (float)System.Math.PI;
 
         public static float Min(float a, float b) { return a < b ? a : b; }
         public static float Max(float a, float b) { return a > b ? a : b; }
@@ -14,12 +13,8 @@ namespace UnityEngine
         public static float Clamp(float value, float min, float max) { return value < min ? min : (value > max ? max : value); }
         public static int Clamp(int value, int min, int max) { return value < min ? min : (value > max ? max : value); }
         public static float Clamp01(float value) { return Clamp(value, 0f, 1f); }
-        public static float Round(float value) { return (float)System.Math.Round(value, System.MidpointRounding.ToEven); }
         public static float Floor(float value) { return (float)System.Math.Floor(value); }
-        public static float Sqrt(float value) { return (float)System.Math.Sqrt(value); }
-        public static float Pow(float value, float power) { return (float)System.Math.Pow(value, power); }
         public static float Tan(float f) { return (float)System.Math.Tan(f); }
-        public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
         public static float LerpUnclamped(float a, float b, float t) { return a + (b - a) * t; }
         public static bool Approximately(float a, float b) { return Abs(b - a) < Max(1E-06f * Max(Abs(a), Abs(b)), Epsilon * 8f); }
     }

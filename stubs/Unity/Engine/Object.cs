@@ -57,7 +57,7 @@ namespace UnityEngine
         /// <summary>Called when the object is destroyed, so that owners can drop it.</summary>
         protected virtual void OnDestroyed() { }
 
-        /// <summary>The first (oldest) live object of the type; components and game objects count only when active in a loaded scene.</summary>
+        /// <summary>The first (oldest) live object of the type; components and game objects count only when in a loaded scene.</summary>
         public static T FindFirstObjectByType<T>() where T : Object
         {
             foreach (var obj in LiveObjects()) {
@@ -71,12 +71,12 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
 
-        /// <summary>Copies the object: a game object with its components and children, or any other object by its serialized fields.</summary>
+        /// <summary>Copies the object: a game object with its components, or any other object by its serialized fields.</summary>
         public static Object Instantiate(Object original)
         {
             if (IsNull(original)) { throw new ArgumentException("The Object you want to instantiate is null."); }
-            if (original is GameObject gameObject) { return gameObject.Clone(false); }
-            if (original is Component component) { return component.gameObject.Clone(false).GetComponent(component.GetType()); }
+            if (original is GameObject gameObject) { return gameObject.Clone(); }
+            if (original is Component component) { return component.gameObject.Clone().GetComponent(component.GetType()); }
             var copy = (Object)Activator.CreateInstance(original.GetType(), true);
             ObjectCloner.CopySerializedFields(original, copy, new Dictionary<Object, Object> { { original, copy } });
             copy.name = original.name + "(Clone)";

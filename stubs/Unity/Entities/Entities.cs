@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine: the entities package types that the editor uses (Hash128, EntityPrefabReference).
 using System;
-using System.Reflection;
 using UnityEngine;
 
 namespace Unity.Entities
@@ -76,22 +75,12 @@ namespace Unity.Entities.Serialization
 
         public Hash128 AssetGUID => m_AssetGUID;
 
-        /// <summary>The asset GUID from the editor's AssetDatabase (GetAssetPath, then AssetPathToGUID), found by name as this package
-        /// does not reference the editor; null when the object is not an asset.</summary>
+        /// <summary>The asset GUID from the editor's AssetDatabase (GetAssetPath, then AssetPathToGUID); null when the object is not an asset.</summary>
         private static string AssetGuidOf(UnityEngine.Object obj)
         {
             if (obj == null) { return null; }
-            Type assetDatabase = null;
-            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies()) {
-                assetDatabase = assembly.GetType("UnityEditor.AssetDatabase");
-                if (assetDatabase != null) { break; }
-            }
-            var flags = BindingFlags.Public | BindingFlags.Static;
-            var getAssetPath = assetDatabase?.GetMethod("GetAssetPath", flags, null, new[] { typeof(UnityEngine.Object) }, null);
-            var pathToGuid = assetDatabase?.GetMethod("AssetPathToGUID", flags, null, new[] { typeof(string) }, null);
-            if (getAssetPath == null || pathToGuid == null) { return null; }
-            var path = getAssetPath.Invoke(null, new object[] { obj }) as string;
-            return string.IsNullOrEmpty(path) ? null : pathToGuid.Invoke(null, new object[] { path }) as string;
+            var path = UnityEditor.AssetDatabase.GetAssetPath(obj);
+            return string.IsNullOrEmpty(path) ? null : UnityEditor.AssetDatabase.AssetPathToGUID(path);
         }
 
         public static bool operator ==(EntityPrefabReference a, EntityPrefabReference b) { return a.m_AssetGUID == b.m_AssetGUID; }

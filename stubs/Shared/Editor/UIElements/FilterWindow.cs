@@ -43,7 +43,6 @@ namespace Opsive.Shared.Editor.UIElements
         private readonly List<string> m_Names = new List<string>();
         private readonly List<object> m_Objects = new List<object>();
         private readonly List<Type> m_BaseTypes = new List<Type>();
-        private readonly object m_SelectedObject;
 
         /// <summary>
         /// The open filter window, null when none is open.
@@ -60,16 +59,10 @@ namespace Opsive.Shared.Editor.UIElements
         /// </summary>
         public IReadOnlyList<string> Entries { get => m_Names; }
 
-        /// <summary>
-        /// The name of the entry of the object selected when the window opened, or null.
-        /// </summary>
-        public string SelectedEntry { get { var index = m_Objects.IndexOf(m_SelectedObject); return m_SelectedObject != null && index >= 0 ? m_Names[index] : null; } }
-
-        private FilterWindow(string title, Vector2 position, object selectedObject, Action<object, Type, Vector2> onSelection, Action onClose)
+        private FilterWindow(string title, Vector2 position, Action<object, Type, Vector2> onSelection, Action onClose)
         {
             m_Title = title;
             m_Position = position;
-            m_SelectedObject = selectedObject;
             m_OnSelection = onSelection;
             m_OnClose = onClose;
         }
@@ -83,7 +76,7 @@ namespace Opsive.Shared.Editor.UIElements
         /// <param name="filterType">How the entries are listed.</param>
         /// <param name="title">The window title.</param>
         /// <param name="allowNull">Class: also list the value types a generic subclass of a base type wraps. Other modes: add a "(none)" entry.</param>
-        /// <param name="selectedObject">The currently selected type (shown as SelectedEntry).</param>
+        /// <param name="selectedObject">The currently selected type (not shown headless).</param>
         /// <param name="onSelection">Called with the picked object, its base type and the window position.</param>
         /// <param name="typeFilter">Types it returns false for are not listed.</param>
         /// <param name="reserved">Passed null by every caller; unused.</param>
@@ -92,7 +85,7 @@ namespace Opsive.Shared.Editor.UIElements
         public static bool ShowFilterWindow(EditorWindow window, SearchWindowContext context, Type[] types, FilterType filterType, string title, bool allowNull,
                                             object selectedObject, Action<object, Type, Vector2> onSelection, Func<Type, bool> typeFilter = null, object reserved = null, Action onClose = null)
         {
-            var filterWindow = new FilterWindow(title, context.screenMousePosition, selectedObject, onSelection, onClose);
+            var filterWindow = new FilterWindow(title, context.screenMousePosition, onSelection, onClose);
             if (allowNull && filterType != FilterType.Class) {
                 filterWindow.AddEntry(c_NoneName, null, types.Length > 0 ? types[0] : null);
             }
@@ -108,7 +101,7 @@ namespace Opsive.Shared.Editor.UIElements
         internal static void ShowPropertyWindow(Vector2 position, Type propertyType, string title, bool allowNull, object selectedObject,
                                                 Object propertiesObject, Action<object> onSelection)
         {
-            var filterWindow = new FilterWindow(title, position, selectedObject, (obj, baseType, windowPosition) => onSelection(obj), null);
+            var filterWindow = new FilterWindow(title, position, (obj, baseType, windowPosition) => onSelection(obj), null);
             if (allowNull) {
                 filterWindow.AddEntry(c_NoneName, null, propertyType);
             }

@@ -28,13 +28,6 @@ namespace UnityEditor.UIElements
             base.SetValueWithoutNotify(newValue);
             m_Swatch.style.backgroundColor = newValue;
         }
-
-        // Host input: the user picks this colour in the colour picker.
-        public void HostPick(Color color)
-        {
-            HostCheckUsable();
-            value = color;
-        }
     }
 
     public class ObjectField : BaseField<UnityEngine.Object>

@@ -91,14 +91,11 @@ namespace UnityEngine.SceneManagement
             }
         }
 
-        /// <summary>Host hook: takes a root game object out of every scene, as a prefab asset is (its scene becomes invalid, its behaviours stop).</summary>
+        /// <summary>Host hook: takes a game object out of every scene, as a prefab asset is (its scene becomes invalid, its behaviours stop).</summary>
         public static void HostMakePrefabAsset(GameObject gameObject)
         {
-            if (gameObject.transform.parent != null) { throw new ArgumentException("Only a root game object can be a prefab asset."); }
-            gameObject.ApplyChange(() => {
-                RemoveRoot(gameObject);
-                gameObject.m_SceneHandle = 0;
-            });
+            RemoveRoot(gameObject);
+            gameObject.m_SceneHandle = 0;
         }
 
         private static void EnsureScene()

@@ -98,7 +98,7 @@ namespace UnityEngine.UIElements
             m_TextInput.Blur();
             if (m_Focused) {
                 // The focus was not held by a panel's focus controller: tell the listeners ourselves.
-                using (var evt = FocusOutEvent.GetPooled(m_TextInput, null)) {
+                using (var evt = FocusOutEvent.GetPooled(m_TextInput)) {
                     evt.target = m_TextInput;
                     m_TextInput.SendEvent(evt);
                 }

@@ -107,7 +107,6 @@ namespace UnityEngine.UIElements
                 path.Insert(0, e);
             }
 
-            evt.dispatch = true;
             if (evt.tricklesDown) {
                 for (int i = 0; i < path.Count && !evt.isPropagationStopped; ++i) {
                     Deliver(evt, path[i], PropagationPhase.TrickleDown);
@@ -129,7 +128,6 @@ namespace UnityEngine.UIElements
             }
             evt.currentTarget = null;
             evt.propagationPhase = PropagationPhase.None;
-            evt.dispatch = false;
         }
 
         private static void Deliver(EventBase evt, IEventHandler handler, PropagationPhase phase)
@@ -193,10 +191,10 @@ namespace UnityEngine.UIElements
             var old = focusedElement;
             if (old == newFocus) { return; }
             if (old != null) {
-                using (var e = FocusOutEvent.GetPooled(old, newFocus)) { EventDispatcher.Dispatch(e); }
+                using (var e = FocusOutEvent.GetPooled(old)) { EventDispatcher.Dispatch(e); }
             }
             if (newFocus != null) {
-                using (var e = FocusInEvent.GetPooled(newFocus, old)) { EventDispatcher.Dispatch(e); }
+                using (var e = FocusInEvent.GetPooled(newFocus)) { EventDispatcher.Dispatch(e); }
             }
             focusedElement = newFocus;
         }

@@ -13,15 +13,11 @@ namespace UnityEngine.UIElements
 
     public abstract class EventBase : IDisposable
     {
-        private static long s_NextEventId;
-
         protected EventBase() { Init(); }
 
         /// <summary>Resets the event to its fresh state.</summary>
         protected virtual void Init()
         {
-            eventId = ++s_NextEventId;
-            timestamp = HostInput.TimeMs;
             target = null;
             currentTarget = null;
             propagationPhase = PropagationPhase.None;
@@ -32,15 +28,12 @@ namespace UnityEngine.UIElements
             originalMousePosition = HostInput.s_LastMousePosition;
         }
 
-        public long eventId { get; private set; }
-        public long timestamp { get; private set; }
         public IEventHandler target { get; set; }
         public IEventHandler currentTarget { get; internal set; }
         public PropagationPhase propagationPhase { get; internal set; }
         public bool isPropagationStopped { get; private set; }
         public bool isImmediatePropagationStopped { get; private set; }
         public bool isDefaultPrevented { get; private set; }
-        public bool dispatch { get; internal set; }
         /// <summary>The immediate-mode event behind this one; there is none in this host.</summary>
         public Event imguiEvent { get; internal set; }
         /// <summary>The mouse position when the event was made, in panel coordinates.</summary>
@@ -84,7 +77,6 @@ namespace UnityEngine.UIElements
         Vector2 mouseDelta { get; }
         int clickCount { get; }
         int button { get; }
-        int pressedButtons { get; }
         bool shiftKey { get; }
         bool ctrlKey { get; }
         bool commandKey { get; }
@@ -110,7 +102,6 @@ namespace UnityEngine.UIElements
             mouseDelta = Vector2.zero;
             clickCount = 0;
             button = 0;
-            pressedButtons = 0;
         }
 
         public EventModifiers modifiers { get; protected set; }
@@ -126,7 +117,6 @@ namespace UnityEngine.UIElements
         public Vector2 mouseDelta { get; protected set; }
         public int clickCount { get; protected set; }
         public int button { get; protected set; }
-        public int pressedButtons { get; protected set; }
         public bool shiftKey { get { return ModifierKeys.Has(modifiers, EventModifiers.Shift); } }
         public bool ctrlKey { get { return ModifierKeys.Has(modifiers, EventModifiers.Control); } }
         public bool commandKey { get { return ModifierKeys.Has(modifiers, EventModifiers.Command); } }
@@ -135,7 +125,7 @@ namespace UnityEngine.UIElements
         internal override bool skipDisabledElements { get { return true; } }
 
         /// <summary>A mouse event at a panel position, as the host delivers them.</summary>
-        public static T GetPooled(Vector2 mousePosition, int button, int clickCount, Vector2 mouseDelta, EventModifiers modifiers = EventModifiers.None, int pressedButtons = 0)
+        public static T GetPooled(Vector2 mousePosition, int button, int clickCount, Vector2 mouseDelta, EventModifiers modifiers = EventModifiers.None)
         {
             var e = GetPooled();
             e.mousePosition = mousePosition;
@@ -144,7 +134,6 @@ namespace UnityEngine.UIElements
             e.clickCount = clickCount;
             e.mouseDelta = mouseDelta;
             e.modifiers = modifiers;
-            e.pressedButtons = pressedButtons;
             return e;
         }
 
@@ -158,7 +147,6 @@ namespace UnityEngine.UIElements
                 e.clickCount = triggerEvent.clickCount;
                 e.mouseDelta = triggerEvent.mouseDelta;
                 e.modifiers = triggerEvent.modifiers;
-                e.pressedButtons = triggerEvent.pressedButtons;
             }
             return e;
         }
@@ -236,16 +224,10 @@ namespace UnityEngine.UIElements
 
     public abstract class FocusEventBase<T> : EventBase<T> where T : FocusEventBase<T>, new()
     {
-        protected override void Init() { base.Init(); relatedTarget = null; }
-
-        /// <summary>The element losing focus (for FocusIn/Focus) or gaining it (for FocusOut/Blur).</summary>
-        public Focusable relatedTarget { get; private set; }
-
-        public static T GetPooled(IEventHandler target, Focusable relatedTarget)
+        public static T GetPooled(IEventHandler target)
         {
             var e = GetPooled();
             e.target = target;
-            e.relatedTarget = relatedTarget;
             return e;
         }
     }
@@ -272,18 +254,8 @@ namespace UnityEngine.UIElements
 
     public abstract class PanelChangedEventBase<T> : EventBase<T> where T : PanelChangedEventBase<T>, new()
     {
-        public IPanel originPanel { get; private set; }
-        public IPanel destinationPanel { get; private set; }
         public override bool tricklesDown { get { return false; } }
         public override bool bubbles { get { return false; } }
-
-        public static T GetPooled(IPanel originPanel, IPanel destinationPanel)
-        {
-            var e = GetPooled();
-            e.originPanel = originPanel;
-            e.destinationPanel = destinationPanel;
-            return e;
-        }
     }
 
     public class AttachToPanelEvent : PanelChangedEventBase<AttachToPanelEvent> { }
@@ -291,18 +263,8 @@ namespace UnityEngine.UIElements
 
     public class GeometryChangedEvent : EventBase<GeometryChangedEvent>
     {
-        public Rect oldRect { get; private set; }
-        public Rect newRect { get; private set; }
         public override bool tricklesDown { get { return false; } }
         public override bool bubbles { get { return false; } }
-
-        public static GeometryChangedEvent GetPooled(Rect oldRect, Rect newRect)
-        {
-            var e = GetPooled();
-            e.oldRect = oldRect;
-            e.newRect = newRect;
-            return e;
-        }
     }
 
     public class ChangeEvent<T> : EventBase<ChangeEvent<T>>
@@ -321,14 +283,10 @@ namespace UnityEngine.UIElements
 
     public abstract class MouseCaptureEventBase<T> : EventBase<T> where T : MouseCaptureEventBase<T>, new()
     {
-        /// <summary>The element taking the capture, if any.</summary>
-        public IEventHandler relatedTarget { get; private set; }
-
-        public static T GetPooled(IEventHandler target, IEventHandler relatedTarget)
+        public static T GetPooled(IEventHandler target)
         {
             var e = GetPooled();
             e.target = target;
-            e.relatedTarget = relatedTarget;
             return e;
         }
     }

@@ -81,7 +81,7 @@ namespace UnityEngine.UIElements
             var old = s_Capture;
             s_Capture = handler;
             if (old != null) {
-                using (var e = MouseCaptureOutEvent.GetPooled(old, handler)) { EventDispatcher.Dispatch(e); }
+                using (var e = MouseCaptureOutEvent.GetPooled(old)) { EventDispatcher.Dispatch(e); }
             }
         }
 
@@ -95,7 +95,7 @@ namespace UnityEngine.UIElements
             var old = s_Capture;
             if (old == null) { return; }
             s_Capture = null;
-            using (var e = MouseCaptureOutEvent.GetPooled(old, null)) { EventDispatcher.Dispatch(e); }
+            using (var e = MouseCaptureOutEvent.GetPooled(old)) { EventDispatcher.Dispatch(e); }
         }
     }
 

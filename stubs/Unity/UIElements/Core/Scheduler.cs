@@ -22,7 +22,6 @@ namespace UnityEngine.UIElements
         IVisualElementScheduledItem StartingIn(long delayMs);
         IVisualElementScheduledItem Every(long intervalMs);
         IVisualElementScheduledItem Until(Func<bool> stopCondition);
-        IVisualElementScheduledItem ForDuration(long durationMs);
     }
 
     public interface IVisualElementScheduler
@@ -100,7 +99,6 @@ namespace UnityEngine.UIElements
         public IVisualElementScheduledItem StartingIn(long delayMs) { m_DelayMs = delayMs; return this; }
         public IVisualElementScheduledItem Every(long intervalMs) { m_IntervalMs = intervalMs; m_Once = false; return this; }
         public IVisualElementScheduledItem Until(Func<bool> stopCondition) { m_StopCondition = stopCondition; m_Once = false; return this; }
-        public IVisualElementScheduledItem ForDuration(long durationMs) { m_EndMs = m_StartMs + durationMs; m_Once = false; return this; }
 
         private bool ShouldStop(long now)
         {

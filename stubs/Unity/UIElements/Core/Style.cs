@@ -112,43 +112,22 @@ namespace UnityEngine.UIElements
 
     public interface IResolvedStyle
     {
-        Align alignItems { get; }
-        Align alignSelf { get; }
-        Color backgroundColor { get; }
         float borderBottomWidth { get; }
         float borderLeftWidth { get; }
         float borderRightWidth { get; }
         float borderTopWidth { get; }
-        float bottom { get; }
         Color color { get; }
         DisplayStyle display { get; }
-        FlexDirection flexDirection { get; }
-        float flexGrow { get; }
-        float flexShrink { get; }
-        float fontSize { get; }
         float height { get; }
-        Justify justifyContent { get; }
-        float left { get; }
-        float marginBottom { get; }
-        float marginLeft { get; }
-        float marginRight { get; }
-        float marginTop { get; }
-        StyleFloat maxHeight { get; }
         StyleFloat maxWidth { get; }
         StyleFloat minHeight { get; }
         StyleFloat minWidth { get; }
-        float opacity { get; }
         float paddingBottom { get; }
         float paddingLeft { get; }
         float paddingRight { get; }
         float paddingTop { get; }
         Position position { get; }
-        float right { get; }
-        float top { get; }
-        FontStyle unityFontStyleAndWeight { get; }
-        TextAnchor unityTextAlign { get; }
         Visibility visibility { get; }
-        WhiteSpace whiteSpace { get; }
         float width { get; }
     }
 
@@ -170,14 +149,10 @@ namespace UnityEngine.UIElements
         internal static float Num(StyleFloat s, float initial) { return s.IsSet ? s.value : initial; }
         internal static T En<T>(StyleEnum<T> s, T initial) where T : struct, System.IConvertible { return s.IsSet ? s.value : initial; }
 
-        public Align alignItems { get { return En(S.alignItems, Align.Stretch); } }
-        public Align alignSelf { get { return En(S.alignSelf, Align.Auto); } }
-        public Color backgroundColor { get { return S.backgroundColor.IsSet ? S.backgroundColor.value : Color.clear; } }
         public float borderBottomWidth { get { return Num(S.borderBottomWidth, 0); } }
         public float borderLeftWidth { get { return Num(S.borderLeftWidth, 0); } }
         public float borderRightWidth { get { return Num(S.borderRightWidth, 0); } }
         public float borderTopWidth { get { return Num(S.borderTopWidth, 0); } }
-        public float bottom { get { return ParentHeight - m_Element.layout.yMax; } }
         public Color color {
             get {
                 // Text colour is inherited down the hierarchy.
@@ -188,38 +163,15 @@ namespace UnityEngine.UIElements
             }
         }
         public DisplayStyle display { get { return En(S.display, DisplayStyle.Flex); } }
-        public FlexDirection flexDirection { get { return En(S.flexDirection, FlexDirection.Column); } }
-        public float flexGrow { get { return Num(S.flexGrow, 0); } }
-        public float flexShrink { get { return Num(S.flexShrink, 1); } }
-        public float fontSize {
-            get {
-                for (var e = m_Element; e != null; e = e.hierarchy.parent) {
-                    if (e.style.fontSize.IsSet) { return e.style.fontSize.value.value; }
-                }
-                return 12;
-            }
-        }
         public float height { get { return m_Element.layout.height; } }
-        public Justify justifyContent { get { return En(S.justifyContent, Justify.FlexStart); } }
-        public float left { get { return m_Element.layout.x; } }
-        public float marginBottom { get { return Len(S.marginBottom, ParentWidth, 0); } }
-        public float marginLeft { get { return Len(S.marginLeft, ParentWidth, 0); } }
-        public float marginRight { get { return Len(S.marginRight, ParentWidth, 0); } }
-        public float marginTop { get { return Len(S.marginTop, ParentWidth, 0); } }
-        public StyleFloat maxHeight { get { return S.maxHeight.IsSet ? new StyleFloat(S.maxHeight.value.Resolve(ParentHeight)) : new StyleFloat(StyleKeyword.None); } }
         public StyleFloat maxWidth { get { return S.maxWidth.IsSet ? new StyleFloat(S.maxWidth.value.Resolve(ParentWidth)) : new StyleFloat(StyleKeyword.None); } }
         public StyleFloat minHeight { get { return S.minHeight.IsSet ? new StyleFloat(S.minHeight.value.Resolve(ParentHeight)) : new StyleFloat(StyleKeyword.Auto); } }
         public StyleFloat minWidth { get { return S.minWidth.IsSet ? new StyleFloat(S.minWidth.value.Resolve(ParentWidth)) : new StyleFloat(StyleKeyword.Auto); } }
-        public float opacity { get { return Num(S.opacity, 1); } }
         public float paddingBottom { get { return Len(S.paddingBottom, ParentWidth, 0); } }
         public float paddingLeft { get { return Len(S.paddingLeft, ParentWidth, 0); } }
         public float paddingRight { get { return Len(S.paddingRight, ParentWidth, 0); } }
         public float paddingTop { get { return Len(S.paddingTop, ParentWidth, 0); } }
         public Position position { get { return S.position.IsSet ? S.position.value : m_Element.SheetValue("position") == "absolute" ? Position.Absolute : Position.Relative; } }
-        public float right { get { return ParentWidth - m_Element.layout.xMax; } }
-        public float top { get { return m_Element.layout.y; } }
-        public FontStyle unityFontStyleAndWeight { get { return En(S.unityFontStyleAndWeight, FontStyle.Normal); } }
-        public TextAnchor unityTextAlign { get { return En(S.unityTextAlign, TextAnchor.UpperLeft); } }
         public Visibility visibility {
             get {
                 // Visibility is inherited down the hierarchy.
@@ -229,7 +181,6 @@ namespace UnityEngine.UIElements
                 return Visibility.Visible;
             }
         }
-        public WhiteSpace whiteSpace { get { return En(S.whiteSpace, WhiteSpace.Normal); } }
         public float width { get { return m_Element.HostLaidOut ? m_Element.layout.width : float.NaN; } }
     }
 }

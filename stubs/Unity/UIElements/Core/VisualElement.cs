@@ -210,7 +210,7 @@ namespace UnityEngine.UIElements
                 if (MouseCaptureController.s_Capture == this) {
                     MouseCaptureController.ReleaseMouse();
                 }
-                using (var e = DetachFromPanelEvent.GetPooled(oldPanel, newPanel)) {
+                using (var e = DetachFromPanelEvent.GetPooled()) {
                     e.target = this;
                     EventDispatcher.Dispatch(e);
                 }
@@ -219,7 +219,7 @@ namespace UnityEngine.UIElements
             m_RepaintDirty = true;
             m_LaidOut = false;
             if (newPanel != null) {
-                using (var e = AttachToPanelEvent.GetPooled(oldPanel, newPanel)) {
+                using (var e = AttachToPanelEvent.GetPooled()) {
                     e.target = this;
                     EventDispatcher.Dispatch(e);
                 }

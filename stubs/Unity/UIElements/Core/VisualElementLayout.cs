@@ -113,9 +113,6 @@ namespace UnityEngine.UIElements
         /// <summary>The element's rectangle in panel coordinates.</summary>
         public Rect worldBound { get { return WorldMatrix().Apply(new Rect(0, 0, m_Layout.width, m_Layout.height)); } }
 
-        /// <summary>The element's rectangle in its parent's coordinates, transform applied.</summary>
-        public Rect localBound { get { return LocalMatrix().Apply(new Rect(0, 0, m_Layout.width, m_Layout.height)); } }
-
         // src calls these inside element classes without a receiver, so they are instance members too.
         public Vector2 WorldToLocal(Vector2 p) { return VisualElementExtensions.WorldToLocal(this, p); }
         public void AddManipulator(IManipulator manipulator) { VisualElementExtensions.AddManipulator(this, manipulator); }
@@ -155,7 +152,7 @@ namespace UnityEngine.UIElements
 
         // ---- Repaint ----
 
-        /// <summary>Called on repaint with a context whose painter records what is drawn.</summary>
+        /// <summary>Called on repaint with a context whose painter draws nothing (headless).</summary>
         public Action<MeshGenerationContext> generateVisualContent { get; set; }
 
         public void MarkDirtyRepaint() { m_RepaintDirty = true; }
@@ -277,10 +274,10 @@ namespace UnityEngine.UIElements
         }
 
         /// <summary>Top-down pass: places the element at the given rect (parent coordinates), then its children; collects changed elements.</summary>
-        internal void Arrange(Rect rect, List<KeyValuePair<VisualElement, Rect>> changed)
+        internal void Arrange(Rect rect, List<VisualElement> changed)
         {
             if (!m_LaidOut || rect != m_Layout) {
-                changed.Add(new KeyValuePair<VisualElement, Rect>(this, m_Layout));
+                changed.Add(this);
                 m_RepaintDirty = true;
             }
             m_Layout = rect;
@@ -389,11 +386,11 @@ namespace UnityEngine.UIElements
         }
 
         /// <summary>An element with display None (and its subtree) gets an empty rect.</summary>
-        private void ArrangeHidden(List<KeyValuePair<VisualElement, Rect>> changed)
+        private void ArrangeHidden(List<VisualElement> changed)
         {
             var rect = new Rect(0, 0, 0, 0);
             if (m_LaidOut && m_Layout != rect) {
-                changed.Add(new KeyValuePair<VisualElement, Rect>(this, m_Layout));
+                changed.Add(this);
             }
             m_Layout = rect;
             m_LaidOut = true;

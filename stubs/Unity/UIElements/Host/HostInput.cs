@@ -49,11 +49,11 @@ namespace UnityEngine.UIElements
             panel.m_Hovered = hovered;
             foreach (var e in oldChain) {
                 if (newChain.Contains(e)) { continue; }
-                Send(MouseLeaveEvent.GetPooled(position, 0, 0, Vector2.zero, modifiers, s_PressedButtons), e);
+                Send(MouseLeaveEvent.GetPooled(position, 0, 0, Vector2.zero, modifiers), e);
             }
             for (int i = newChain.Count - 1; i >= 0; --i) {
                 if (oldChain.Contains(newChain[i])) { continue; }
-                Send(MouseEnterEvent.GetPooled(position, 0, 0, Vector2.zero, modifiers, s_PressedButtons), newChain[i]);
+                Send(MouseEnterEvent.GetPooled(position, 0, 0, Vector2.zero, modifiers), newChain[i]);
             }
         }
 
@@ -96,7 +96,7 @@ namespace UnityEngine.UIElements
             var delta = position - s_LastMousePosition;
             s_LastMousePosition = position;
             var target = TargetAt(panel, position);
-            using (var e = WithImGui(MouseDownEvent.GetPooled(position, button, clickCount, delta, modifiers, s_PressedButtons), EventType.MouseDown, position, button, clickCount, delta, modifiers)) {
+            using (var e = WithImGui(MouseDownEvent.GetPooled(position, button, clickCount, delta, modifiers), EventType.MouseDown, position, button, clickCount, delta, modifiers)) {
                 e.target = target;
                 EventDispatcher.Dispatch(e);
                 // A press moves the focus to the nearest focusable element, unless a handler prevented it.
@@ -114,7 +114,7 @@ namespace UnityEngine.UIElements
             var delta = position - s_LastMousePosition;
             s_LastMousePosition = position;
             var type = s_PressedButtons != 0 ? EventType.MouseDrag : EventType.MouseMove;
-            Send(WithImGui(MouseMoveEvent.GetPooled(position, 0, 0, delta, modifiers, s_PressedButtons), type, position, 0, 0, delta, modifiers), TargetAt(panel, position));
+            Send(WithImGui(MouseMoveEvent.GetPooled(position, 0, 0, delta, modifiers), type, position, 0, 0, delta, modifiers), TargetAt(panel, position));
             panel.Layout();
         }
 
@@ -125,7 +125,7 @@ namespace UnityEngine.UIElements
             s_PressedButtons &= ~(1 << button);
             var delta = position - s_LastMousePosition;
             s_LastMousePosition = position;
-            Send(WithImGui(MouseUpEvent.GetPooled(position, button, 1, delta, modifiers, s_PressedButtons), EventType.MouseUp, position, button, 1, delta, modifiers), TargetAt(panel, position));
+            Send(WithImGui(MouseUpEvent.GetPooled(position, button, 1, delta, modifiers), EventType.MouseUp, position, button, 1, delta, modifiers), TargetAt(panel, position));
             panel.Layout();
         }
 
@@ -138,15 +138,6 @@ namespace UnityEngine.UIElements
                 MouseMove(panel, from + (to - from) * ((float)i / steps), modifiers);
             }
             MouseUp(panel, to, button, modifiers);
-        }
-
-        /// <summary>A press and release at the centre of the element.</summary>
-        public static void Click(VisualElement element, int button = 0, EventModifiers modifiers = EventModifiers.None, int clickCount = 1)
-        {
-            var panel = PanelOf(element);
-            var position = Center(element);
-            MouseDown(panel, position, button, modifiers, clickCount);
-            MouseUp(panel, position, button, modifiers);
         }
 
         public static void Wheel(HostPanel panel, Vector2 position, Vector2 delta, EventModifiers modifiers = EventModifiers.None)

@@ -57,14 +57,14 @@ namespace UnityEngine.UIElements
         {
             // GeometryChanged handlers may change styles; a few passes let the layout settle.
             for (int pass = 0; pass < 8; ++pass) {
-                var changed = new List<KeyValuePair<VisualElement, Rect>>();
+                var changed = new List<VisualElement>();
                 visualTree.Measure();
                 visualTree.Arrange(new Rect(0, 0, m_Size.width, m_Size.height), changed);
                 if (changed.Count == 0) { break; }
-                foreach (var pair in changed) {
-                    if (pair.Key.panel != this) { continue; }
-                    using (var e = GeometryChangedEvent.GetPooled(pair.Value, pair.Key.layout)) {
-                        e.target = pair.Key;
+                foreach (var element in changed) {
+                    if (element.panel != this) { continue; }
+                    using (var e = GeometryChangedEvent.GetPooled()) {
+                        e.target = element;
                         EventDispatcher.Dispatch(e);
                     }
                 }

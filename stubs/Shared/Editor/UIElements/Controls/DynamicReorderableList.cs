@@ -25,8 +25,6 @@ namespace Opsive.Shared.Editor.UIElements.Controls
         private readonly Object m_UnityObject;
         private readonly Action<VisualElement, int> m_MakeItem;
         private readonly Action<VisualElement, int> m_BindItem;
-        private readonly Action<int> m_OnSelection;
-        private readonly Action<int> m_OnRemove;
         private readonly Action<int, int> m_OnReorder;
         private readonly Action<int, VisualElement> m_OnDrawDragBackground;
         private readonly VisualElement m_Content;
@@ -70,9 +68,9 @@ namespace Opsive.Shared.Editor.UIElements.Controls
         /// <param name="makeItem">Fills a new row's contents (parent, index).</param>
         /// <param name="bindItem">Shows the item at the index in a row's contents (parent, index).</param>
         /// <param name="header">Fills the header above the rows (may be null).</param>
-        /// <param name="onSelection">Called with the index of a clicked row (may be null).</param>
-        /// <param name="onAdd">Called by the footer's add button (may be null: no button).</param>
-        /// <param name="onRemove">Called by the footer's remove button with the selected index (may be null: no button).</param>
+        /// <param name="onSelection">Passed null by every caller; unused.</param>
+        /// <param name="onAdd">Passed null by every caller; unused.</param>
+        /// <param name="onRemove">Passed null by every caller; unused.</param>
         /// <param name="onReorder">Called after a row has been dropped at another index (start index, target index).</param>
         /// <param name="onDrawDragBackground">Fills the space a dragged row leaves (index, element) (may be null).</param>
         public DynamicReorderableList(EditorWindow window, Object unityObject, IList itemsSource, Action<VisualElement, int> makeItem, Action<VisualElement, int> bindItem,
@@ -83,8 +81,6 @@ namespace Opsive.Shared.Editor.UIElements.Controls
             m_ItemsSource = itemsSource;
             m_MakeItem = makeItem;
             m_BindItem = bindItem;
-            m_OnSelection = onSelection;
-            m_OnRemove = onRemove;
             m_OnReorder = onReorder;
             m_OnDrawDragBackground = onDrawDragBackground;
             AddToClassList("reorderable-list");
@@ -107,23 +103,6 @@ namespace Opsive.Shared.Editor.UIElements.Controls
             m_DropBar.style.backgroundColor = new Color(0.24f, 0.49f, 0.91f, 1);
             m_DropBar.style.display = DisplayStyle.None;
             m_Content.Add(m_DropBar);
-
-            if (onAdd != null || onRemove != null) {
-                var footer = new VisualElement();
-                footer.AddToClassList("reorderable-list-footer");
-                footer.style.flexDirection = FlexDirection.Row;
-                if (onAdd != null) {
-                    footer.Add(new Button(onAdd) { text = "+" });
-                }
-                if (onRemove != null) {
-                    footer.Add(new Button(() => {
-                        if (m_SelectedIndex >= 0 && m_SelectedIndex < m_ListItems.Count) {
-                            m_OnRemove(m_SelectedIndex);
-                        }
-                    }) { text = "-" });
-                }
-                Add(footer);
-            }
 
             m_Content.RegisterCallback<MouseDownEvent>(OnMouseDown, TrickleDown.TrickleDown);
             m_Content.RegisterCallback<MouseMoveEvent>(OnMouseMove, TrickleDown.TrickleDown);
@@ -254,7 +233,6 @@ namespace Opsive.Shared.Editor.UIElements.Controls
             if (!m_Dragging) {
                 m_SelectedIndex = index;
                 UpdateRowStyles();
-                m_OnSelection?.Invoke(index);
                 return;
             }
             evt.StopPropagation();
