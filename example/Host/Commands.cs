@@ -9,6 +9,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEditor;
+using UnityEditor.UIElements;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UIElements;
@@ -447,9 +448,13 @@ namespace Example.Host
                     toggle.value = text == "true" || text == "on" || text == "yes";
                     return;
                 }
-                var objectField = scope as BaseField<Object> ?? scope.Q<BaseField<Object>>();
+                var objectField = scope as ObjectField ?? scope.Q<ObjectField>();
                 if (objectField != null) {
-                    objectField.value = text == "none" ? null : FindObject(text);
+                    try {
+                        objectField.HostPick(text == "none" ? null : FindObject(text));
+                    } catch (ArgumentException e) {
+                        throw new HostException(e.Message);
+                    }
                     return;
                 }
             }
