@@ -77,7 +77,6 @@ namespace Example
     {
         [SerializeField] private FreeSubgraph m_Subgraph;
 
-        public FreeSubgraph SubgraphReference { get => m_Subgraph; set => m_Subgraph = value; }
         protected override Subgraph SubgraphAsset { get => m_Subgraph; }
     }
 

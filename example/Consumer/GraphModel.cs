@@ -80,15 +80,7 @@ namespace Example
 
         public SharedVariable GetVariable(string name)
         {
-            if (SharedVariables == null) {
-                return null;
-            }
-            for (int i = 0; i < SharedVariables.Length; ++i) {
-                if (SharedVariables[i] != null && SharedVariables[i].Name == name) {
-                    return SharedVariables[i];
-                }
-            }
-            return null;
+            return VariableSerialization.Find(SharedVariables, name);
         }
 
         /// <summary>
@@ -108,8 +100,8 @@ namespace Example
             store.LogicNodeProperties = SaveAll(LogicNodeProperties, null);
             store.EventNodeProperties = SaveAll(EventNodeProperties, null);
             store.Groups = SaveAll(GroupProperties, null);
-            store.Variables = SaveAll(SharedVariables, null);
-            store.VariableGroups = SaveAll(SharedVariableGroups, null);
+            store.Variables = VariableSerialization.Serialize(SharedVariables);
+            store.VariableGroups = VariableSerialization.Serialize(SharedVariableGroups);
             store.DisabledLogicNodes = DisabledLogicNodes == null ? null : (ushort[])DisabledLogicNodes.Clone();
             store.DisabledEventNodes = DisabledEventNodes == null ? null : (ushort[])DisabledEventNodes.Clone();
             return store;
@@ -140,8 +132,8 @@ namespace Example
             model.LogicNodeProperties = LoadAll<LogicNodeProperties>(store.LogicNodeProperties, null);
             model.EventNodeProperties = LoadAll<NodeProperties>(store.EventNodeProperties, null);
             model.GroupProperties = LoadAll<GroupProperties>(store.Groups, null);
-            model.SharedVariables = LoadAll<SharedVariable>(store.Variables, null);
-            model.SharedVariableGroups = LoadAll<SharedVariableGroup>(store.VariableGroups, null);
+            model.SharedVariables = VariableSerialization.DeserializeVariables(store.Variables);
+            model.SharedVariableGroups = VariableSerialization.DeserializeGroups(store.VariableGroups);
             model.DisabledLogicNodes = store.DisabledLogicNodes == null ? null : (ushort[])store.DisabledLogicNodes.Clone();
             model.DisabledEventNodes = store.DisabledEventNodes == null ? null : (ushort[])store.DisabledEventNodes.Clone();
             return model;

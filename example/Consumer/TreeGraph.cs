@@ -189,7 +189,6 @@ namespace Example
     {
         [SerializeField] private TreeSubgraph m_Subgraph;
 
-        public TreeSubgraph SubgraphReference { get => m_Subgraph; set => m_Subgraph = value; }
         protected override Subgraph SubgraphAsset { get => m_Subgraph; }
     }
 
