@@ -719,8 +719,7 @@ namespace Opsive.GraphDesigner.Editor.Elements
         {
             // Some containers may be nested (subgraph).
             var variableContainer = m_VariableContainer;
-            // Edits target the subgraph's container when one is set. Display reads
-            // m_VariableContainer.
+            // Edits target the subgraph's container when one is set.
             if (variableContainer is IGraphComponent graphComponent && graphComponent.Subgraph != null) {
                 variableContainer = graphComponent.Subgraph as ISharedVariableContainer;
             }
