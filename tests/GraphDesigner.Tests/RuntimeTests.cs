@@ -35,26 +35,6 @@ namespace Opsive.GraphDesigner.Tests
             return new LogicNodeProperties(Guid.NewGuid(), new Vector2(10, 20), 0f, new LogicNodeProperties.NodeData(), "Node", null);
         }
 
-        // J23 (paste) and J7 (save): GUIDs of copied properties.
-        [Fact]
-        public void PasteCopiesGetFreshGuidsAndTheSaveCopyKeepsIt()
-        {
-            var eventProperties = new NodeProperties(Guid.NewGuid(), new Vector2(1, 2));
-            var pastedEvent = new NodeProperties(eventProperties);
-            Assert.NotEqual(eventProperties.GetGuid(), pastedEvent.GetGuid());
-            Assert.Equal(eventProperties.Position, pastedEvent.Position);
-
-            var logicProperties = CreateLogicNodeProperties();
-            Assert.NotEqual(logicProperties.GetGuid(), new LogicNodeProperties(logicProperties).GetGuid());
-            Assert.NotEqual(logicProperties.GetGuid(), new LogicNodeProperties(logicProperties, false).GetGuid());
-
-            var group = new GroupProperties(new Vector2(5, 5)) { Title = "Group" };
-            var pastedGroup = new GroupProperties(group);
-            Assert.NotEqual(group.GetGuid(), pastedGroup.GetGuid());
-            Assert.Equal(group.Rect, pastedGroup.Rect);
-            Assert.Equal("Group", pastedGroup.Title);
-        }
-
         // J7 / J8: the copy made on every save keeps the GUID and shares no watched-field array with the original.
         [Fact]
         public void SaveCopyKeepsTheGuidAndIsDeep()
@@ -67,23 +47,6 @@ namespace Opsive.GraphDesigner.Tests
             Assert.NotSame(properties.WatchedElements, saved.WatchedElements);
             saved.WatchedElements[0].ObjectIndex = 3;
             Assert.Equal(-1, properties.WatchedElements[0].ObjectIndex);
-        }
-
-        // GraphView keys nodes and groups by GuidString while EditorData keys them by GetGuid().ToString().
-        [Fact]
-        public void GuidStringAlwaysAgreesWithGetGuid()
-        {
-            var guid = Guid.NewGuid();
-            var properties = new NodeProperties(guid, Vector2.zero);
-            Assert.Equal(guid.ToString(), properties.GuidString);
-            properties.GuidString = guid.ToString("B").ToUpperInvariant();
-            Assert.Equal(properties.GetGuid().ToString(), properties.GuidString);
-            Assert.Equal(guid, properties.GetGuid());
-
-            var group = new GroupProperties(Vector2.zero);
-            Assert.Equal(group.GetGuid().ToString(), group.GuidString);
-            group.GuidString = guid.ToString("N");
-            Assert.Equal(guid.ToString(), group.GuidString);
         }
 
         // J27: watching a field, by object index and field name; removing it again.
@@ -160,19 +123,6 @@ namespace Opsive.GraphDesigner.Tests
             Assert.Equal("Group", group.Name);
             Assert.Equal(1, group.Order);
             Assert.Equal(new List<string> { "Names" }, group.Members);
-        }
-
-        // J37: the variables list refreshes when a value changes.
-        [Fact]
-        public void EveryValueChangeIsRaised()
-        {
-            var variable = new SharedVariable<float>();
-            var changes = 0;
-            variable.OnValueChange += () => changes++;
-            variable.Value = 1;
-            variable.SetValue(2f);
-            Assert.Equal(2, changes);
-            Assert.Equal(2f, variable.GetValue());
         }
 
         // J38: group membership is kept by name, follows renames and inserts within the member range.

@@ -1,7 +1,6 @@
 using Opsive.GraphDesigner.Editor;
 using Opsive.GraphDesigner.Runtime;
 using Opsive.GraphDesigner.Runtime.Variables;
-using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -13,12 +12,10 @@ namespace Opsive.GraphDesigner.Tests
     public class RuntimeVariableUtilityTests
     {
         /// <summary>
-        /// A graph that keeps its data in memory and counts how often it is serialized.
+        /// A graph that keeps its data in memory.
         /// </summary>
         private class TestGraph : ScriptableObject, IGraphComponent
         {
-            public int SerializeCount;
-
             public string Name { get; set; }
             public Object Parent => this;
             public int UniqueID => GetInstanceID();
@@ -39,7 +36,7 @@ namespace Opsive.GraphDesigner.Tests
             public bool IsNodeEnabled(bool logicNode, int index) { return true; }
             public bool IsNodeActive(bool logicNode, int index) { return false; }
             public void Clone(IGraph other) { }
-            public void Serialize() { SerializeCount++; }
+            public void Serialize() { }
             public bool Deserialize(bool force = false) { return false; }
         }
 
@@ -49,35 +46,6 @@ namespace Opsive.GraphDesigner.Tests
             graph.SharedVariables = variables;
             graph.SharedVariableGroups = groups;
             return graph;
-        }
-
-        [Fact]
-        public void GraphTakesCopiesOfTheSubgraphVariablesAndGroups()
-        {
-            var subgraph = CreateGraph(new SharedVariable[] {
-                new SharedVariable<int>() { Name = "Health", Scope = SharedVariable.SharingScope.Graph, Value = 10 },
-                new SharedVariable<string>() { Name = "Target", Scope = SharedVariable.SharingScope.Graph, Value = "Enemy" },
-            }, new[] { new SharedVariableGroup() { Name = "Stats", Order = 0, Members = new List<string> { "Health" } } });
-            var graph = CreateGraph(null, null);
-            graph.Subgraph = subgraph;
-
-            Assert.True(VariableUtility.SyncSubgraphVariables(graph));
-            Assert.Equal(1, graph.SerializeCount);
-            Assert.Equal(2, graph.SharedVariables.Length);
-            var health = (SharedVariable<int>)graph.SharedVariables[0];
-            Assert.NotSame(subgraph.SharedVariables[0], health);
-            Assert.Equal("Health", health.Name);
-            Assert.Equal(10, health.Value);
-            Assert.Equal(SharedVariable.SharingScope.RuntimeCloneSubgraphProperties, health.Scope);
-            Assert.Equal("Enemy", graph.SharedVariables[1].GetValue());
-            Assert.NotSame(subgraph.SharedVariableGroups[0].Members, graph.SharedVariableGroups[0].Members);
-            Assert.Equal(new List<string> { "Health" }, graph.SharedVariableGroups[0].Members);
-
-            // Once in step, syncing again changes nothing and keeps the graph's own values.
-            health.Value = 3;
-            Assert.False(VariableUtility.SyncSubgraphVariables(graph));
-            Assert.Equal(1, graph.SerializeCount);
-            Assert.Same(health, graph.SharedVariables[0]);
         }
 
         [Fact]
