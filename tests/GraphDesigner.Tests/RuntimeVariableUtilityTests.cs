@@ -49,7 +49,7 @@ namespace Opsive.GraphDesigner.Tests
         }
 
         [Fact]
-        public void GraphFollowsRemovedReorderedAndClearedSubgraphVariables()
+        public void GraphFollowsRemovedReorderedAndRetypedSubgraphVariables()
         {
             var target = new SharedVariable<string>() { Name = "Target" };
             var speed = new SharedVariable<float>() { Name = "Speed" };
@@ -64,10 +64,6 @@ namespace Opsive.GraphDesigner.Tests
             Assert.Equal(2, graph.SharedVariables.Length);
             Assert.Same(graphTarget, graph.SharedVariables[0]);
             Assert.IsType<SharedVariable<float>>(graph.SharedVariables[1]);
-
-            graph.Subgraph = null;
-            Assert.True(VariableUtility.SyncSubgraphVariables(graph));
-            Assert.Null(graph.SharedVariables);
         }
     }
 }

@@ -57,7 +57,6 @@ namespace UnityEngine.UIElements
         private long m_StartMs;
         private long m_DelayMs;
         private long m_IntervalMs;
-        private long m_EndMs = -1;
         private long m_LastMs;
         private bool m_HasRun;
         private bool m_Once = true;
@@ -100,11 +99,6 @@ namespace UnityEngine.UIElements
         public IVisualElementScheduledItem Every(long intervalMs) { m_IntervalMs = intervalMs; m_Once = false; return this; }
         public IVisualElementScheduledItem Until(Func<bool> stopCondition) { m_StopCondition = stopCondition; m_Once = false; return this; }
 
-        private bool ShouldStop(long now)
-        {
-            return (m_EndMs >= 0 && now > m_EndMs) || (m_StopCondition != null && m_StopCondition());
-        }
-
         /// <summary>Runs every due item whose element is attached to a panel.</summary>
         internal static void RunDue(long now)
         {
@@ -118,7 +112,7 @@ namespace UnityEngine.UIElements
                 if (item.m_Once) { item.Pause(); }
                 item.m_Action?.Invoke(state);
                 // A due item runs, then is removed once its stop condition holds.
-                if (item.ShouldStop(now)) { item.Pause(); }
+                if (item.m_StopCondition != null && item.m_StopCondition()) { item.Pause(); }
             }
         }
     }
