@@ -493,6 +493,8 @@ namespace Opsive.GraphDesigner.Editor.Elements
                         }
                     }
                     SetNodeColor(this, m_GraphWindow.GraphEditor.GetNodeIndex(RuntimeNode), color);
+                    // The graph is serialized once, after every selected node is coloured, so the colours are kept when it is reloaded.
+                    m_GraphWindow.SerializeGraph();
                 });
             }, !Application.isPlaying ? DropdownMenuAction.Status.Normal : DropdownMenuAction.Status.Disabled);
             evt.menu.AppendSeparator();
@@ -635,8 +637,6 @@ namespace Opsive.GraphDesigner.Editor.Elements
             } else {
                 m_GraphWindow.Graph.EventNodeProperties = nodeProperties;
             }
-            // The graph is serialized so the colour is kept when the graph is reloaded.
-            m_GraphWindow.SerializeGraph();
 
             // Refreshes the node's title, comment and colour from the stored properties.
             editorNode.UpdateNodeProperties(editorNode is LogicNode ? m_GraphWindow.Graph.LogicNodeProperties[nodeIndex] : m_GraphWindow.Graph.EventNodeProperties[nodeIndex]);
