@@ -303,6 +303,8 @@ namespace Opsive.GraphDesigner.Editor
 		/// <param name="data">The inspector data to set.</param>
 		public void SetInspectorData(string guid, int data)
 		{
+			// Reads in the stored data first so that it is kept.
+			GetInspectorData(guid);
 			if (m_NodePropertiesByGuid == null) {
 				m_NodePropertiesByGuid = new Dictionary<string, int>();
 				m_ElementInspectorGuid = new List<string>();

@@ -171,6 +171,11 @@ namespace Opsive.GraphDesigner.Editor
         /// <param name="window">Reference to the graph window.</param>
         private void UpdateGraphWindow(GraphWindow window)
         {
+            // The previous graph window no longer calls back into this one.
+            if (m_GraphWindow != null) {
+                m_GraphWindow.OnGraphChange -= this.SelectGraph;
+                m_GraphWindow.OnWindowClose -= this.GraphWindowClosed;
+            }
             m_GraphWindow = window;
             // The list is cleared first so errors from the previous window never remain on screen.
             ClearErrors();
@@ -248,8 +253,17 @@ namespace Opsive.GraphDesigner.Editor
             m_GraphWindow = null;
             // The list is cleared once the window is gone, so it asks for a graph to be opened.
             ClearErrors();
-            // Once unregistered, a graph window opened later is not picked up until OnEnable runs
-            // again.
+        }
+
+        /// <summary>
+        /// Stops listening to the graph windows while this window is disabled; OnEnable listens again.
+        /// </summary>
+        public void OnDisable()
+        {
+            if (m_GraphWindow != null) {
+                m_GraphWindow.OnGraphChange -= this.SelectGraph;
+                m_GraphWindow.OnWindowClose -= this.GraphWindowClosed;
+            }
             GraphEventHandler.UnregisterEvent<GraphWindow>(GraphEventType.WindowOpen, UpdateGraphWindow);
         }
     }

@@ -21,8 +21,9 @@ namespace Opsive.GraphDesigner.Editor
             pickingMode = PickingMode.Ignore;
             this.StretchToParentSize();
             // Colors depend on the grid transparency setting, so they are rebuilt and the element
-            // repainted whenever settings change.
-            GraphEventHandler.RegisterEvent(GraphEventType.SettingsChanged, OnSettingsChanged);
+            // repainted whenever settings change while the grid is in a panel.
+            RegisterCallback<AttachToPanelEvent>(c => GraphEventHandler.RegisterEvent(GraphEventType.SettingsChanged, OnSettingsChanged));
+            RegisterCallback<DetachFromPanelEvent>(c => GraphEventHandler.UnregisterEvent(GraphEventType.SettingsChanged, OnSettingsChanged));
         }
 
         private Color m_DefaultLineColor;

@@ -146,7 +146,7 @@ namespace Opsive.GraphDesigner.Editor
                         }
 
                         // The variable does not exist. Add it.
-                        if (match == -1 && firstNull > -1)
+                        if (match == -1 && firstNull > -1 && graph.Subgraph.SharedVariables[i] != null)
                         {
                             var sharedVariable = Activator.CreateInstance(graph.Subgraph.SharedVariables[i].GetType()) as SharedVariable;
                             sharedVariable.Name = graph.Subgraph.SharedVariables[i].Name;
@@ -258,7 +258,7 @@ namespace Opsive.GraphDesigner.Editor
                         }
 
                         // The variable does not exist. Add it.
-                        if (!match)
+                        if (!match && graph.Subgraph.SharedVariableGroups[i] != null)
                         {
                             var sharedVariableGroup = new SharedVariableGroup();
                             sharedVariableGroup.Name = graph.Subgraph.SharedVariableGroups[i].Name;

@@ -64,6 +64,14 @@ namespace Opsive.GraphDesigner.Tests
             Assert.Equal(2, graph.SharedVariables.Length);
             Assert.Same(graphTarget, graph.SharedVariables[0]);
             Assert.IsType<SharedVariable<float>>(graph.SharedVariables[1]);
+
+            // Null subgraph entries are skipped and keep their slot empty.
+            subgraph.SharedVariables = new SharedVariable[] { target, null, speed };
+            subgraph.SharedVariableGroups = new SharedVariableGroup[] { new SharedVariableGroup() { Name = "Motion" }, null };
+            Assert.True(VariableUtility.SyncSubgraphVariables(graph));
+            Assert.Null(graph.SharedVariables[1]);
+            Assert.Equal("Motion", graph.SharedVariableGroups[0].Name);
+            Assert.Null(graph.SharedVariableGroups[1]);
         }
     }
 }

@@ -1,4 +1,5 @@
 using Example;
+using Opsive.GraphDesigner.Editor;
 using UnityEditor;
 using Xunit;
 
@@ -183,6 +184,12 @@ namespace Opsive.GraphDesigner.Tests
                 s.Run("click \"Tree Graph\"\npick Patrol\npanel \"Error Window\"");
                 Assert.Contains("does not contain any errors", s.Run("tree"));
                 Assert.Contains("Open a graph to evaluate the errors.", s.Run("panel \"Tree Graph\"\nclose\npanel \"Error Window\"\ntree"));
+                // The error window follows a graph window opened again or still open, and lets go of graph windows once closed.
+                Assert.Contains("\"Sequence has no children.\"", s.Run("select Agent\nmenu \"Tools/Example/Tree Graph\"\npanel \"Error Window\"\ntree"));
+                s.Run("new-object Guard\nadd-graph Guard free\nselect Guard\nmenu \"Tools/Example/Free Graph\"\npanel \"Tree Graph\"\nclose");
+                Assert.Contains("does not contain any errors", s.Run("panel \"Error Window\"\ntree"));
+                s.Run("close\nselect Agent\nmenu \"Tools/Example/Tree Graph\"");
+                Assert.DoesNotContain(GraphWindow.Instance.OnGraphChange.GetInvocationList(), d => d.Target is ErrorWindow);
             }
         }
 
