@@ -950,9 +950,8 @@ namespace Opsive.GraphDesigner.Editor.Views
                     var connectedIndex = (element as EventNode).Node.ConnectedIndex;
                     if (connectedIndex != ushort.MaxValue) {
                         m_NodeChildrenByNodeIndex.TryGetValue(connectedIndex, out children);
-                        if (children == null) {
-                            children = new List<LogicNode>();
-                        }
+                        // A copy, so the cached children list is left as it is.
+                        children = children == null ? new List<LogicNode>() : new List<LogicNode>(children);
                         children.Add(m_NodeByNodeIndex[connectedIndex]);
                     }
                 }
@@ -1105,6 +1104,10 @@ namespace Opsive.GraphDesigner.Editor.Views
         {
             if (element == null) {
                 return false;
+            }
+            // A removed node is no longer a find result.
+            if (m_FoundNodes != null && element is EditorNode) {
+                m_FoundNodes.Remove((element as EditorNode).RuntimeNode);
             }
 
             var graphChange = false;
@@ -1818,8 +1821,8 @@ namespace Opsive.GraphDesigner.Editor.Views
             }
 
             // Cut, copy and duplicate are enabled when any selected item is a logic node, a group,
-            // or a type marked AllowMultipleTypes.
-            return ((ListUtility.Any(m_Selection, s => s is LogicNode || s is NodeGroup || s.GetType().GetCustomAttribute<AllowMultipleTypes>() != null) ? 1 : 0) != 0);
+            // or an event node whose type is marked AllowMultipleTypes.
+            return ((ListUtility.Any(m_Selection, s => s is LogicNode || s is NodeGroup || (s is EventNode && (s as EventNode).RuntimeNode.GetType().GetCustomAttribute<AllowMultipleTypes>() != null)) ? 1 : 0) != 0);
         }
 
         /// <summary>
@@ -2144,8 +2147,9 @@ namespace Opsive.GraphDesigner.Editor.Views
                     var runtimeNode = m_GraphWindow.Graph.LogicNodes[i];
                     var treeLogicNode = runtimeNode as ITreeLogicNode;
                     if (treeLogicNode != null && treeLogicNode.ParentIndex == ushort.MaxValue) {
-                        // Every node with no parent is checked, and the last such node wins.
+                        // The first node with no parent wins.
                         connectedIndex = runtimeNode.Index;
+                        break;
                     }
                 }
             }

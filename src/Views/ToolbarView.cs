@@ -183,8 +183,8 @@ namespace Opsive.GraphDesigner.Editor.Views
             m_NodeSearch.label = m_GraphWindow.GraphEditor.NodeType.Name;
             m_NodeSearch.SetEnabled(m_GraphWindow.Graph != null);
             m_NodeSearch.RegisterValueChangedCallback((ChangeEvent<string> c) => {
-                // Node text searches reuse whatever variable is currently chosen in the popup.
-                var variable = SharedVariableControl.GetSharedVariable(m_GraphWindow.Graph, m_VariableSearch.value);
+                // Node text searches reuse whatever variable is currently chosen in the popup, or the dynamic variable.
+                var variable = m_VariableSearch.value == SharedVariableControl.DynamicVariableName ? m_DynamicVariable : SharedVariableControl.GetSharedVariable(m_GraphWindow.Graph, m_VariableSearch.value);
                 m_GraphWindow.GraphView.Find(c.newValue, variable);
             });
             m_FindOverlay.Add(m_NodeSearch);
@@ -387,7 +387,6 @@ namespace Opsive.GraphDesigner.Editor.Views
             }
             m_ExportButton.SetEnabled(m_GraphWindow.Graph != null);
             m_FindButton.SetEnabled(m_GraphWindow.Graph != null);
-            ResetFind();
 
             // The parent list is rebuilt on every focus, component or selection change, so newly
             // added graphs appear in the dropdown.

@@ -229,7 +229,10 @@ namespace Opsive.GraphDesigner.Tests
                 Assert.NotEqual(c_Orange, Color(s, "Perform"));
                 s.Run("click Find\nclick Find\nclick \"(none)\"\npick \"(dynamic)\"\ntype Variable Span");
                 Assert.Equal(c_Orange, Color(s, "Perform"));
-                s.Run("click X\nclick \"Tree Graph\"\npick Patrol");
+                // A found node that is deleted leaves the results.
+                s.Run("click X\ntype TreeTask er\nclick Counter\ncommand Delete\ntype TreeTask e");
+                Assert.Equal(c_Orange, Color(s, "Sequence"));
+                s.Run("click \"Tree Graph\"\npick Patrol");
                 Assert.DoesNotContain(" Span ", s.Run("click \"(none)\""));
             }
         }
