@@ -808,8 +808,7 @@ namespace Opsive.GraphDesigner.Editor.Elements
             GraphEventHandler.Invoke<bool, IConnectionSlot>(GraphEventType.TransitionStartStopDrag, false, null);
 
             m_GraphView.UnregisterCallback<MouseUpEvent>(OnMouseUp);
-            // Unlike the register path, this call does not use null-conditional access.
-            m_GraphView.GraphWindow.rootVisualElement.parent.UnregisterCallback<MouseUpEvent>(OnMouseUp);
+            m_GraphView.GraphWindow?.rootVisualElement?.parent?.UnregisterCallback<MouseUpEvent>(OnMouseUp);
             RemoveManipulator(m_ConnectionPanner);
         }
 

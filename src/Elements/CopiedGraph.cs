@@ -74,7 +74,7 @@ namespace Opsive.GraphDesigner.Editor.Elements
                             }
                         } else if (typeof(ILogicNode).IsAssignableFrom(type)) {
                             if (field == null || field.GetCustomAttribute<InspectNodeAttribute>() == null) {
-                                return new Shared.Utility.Serialization.ValidatedObject() { Type = typeof(ushort), Obj = ((ILogicNode)value).Index };
+                                return new Shared.Utility.Serialization.ValidatedObject() { Type = typeof(ushort), Obj = ((ILogicNode)value)?.Index };
                             } else {
                                 return new Shared.Utility.Serialization.ValidatedObject() { Type = field.FieldType, Obj = value };
                             }
@@ -163,7 +163,7 @@ namespace Opsive.GraphDesigner.Editor.Elements
                                         // Indexes that are out of range for the current graph are
                                         // skipped; in an array they leave a null entry and in a
                                         // list they are left out.
-                                        if (childIndex < graphWindow.Graph.LogicNodes.Length) {
+                                        if (graphWindow.Graph.LogicNodes != null && childIndex < graphWindow.Graph.LogicNodes.Length) {
                                             newChildren[j] = graphWindow.Graph.LogicNodes[childIndex];
                                         }
                                     }
@@ -177,7 +177,7 @@ namespace Opsive.GraphDesigner.Editor.Elements
                                     }
                                     for (int j = 0; j < children.Count; ++j) {
                                         var childIndex = (ushort)children[j];
-                                        if (childIndex < graphWindow.Graph.LogicNodes.Length) {
+                                        if (graphWindow.Graph.LogicNodes != null && childIndex < graphWindow.Graph.LogicNodes.Length) {
                                             newChildren.Add(graphWindow.Graph.LogicNodes[childIndex]);
                                         }
                                     }
@@ -186,9 +186,9 @@ namespace Opsive.GraphDesigner.Editor.Elements
                             }
                         }
                     } else if (typeof(ILogicNode).IsAssignableFrom(fieldType)) {
-                        // A single node reference is indexed without a bounds check, unlike the
-                        // list cases above.
-                        return graphWindow.Graph.LogicNodes[(ushort)value];
+                        // A single node reference out of range for the current graph is left null,
+                        // as in the list cases above.
+                        return graphWindow.Graph.LogicNodes != null && (ushort)value < graphWindow.Graph.LogicNodes.Length ? graphWindow.Graph.LogicNodes[(ushort)value] : null;
                     }
                     // General case - set the value.
                     return value;

@@ -78,8 +78,8 @@ namespace Opsive.GraphDesigner.Editor.Elements
                 if (inspectedElement is EditorNode editorNode) {
                     ShowNodeFields(editorNode);
                     foundInspect = true;
-                } else if (!m_GraphWindow.GraphEditor.IsTree) {
-                    ShowConnectionFields(inspectedElement as Connection);
+                } else if (!m_GraphWindow.GraphEditor.IsTree && inspectedElement is Connection connection) {
+                    ShowConnectionFields(connection);
                     foundInspect = true;
                 }
 

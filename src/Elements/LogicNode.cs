@@ -183,8 +183,11 @@ namespace Opsive.GraphDesigner.Editor.Elements
         /// <param name="newPos">The new position of the editor node.</param>
         public override void SetPosition(Vector3 newPos)
         {
-            // Only the position changes; the stored width is kept. This path reads the properties
-            // array with no bounds check.
+            // Only the position changes; the stored width is kept. As in SetWidth, the properties
+            // may have been cleared.
+            if (m_GraphWindow.Graph.LogicNodeProperties == null || m_GraphWindow.Graph.LogicNodeProperties.Length <= m_Node.Index) {
+                return;
+            }
             var nodeProperties = m_GraphWindow.Graph.LogicNodeProperties[m_Node.Index];
             SetPosition(newPos, nodeProperties.Width);
         }

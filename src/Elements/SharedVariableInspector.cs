@@ -26,10 +26,15 @@ namespace Opsive.GraphDesigner.Editor.Elements
             m_ScopeToolbar = new TabToolbar (new string[] { "Graph", "GameObject", "Scene", "Project" }, m_Scope,
                 (int selection) => {
                     m_Scope = selection;
-                    m_GraphWindow.EditorData.SelectedSharedVariableTab = m_Scope;
+                    if (m_GraphWindow.EditorData != null) {
+                        m_GraphWindow.EditorData.SelectedSharedVariableTab = m_Scope;
+                    }
                     // Tab index 0..3 maps to SharingScope by adding 2, so tab 0 (Graph) is scope
-                    // value 2 and tab 3 (Project) is 5.
-                    m_SharedVariablesElement.Scope = (SharedVariable.SharingScope)(byte)(m_Scope + 2);
+                    // value 2 and tab 3 (Project) is 5. While the constructor runs the element does
+                    // not exist yet and starts with m_Scope instead.
+                    if (m_SharedVariablesElement != null) {
+                        m_SharedVariablesElement.Scope = (SharedVariable.SharingScope)(byte)(m_Scope + 2);
+                    }
                 }, true);
 
             Add(m_ScopeToolbar);

@@ -140,6 +140,13 @@ namespace Opsive.GraphDesigner.Tests
                 data = s.Run("command Copy\ncommand Paste\ndata Agent");
                 Assert.Matches("event 3 OnSignal at .* -> node 5\n$", data);
             }
+            using (var s = Open("tree")) {
+                // A node reference past the nodes of the graph pasted into is left empty: Bot's graph has none, then one.
+                s.Run("new-object Bot\nadd-graph Bot tree\n" + Add(-200, -200, "Perform") + Add(100, 100, "Counter") + "click Perform\nclick Target+168,0\nclick Counter");
+                Assert.Contains("Target=node 1}", s.Run("data Agent"));
+                s.Run("command Copy\nselect Bot\ncommand Paste\ncommand Paste");
+                Assert.Matches("node 1 Perform at [^\n]* root \\{Speed=1, Repeat=0, Distance=0\\}\n", s.Run("data Bot"));
+            }
         }
 
         [Fact]
