@@ -161,6 +161,10 @@ namespace Opsive.GraphDesigner.Tests
                 Assert.Contains("node 0 Sequence at (470,430)", data);
                 Assert.Contains("node 1 Invert at (320,570)", data);
                 Assert.Contains("event 0 Start at (420,310)", data);
+                // A resize that loses the mouse to another window ends there; the next drag resizes again.
+                session.Run("press right-resize\nhover right-resize+100,0\nsettings \"Preferences/Tree Graph\"\npress unity-dragger\nrelease unity-dragger\n" +
+                            "panel \"Tree Graph\"\nrelease right-resize+100,0");
+                Assert.Contains("(350,500) (300,200)", session.Run("drag right-resize 100 0\ndata Agent"));
             }
         }
 
