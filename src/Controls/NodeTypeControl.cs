@@ -148,11 +148,11 @@ namespace Opsive.GraphDesigner.Editor.Controls
                         return;
                     }
                     for (int i = 0; i < fieldValues.Count; ++i) {
-                        // Null entries are removed as they are found, but the count is read again
-                        // so the next entry is still visited.
+                        // A null entry is removed; RemoveNode shows the remaining entries again, so
+                        // this pass over the old collection ends.
                         if (fieldValues[i] == null) {
                             RemoveNode(i);
-                            continue;
+                            return;
                         }
                         ShowNode(fieldValues[i], i);
                     }

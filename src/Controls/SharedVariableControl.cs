@@ -423,7 +423,7 @@ namespace Opsive.GraphDesigner.Editor.Controls
 				    dynamicTextfield.value = string.Empty;
 			    }
 
-			    var prevScope = sharedVariable == null ? SharedVariable.SharingScope.Empty : sharedVariable.Scope;
+			    var prevVariable = sharedVariable;
 			    labelDynamicTextControl.style.display = (scope == SharedVariable.SharingScope.Dynamic ? DisplayStyle.Flex : DisplayStyle.None);
 			    labelPopupControl.style.display = (scope != SharedVariable.SharingScope.Dynamic ? DisplayStyle.Flex : DisplayStyle.None);
 
@@ -443,8 +443,8 @@ namespace Opsive.GraphDesigner.Editor.Controls
 			    } else {
 				    sharedVariable = changedVariable;
 			    }
-			    // Name and scope are written onto the resolved instance itself, and are rolled
-			    // back below if the change handler rejects it.
+			    // Name and scope are written onto the resolved instance itself (a container's variable
+			    // already has them); if the change handler rejects it the previous variable is kept.
 			    sharedVariable.Name = variableName;
 			    sharedVariable.Scope = scope;
 			    // The handler's return value decides whether the new selection is kept; on false
@@ -453,8 +453,7 @@ namespace Opsive.GraphDesigner.Editor.Controls
 				    this.variableName = variableName;
 				    GraphEventHandler.Invoke(GraphEventType.SharedVariableSharedValueChanged, sharedVariable);
 			    } else {
-				    sharedVariable.Name = c.previousValue;
-				    sharedVariable.Scope = prevScope;
+				    sharedVariable = prevVariable;
 				    popupField.SetValueWithoutNotify(c.previousValue);
 			    }
 			    // Stopping propagation keeps the popup's change event from reaching parent
@@ -475,7 +474,7 @@ namespace Opsive.GraphDesigner.Editor.Controls
 				    GraphEventHandler.Invoke(GraphEventType.SharedVariableSharedValueChanged, sharedVariable);
 			    } else {
 				    sharedVariable.Name = variableName = prevVarName;
-				    popupField.SetValueWithoutNotify(c.previousValue);
+				    dynamicTextfield.SetValueWithoutNotify(c.previousValue);
 			    }
 			    c.StopPropagation();
 		    }
@@ -546,6 +545,8 @@ namespace Opsive.GraphDesigner.Editor.Controls
 				    }
 
 				    var graph = input.UnityObject as IGraph;
+				    // A null variable leaves the index alone, so the reset selects "(none)" itself.
+				    selectedIndex = 0;
 				    choices = SharedVariableControl.GetAllSharedVariables(graph, sharedVariable, input.Type != typeof(SharedVariable), overrideType, ref selectedIndex);
 				    popupField.SetValueWithoutNotify(popupField.choices[0]);
 				    input.OnChangeEvent(sharedVariable);
@@ -631,6 +632,10 @@ namespace Opsive.GraphDesigner.Editor.Controls
 		    /// </summary>
 		    internal void ToggleShared()
             {
+	            // An abstract field type with nothing selected has no concrete type to make a local value of.
+	            if (sharedVariable == null) {
+		            return;
+	            }
 	            // When a shared variable is required, the toggle only ever clears the selection
 	            // and never switches to a local value.
 	            if (sharedVariable.Scope == SharedVariable.SharingScope.Self || requireShared) {
@@ -640,8 +645,7 @@ namespace Opsive.GraphDesigner.Editor.Controls
 		            toggleSharedButton.style.display = requireShared ? DisplayStyle.None : DisplayStyle.Flex;
 	            } else {
 		            // A concrete field type gets a new instance; an abstract one reuses the
-		            // concrete type of the current variable, so a null current variable is
-		            // dereferenced below.
+		            // concrete type of the current variable.
 		            if (!input.Type.IsAbstract) {
 			            sharedVariable = Activator.CreateInstance(input.Type) as SharedVariable;
 		            } else if (sharedVariable != null && !sharedVariable.GetType().IsAbstract) {

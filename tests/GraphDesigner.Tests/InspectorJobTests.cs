@@ -62,6 +62,13 @@ namespace Opsive.GraphDesigner.Tests
                 Assert.Contains("Target=node 3, Targets=[node 1, node 3], Picks=[node 2]}", session.Run("data Agent"));
                 session.Run("click LightRemoveIcon#4\nclick LightRemoveIcon");
                 Assert.Contains("Distance=0, Targets=[node 1, node 3]}", session.Run("data Agent"));
+
+                // A null entry is dropped when the field is shown; the entries after it get one row each.
+                var perform = (Example.Perform)UnityEngine.Object.FindFirstObjectByType<Example.TreeGraph>().LogicNodes[0];
+                perform.Targets = new Runtime.ILogicNode[] { null, perform.Targets[0], perform.Targets[1] };
+                var rows = session.Run("click Start\nclick Perform\ntree NodeElement#2");
+                Assert.Single(System.Text.RegularExpressions.Regex.Matches(rows, "Sequence"));
+                Assert.Contains("Distance=0, Targets=[node 1, node 3]}", session.Run("data Agent"));
             }
         }
 

@@ -191,6 +191,8 @@ namespace Opsive.GraphDesigner.Tests
                 Assert.Contains("Duration=2.5", s.Run("data Agent"));
                 s.Run("click no-background-button#2");
                 Assert.DoesNotContain("Duration", s.Run("tree LogicNode"));
+                // An interface has no base type: the search ends at the default control.
+                Assert.IsType<Editor.Controls.WatchedFields.DefaultWatchedFieldControl>(Editor.Controls.WatchedFields.WatchedFieldUtility.FindWatchedFieldControl(typeof(Runtime.ILogicNode), true));
             }
         }
 

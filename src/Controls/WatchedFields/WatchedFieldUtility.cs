@@ -37,7 +37,7 @@ namespace Opsive.GraphDesigner.Editor.Controls.WatchedFields
                     return Activator.CreateInstance(controlType) as WatchedFieldBase;
                 }
                 type = type.BaseType;
-            } while (searchBaseTypes && type != typeof(object));
+            } while (searchBaseTypes && type != null && type != typeof(object));
 
             // Falls back to the default control, so a lookup never returns null.
             return Activator.CreateInstance(typeof(DefaultWatchedFieldControl)) as WatchedFieldBase;
