@@ -638,7 +638,7 @@ namespace Opsive.GraphDesigner.Editor.Views
                 for (int i = 0; i < transitions.Count; ++i) {
                     var transition = GetTransition(new Guid(transitions[i].OutputNodeGuid), new Guid(transitions[i].InputNodeGuid));
                     if (transition == null) {
-                        m_GraphWindow.EditorData.SelectedTransitions.RemoveAt(i);
+                        m_GraphWindow.EditorData.SelectedTransitions.RemoveAt(i--);
                         continue;
                     }
                     AddToSelection(transition, false);
@@ -1063,7 +1063,13 @@ namespace Opsive.GraphDesigner.Editor.Views
             } else if (selectable is Connection) {
                 var transition = selectable as Connection;
                 m_GraphWindow.EditorData.RemoveSelectedTransition(transition.Output.EditorNode.Guid, transition.Input.EditorNode.Guid);
-                m_GraphWindow.ElementInspector.UpdateInspector(m_GraphWindow.EditorData.SelectedTransitions.Count, transition);
+                Connection inspectorTransition = null;
+                // As with nodes, the inspector shows the first connection still selected, or nothing.
+                if (m_GraphWindow.EditorData.SelectedTransitions.Count > 0) {
+                    var selectedTransition = m_GraphWindow.EditorData.SelectedTransitions[0];
+                    inspectorTransition = GetTransition(new Guid(selectedTransition.OutputNodeGuid), new Guid(selectedTransition.InputNodeGuid));
+                }
+                m_GraphWindow.ElementInspector.UpdateInspector(m_GraphWindow.EditorData.SelectedTransitions.Count, inspectorTransition);
             } else if (selectable is NodeGroup) {
                 var nodeGroup = selectable as NodeGroup;
                 m_GraphWindow.EditorData.RemoveSelectedNodeGroup(nodeGroup.GroupProperties.GetGuid());

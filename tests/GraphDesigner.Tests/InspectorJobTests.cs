@@ -1,4 +1,5 @@
 using Xunit;
+using Opsive.GraphDesigner.Editor;
 
 namespace Opsive.GraphDesigner.Tests
 {
@@ -44,6 +45,15 @@ namespace Opsive.GraphDesigner.Tests
                 var fields = session.Run("tree ElementInspector");
                 Assert.Contains("FloatField \"0.5\"", fields);
                 Assert.Contains("TextField \"Go\"", fields);
+
+                // With two connections selected, leaving one shows the other one.
+                session.Run("context 1100,750\npick \"Create State\"\npick State\ndrag vertical-output-slot to LogicNode#3+-30,-20");
+                var view = GraphWindow.Instance.GraphView;
+                view.ClearSelection();
+                view.AddToSelection(view.Connections[0]);
+                view.AddToSelection(view.Connections[1]);
+                view.RemoveFromSelection(view.Connections[1]);
+                Assert.Contains("TextField \"Go\"", session.Run("tree ElementInspector"));
             }
         }
 
