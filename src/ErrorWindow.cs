@@ -173,8 +173,7 @@ namespace Opsive.GraphDesigner.Editor
         {
             // The previous graph window no longer calls back into this one.
             if (m_GraphWindow != null) {
-                m_GraphWindow.OnGraphChange -= this.SelectGraph;
-                m_GraphWindow.OnWindowClose -= this.GraphWindowClosed;
+                GraphWindowClosed();
             }
             m_GraphWindow = window;
             // The list is cleared first so errors from the previous window never remain on screen.
@@ -261,8 +260,7 @@ namespace Opsive.GraphDesigner.Editor
         public void OnDisable()
         {
             if (m_GraphWindow != null) {
-                m_GraphWindow.OnGraphChange -= this.SelectGraph;
-                m_GraphWindow.OnWindowClose -= this.GraphWindowClosed;
+                GraphWindowClosed();
             }
             GraphEventHandler.UnregisterEvent<GraphWindow>(GraphEventType.WindowOpen, UpdateGraphWindow);
         }
