@@ -176,7 +176,7 @@ namespace Opsive.GraphDesigner.Editor.Elements
                 ReorderItemSource = false,
                 ElementHeightBuffer = 3,
                 EnableReorder = !restrictEditing,
-                ReorderCallbacks = new ReorderableListReorderCallbacks(null, OnReorderElementMouseMove, (elementIndex, hoverIndex) => OnReorderElementMouseUp(elementIndex, hoverIndex), (elementIndex, hoverIndex) => OnReorderElementCanReorder(elementIndex, hoverIndex), (elementIndex) => OnReorderElementGroupCount(elementIndex)),
+                ReorderCallbacks = new ReorderableListReorderCallbacks(null, OnReorderElementMouseMove, OnReorderElementMouseUp, OnReorderElementCanReorder, OnReorderElementGroupCount),
                 ShowReorderKnob = false,
             };
             Add(m_ReorderableList);
@@ -281,7 +281,6 @@ namespace Opsive.GraphDesigner.Editor.Elements
                                                     if (labelControl != null) {
                                                         element = labelTextField;
                                                     } else {
-                                                        element = foldout;
                                                         element = new VisualElement();
                                                         var header = new VisualElement();
                                                         header.AddToClassList("horizontal-layout");
@@ -317,7 +316,7 @@ namespace Opsive.GraphDesigner.Editor.Elements
             // Indent the variable/binding if it is within a group.
             var sharedVariableGroup = GetGroup(sharedVariable);
             if (sharedVariableGroup != null) {
-                parent.style.paddingLeft = 10;
+                parent.style.paddingLeft = c_GroupIndentationAmount;
             } else {
                 parent.style.paddingLeft = 0;
             }
@@ -498,8 +497,7 @@ namespace Opsive.GraphDesigner.Editor.Elements
                     // variables. Value-type fields are skipped because a boxed copy could not be
                     // written back.
                     if (!fieldType.IsValueType) {
-                        object entityObject = fields[i].GetValue(obj);
-                        UpdateVariableName(entityObject, prevName, sharedVariable, checkedObjects);
+                        UpdateVariableName(fields[i].GetValue(obj), prevName, sharedVariable, checkedObjects);
                     }
                 } else {
                     var variable = fields[i].GetValue(obj) as SharedVariable;
