@@ -526,8 +526,8 @@ namespace Opsive.GraphDesigner.Editor.Elements
                 return;
             }
             FilterWindowPopupField popupField = null;
-            var propertyBindingField = sharedVariable.GetType().GetProperty(c_PropertyBindingName, BindingFlags.Public | BindingFlags.Instance);
-            var propertyBinding = propertyBindingField.GetGetMethod().Invoke(sharedVariable, null) as string;
+            var bindingProperty = sharedVariable.GetType().GetProperty(c_PropertyBindingName, BindingFlags.Public | BindingFlags.Instance);
+            var propertyBinding = bindingProperty.GetGetMethod().Invoke(sharedVariable, null) as string;
             PropertyInfo selectedProperty = null;
             var options = new List<string>();
             var propertiesObject = objectField.GetValue(sharedVariable) as Object;
@@ -540,11 +540,11 @@ namespace Opsive.GraphDesigner.Editor.Elements
                 // and index 1 is the property shown. Example: "UnityEngine.Transform/position".
                 var bindingParts = propertyBinding.Split(c_PropertyNameSeperator);
                 bindingName = bindingParts[1];
-                var typeName = TypeUtility.GetType(bindingParts[0]);
+                var bindingType = TypeUtility.GetType(bindingParts[0]);
                 var bindingNameField = sharedVariable.GetType().GetField("m_Binding", BindingFlags.Instance | BindingFlags.NonPublic);
                 var invalidProperty = false;
-                if (typeName != null && FilterWindow.IsValidPropertiesObject(propertiesObject)) {
-                    selectedProperty = typeName.GetProperty(bindingName, BindingFlags.Public | BindingFlags.Instance);
+                if (bindingType != null && FilterWindow.IsValidPropertiesObject(propertiesObject)) {
+                    selectedProperty = bindingType.GetProperty(bindingName, BindingFlags.Public | BindingFlags.Instance);
                     // The property must exist as a public instance member and its type must equal
                     // the variable's generic argument. Otherwise the stale binding and object are
                     // cleared.
@@ -1031,7 +1031,7 @@ namespace Opsive.GraphDesigner.Editor.Elements
                 // The element shouldn't join the group.
                 var group = GetGroup(sharedVariable);
                 // A variable leaves its old group unless it is joining that same group again.
-                if (group != null && (!joinGroup || @group != hoverGroup || hoverGroup == null)) {
+                if (group != null && (!joinGroup || group != hoverGroup || hoverGroup == null)) {
                     group.Remove(sharedVariable);
                     ClearAllBoundObjects();
                     wasGroupMember = true;
@@ -1106,13 +1106,13 @@ namespace Opsive.GraphDesigner.Editor.Elements
             // Joining into a group requires additional checks.
             if (hoverIndex < m_ReorderableList.ListItems.Count) {
                 // Only allow groups to be added into non-groups.
-                var sharedVariable = m_ListData[elementIndex].Object as SharedVariableGroup;
-                if (sharedVariable != null) {
+                var draggedGroup = m_ListData[elementIndex].Object as SharedVariableGroup;
+                if (draggedGroup != null) {
                     // If the example is originally within a group then it should allow to be placed outside that group.
                     var hoverVariable = m_ListData[hoverIndex].Object as SharedVariable;
                     if (hoverVariable != null) {
                         var sharedVariableGroup = GetGroup(hoverVariable);
-                        if (sharedVariableGroup != null && sharedVariableGroup != sharedVariable) {
+                        if (sharedVariableGroup != null && sharedVariableGroup != draggedGroup) {
                             return false;
                         }
                     }
