@@ -95,7 +95,7 @@ namespace Opsive.GraphDesigner.Editor.Elements
                     m_EventNodes.Add(Opsive.Shared.Utility.Serialization.Serialize(eventNode.Node));
                     var index = graphWindow.GraphEditor.GetNodeIndex(eventNode.Node);
                     m_EventNodeProperties.Add(graphWindow.Graph.EventNodeProperties[index]);
-                    if (!graphWindow.Graph.IsNodeEnabled(false, (int)index)) {
+                    if (!graphWindow.Graph.IsNodeEnabled(false, index)) {
                         m_DisabledNodes.Add(m_EventNodeProperties[m_EventNodeProperties.Count - 1].GuidString);
                     }
                     // An attached event node has no connection element: its link is kept as one.

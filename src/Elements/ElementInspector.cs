@@ -165,7 +165,7 @@ namespace Opsive.GraphDesigner.Editor.Elements
                     if (node is LogicNode) {
                         // The properties are a value that must be written back into the array,
                         // otherwise the edit is lost.
-                        m_GraphWindow.Graph.LogicNodeProperties[nodeIndex] = (LogicNodeProperties)(object)nodeProperties;
+                        m_GraphWindow.Graph.LogicNodeProperties[nodeIndex] = (LogicNodeProperties)nodeProperties;
                         ((ILogicNode)node.RuntimeNode).Reset();
                     } else {
                         m_GraphWindow.Graph.EventNodeProperties[nodeIndex] = nodeProperties;
@@ -196,7 +196,7 @@ namespace Opsive.GraphDesigner.Editor.Elements
                     if (string.IsNullOrEmpty(nodeProperties.DisplayName)) {
                         nodeProperties.DisplayName = m_GraphWindow.GraphEditor.DefaultNodeDisplayName;
                     }
-                    m_GraphWindow.Graph.LogicNodeProperties[nodeIndex] = (LogicNodeProperties)(object)nodeProperties;
+                    m_GraphWindow.Graph.LogicNodeProperties[nodeIndex] = (LogicNodeProperties)nodeProperties;
                 } else {
                     m_GraphWindow.Graph.EventNodeProperties[nodeIndex] = nodeProperties;
                 }
@@ -229,7 +229,7 @@ namespace Opsive.GraphDesigner.Editor.Elements
                 nodeProperties = node is LogicNode ? m_GraphWindow.Graph.LogicNodeProperties[nodeIndex] : m_GraphWindow.Graph.EventNodeProperties[nodeIndex];
                 nodeProperties.Comment = c.newValue;
                 if (node is LogicNode) {
-                    m_GraphWindow.Graph.LogicNodeProperties[nodeIndex] = (LogicNodeProperties)(object)nodeProperties;
+                    m_GraphWindow.Graph.LogicNodeProperties[nodeIndex] = (LogicNodeProperties)nodeProperties;
                 } else {
                     m_GraphWindow.Graph.EventNodeProperties[nodeIndex] = nodeProperties;
                 }

@@ -33,7 +33,7 @@ namespace Opsive.GraphDesigner.Editor.Elements
                     // value 2 and tab 3 (Project) is 5. While the constructor runs the element does
                     // not exist yet and starts with m_Scope instead.
                     if (m_SharedVariablesElement != null) {
-                        m_SharedVariablesElement.Scope = (SharedVariable.SharingScope)(byte)(m_Scope + 2);
+                        m_SharedVariablesElement.Scope = (SharedVariable.SharingScope)(m_Scope + 2);
                     }
                 }, true);
 
@@ -48,7 +48,7 @@ namespace Opsive.GraphDesigner.Editor.Elements
             ValidateAndApplyScopeRestrictions();
 
             m_SharedVariablesElement = new SharedVariablesElement(graphWindow, 
-                graphWindow.Graph as ISharedVariableContainer, (SharedVariable.SharingScope)(byte)(m_Scope + 2));
+                graphWindow.Graph as ISharedVariableContainer, (SharedVariable.SharingScope)(m_Scope + 2));
             Add(m_SharedVariablesElement);
         }
 
