@@ -120,7 +120,7 @@ namespace Opsive.GraphDesigner.Editor.Elements
         /// <param name="graphWindow">The graph window that is displaying the graph.</param>
         public void Paste(GraphWindow graphWindow)
         {
-            LogicNode leftNode;
+            LogicNode inputNode;
             // The GUID map is rebuilt on every paste, since each paste creates new nodes with new
             // GUIDs.
             m_GuidByCopiedGuid.Clear();
@@ -235,7 +235,7 @@ namespace Opsive.GraphDesigner.Editor.Elements
                 }
                 // The input end of a pasted connection must be a newly pasted logic node; any
                 // other connection is skipped.
-                if (!(graphWindow.GraphView.NodeByGuid.TryGetValue(inputNodeGuid, out var leftEditorNode) && (leftNode = leftEditorNode as LogicNode) != null)) {
+                if (!(graphWindow.GraphView.NodeByGuid.TryGetValue(inputNodeGuid, out var inputEditorNode) && (inputNode = inputEditorNode as LogicNode) != null)) {
                     continue;
                 }
                 if (!m_GuidByCopiedGuid.TryGetValue(m_NodeConnections[i].OutputNodeGuid, out var outputNodeGuid)) {
@@ -243,23 +243,23 @@ namespace Opsive.GraphDesigner.Editor.Elements
                     // pasted children can attach to a parent that already exists in the graph.
                     outputNodeGuid = m_NodeConnections[i].OutputNodeGuid; // The output node may be connecting to a hierarchy node that is not being pasted.
                 }
-                if (!graphWindow.GraphView.NodeByGuid.TryGetValue(outputNodeGuid, out var rightEditorNode)) {
+                if (!graphWindow.GraphView.NodeByGuid.TryGetValue(outputNodeGuid, out var outputEditorNode)) {
                     continue;
                 }
 
                 var connected = false;
-                if (rightEditorNode is LogicNode rightNode) {
-                    var originalIndex = leftNode.Node.Index;
+                if (outputEditorNode is LogicNode outputNode) {
+                    var originalIndex = inputNode.Node.Index;
                     var addToHierarchy = false;
-                    if (graphWindow.GraphEditor.Connect(rightNode.Node, leftNode.Node, ref addToHierarchy)) {
+                    if (graphWindow.GraphEditor.Connect(outputNode.Node, inputNode.Node, ref addToHierarchy)) {
                         connected = true;
                         // The nodes being added can change the indexes of other nodes. Update the indexes accordingly.
-                        if (originalIndex > leftNode.Node.Index) {
-                            var childCount = originalIndex - leftNode.Node.Index + graphWindow.GraphEditor.GetChildCount(leftNode.Node);
+                        if (originalIndex > inputNode.Node.Index) {
+                            var childCount = originalIndex - inputNode.Node.Index + graphWindow.GraphEditor.GetChildCount(inputNode.Node);
                             if (graphWindow.Graph.EventNodes != null) {
                                 for (int j = 0; j < graphWindow.Graph.EventNodes.Length; ++j) {
                                     var eventNode = graphWindow.Graph.EventNodes[j];
-                                    if (eventNode.ConnectedIndex < originalIndex && eventNode.ConnectedIndex >= leftNode.Node.Index) {
+                                    if (eventNode.ConnectedIndex < originalIndex && eventNode.ConnectedIndex >= inputNode.Node.Index) {
                                         eventNode.ConnectedIndex = (ushort)(eventNode.ConnectedIndex + childCount);
                                         // The event node is written back into the array in case it
                                         // is a value type that was modified as a copy.
@@ -271,16 +271,16 @@ namespace Opsive.GraphDesigner.Editor.Elements
                     }
                 } else if (outputNodeGuid != m_NodeConnections[i].OutputNodeGuid) {
                     // Only a pasted event node is connected; an event node that was not pasted keeps its node.
-                    var eventNode = (rightEditorNode as EventNode);
-                    eventNode.Node.ConnectedIndex = leftNode.Node.Index;
+                    var eventNode = (outputEditorNode as EventNode);
+                    eventNode.Node.ConnectedIndex = inputNode.Node.Index;
                     if (!graphWindow.GraphEditor.IsTree) {
-                        eventNode.AttachNode(leftNode.Node.Index);
+                        eventNode.AttachNode(inputNode.Node.Index);
                     }
                     connected = true;
                 }
 
                 if (connected) {
-                    var connection = graphWindow.GraphView.CreateConnection(rightEditorNode, leftEditorNode);
+                    var connection = graphWindow.GraphView.CreateConnection(outputEditorNode, inputEditorNode);
                     if (connection != null) {
                         selectedElements.Add(connection);
                     }
