@@ -66,7 +66,7 @@ namespace Opsive.GraphDesigner.Editor.Elements
         {
             // Puts connections on their own drawing layer, separate from the default layer the
             // nodes use.
-            m_Layer = 1;
+            m_Layer = (int)Elements.Layer.Connection;
 
             m_InputSlot = inputTarget;
             m_OutputSlot = outputTarget;
@@ -707,7 +707,7 @@ namespace Opsive.GraphDesigner.Editor.Elements
         private void OnMouseUp(MouseUpEvent evt)
         {
             // Button 0 is the left mouse button. Other buttons leave the drag in progress.
-            if (0 != evt.button) {   // Only look for left mouse button clicks.
+            if (evt.button != (int)MouseButton.LeftMouse) {   // Only look for left mouse button clicks.
                 return;
             }
 

@@ -147,7 +147,7 @@ namespace Opsive.GraphDesigner.Editor.Elements
         protected void OnMouseDown(MouseDownEvent evt)
         {
             // Only perform the action if it is a left click.
-            if (evt.button != 0) {
+            if (evt.button != (int)MouseButton.LeftMouse) {
                 return;
             }
 

@@ -197,7 +197,7 @@ namespace Opsive.GraphDesigner.Editor.Elements
         protected void OnMouseDown(MouseDownEvent evt)
         {
             // Only the left mouse button starts a connection.
-            if (evt.button != 0) { return; }
+            if (evt.button != (int)MouseButton.LeftMouse) { return; }
 
             // The slot fills the end of the new connection that matches its own direction, and the
             // other end stays null until it is dropped on a slot. evt.mousePosition gives the
