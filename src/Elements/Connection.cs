@@ -730,7 +730,7 @@ namespace Opsive.GraphDesigner.Editor.Elements
                 // The original slots are saved so they can be restored if the graph rejects the
                 // link.
                 var originalInput = m_InputSlot;
-                var originalOnput = m_OutputSlot;
+                var originalOutput = m_OutputSlot;
                 if (m_InputSlot == null) {
                     m_InputSlot = m_TargetSlot;
                 } else {
@@ -767,7 +767,7 @@ namespace Opsive.GraphDesigner.Editor.Elements
                     // The pre-drag slots are restored before removal so that cleanup sees the same
                     // state it did before the attempt.
                     m_InputSlot = originalInput;
-                    m_OutputSlot = originalOnput;
+                    m_OutputSlot = originalOutput;
 
                     m_GraphView.UnregisterCallback<MouseMoveEvent>(OnMouseMove);
                     m_GraphView.RemoveElement(this, true);
@@ -913,29 +913,29 @@ namespace Opsive.GraphDesigner.Editor.Elements
 
                 // Check if the point is near the arrow.
                 // Calculate arrow points.
-                var baseCenter = endPosition - arrowTangent * (inputTarget != null ? c_ArrowOffset : 0);
-                var apex = baseCenter - arrowTangent * (arrowSize);
+                var apex = endPosition - arrowTangent * (inputTarget != null ? c_ArrowOffset : 0);
+                var baseCenter = apex - arrowTangent * (arrowSize);
 
                 // Calculate perpendicular vector for arrow base.
                 var normal = new Vector2(-arrowTangent.y, arrowTangent.x);
-                var base1 = apex + normal * (arrowSize * Mathf.Tan(c_ArrowAngle));
-                var base2 = apex - normal * (arrowSize * Mathf.Tan(c_ArrowAngle));
+                var base1 = baseCenter + normal * (arrowSize * Mathf.Tan(c_ArrowAngle));
+                var base2 = baseCenter - normal * (arrowSize * Mathf.Tan(c_ArrowAngle));
 
-                var arrowDistanceToApex = Vector2.Distance(localPoint, baseCenter);
-                var triangleminDistanceToApex = Vector2.Distance(localPoint, base1);
-                var triangleMaxDistanceToApex = Vector2.Distance(localPoint, base2);
+                var distanceToApex = Vector2.Distance(localPoint, apex);
+                var distanceToBase1 = Vector2.Distance(localPoint, base1);
+                var distanceToBase2 = Vector2.Distance(localPoint, base2);
                 // The three arrow corners count as hits within half the line width, which catches
                 // points just outside the triangle's edges.
-                if (arrowDistanceToApex <= hoverWidth ||
-                    triangleminDistanceToApex <= hoverWidth ||
-                    triangleMaxDistanceToApex <= hoverWidth) {
+                if (distanceToApex <= hoverWidth ||
+                    distanceToBase1 <= hoverWidth ||
+                    distanceToBase2 <= hoverWidth) {
                     return true;
                 }
 
                 // Calculate vectors and dot products once
-                var v0 = base2 - baseCenter;
-                var v1 = base1 - baseCenter;
-                var v2 = localPoint - baseCenter;
+                var v0 = base2 - apex;
+                var v1 = base1 - apex;
+                var v2 = localPoint - apex;
 
                 float d00 = Vector2.Dot(v0, v0);
                 float d01 = Vector2.Dot(v0, v1);
@@ -1094,7 +1094,7 @@ namespace Opsive.GraphDesigner.Editor.Elements
                     // over the next 0.3s.
                     m_Color = Color.Lerp(ActiveColor, DefaultColor, ((Time.time - startTime - c_GraphFadeDelay) / c_GraphFadeDuration));
                     MarkDirtyRepaint();
-                }).Every(10).StartingIn(20 + 10).Until(() => Time.time > startTime + c_GraphFadeDelay + c_GraphFadeDuration);
+                }).Every(10).StartingIn(30).Until(() => Time.time > startTime + c_GraphFadeDelay + c_GraphFadeDuration);
             } else {
 
                 // Set the disabled color.
