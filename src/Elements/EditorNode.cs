@@ -11,7 +11,7 @@ using System.Reflection;
 using UnityEditor;
 using UnityEngine;
 using UnityEngine.UIElements;
-using SharedUIU = Opsive.Shared.Editor.Utility.EditorUtility;
+using EditorUtility = Opsive.Shared.Editor.Utility.EditorUtility;
 
 namespace Opsive.GraphDesigner.Editor.Elements
 {
@@ -22,7 +22,7 @@ namespace Opsive.GraphDesigner.Editor.Elements
     {
         public const string c_DefaultIconGUID = "e0a8f1df788b6274a9a24003859dfa7e";
 
-        private Texture2D s_DefaultIcon;
+        private Texture2D m_DefaultIcon;
         protected GraphWindow m_GraphWindow;
         protected IConnectionSlot m_OutputSlot;
         protected VisualElement m_TitleContainer;
@@ -70,7 +70,7 @@ namespace Opsive.GraphDesigner.Editor.Elements
         public IConnectionSlot OutputSlot { get { return m_OutputSlot; } }
         public virtual IConnectionSlot[] Slots { get { return new IConnectionSlot[] { m_OutputSlot }; } }
 
-        private float DisabledBorderAlphaMultiplier = 0.5f;
+        private const float c_DisabledBorderAlphaMultiplier = 0.5f;
 
         private ColorState m_ColorState = ColorState.None;
 
@@ -123,7 +123,7 @@ namespace Opsive.GraphDesigner.Editor.Elements
             Add(m_CommentElement);
 
             // Shows an indicator if there is a problem with the node that will prevent it from working.
-            m_ErrorIndicator = new IconButton(SharedUIU.LoadAsset<Texture>(ErrorWindow.ErrorIcon), IconButton.ButtonStyle.NoBorder);
+            m_ErrorIndicator = new IconButton(EditorUtility.LoadAsset<Texture>(ErrorWindow.ErrorIcon), IconButton.ButtonStyle.NoBorder);
             m_ErrorIndicator.tooltip = "The node contains an error. Click to open the Error Window.";
             m_ErrorIndicator.name = "node-error-indicator";
             m_ErrorIndicator.style.display = DisplayStyle.None;
@@ -178,7 +178,7 @@ namespace Opsive.GraphDesigner.Editor.Elements
             // geometry change. The flag keeps the manipulators from being added more than once.
             if (!m_LayoutInitialized) {
                 // Sometimes the nodes could be deserialized before the stylesheet is resolved. Try resolving again.
-                var stylesheet = SharedUIU.LoadAsset<StyleSheet>("79123a21d23d3484f99b8240f6b3f8c5");
+                var stylesheet = EditorUtility.LoadAsset<StyleSheet>("79123a21d23d3484f99b8240f6b3f8c5");
                 if (!styleSheets.Contains(stylesheet)) {
                     ResolveStylesheet();
                 } else {
@@ -219,7 +219,7 @@ namespace Opsive.GraphDesigner.Editor.Elements
         /// </summary>
         private bool ResolveStylesheet()
         {
-            var stylesheet = SharedUIU.LoadAsset<StyleSheet>("79123a21d23d3484f99b8240f6b3f8c5");
+            var stylesheet = EditorUtility.LoadAsset<StyleSheet>("79123a21d23d3484f99b8240f6b3f8c5");
             if (stylesheet == null) {
                 return false;
             }
@@ -345,15 +345,15 @@ namespace Opsive.GraphDesigner.Editor.Elements
                     if (nodeIcon.GetIcon(EditorGUIUtility.isProSkin).StartsWith("Assets")) {
                         icon = AssetDatabase.LoadAssetAtPath<Texture2D>(nodeIcon.GetIcon(EditorGUIUtility.isProSkin));
                     } else {
-                        icon = SharedUIU.LoadAsset<Texture2D>(nodeIcon.GetIcon(EditorGUIUtility.isProSkin));
+                        icon = EditorUtility.LoadAsset<Texture2D>(nodeIcon.GetIcon(EditorGUIUtility.isProSkin));
                     }
                 }
                 // Use the default icon if an icon isn't specified.
                 if (icon == null) {
-                    if (s_DefaultIcon == null) {
-                        s_DefaultIcon = SharedUIU.LoadAsset<Texture2D>(c_DefaultIconGUID);
+                    if (m_DefaultIcon == null) {
+                        m_DefaultIcon = EditorUtility.LoadAsset<Texture2D>(c_DefaultIconGUID);
                     }
-                    icon = s_DefaultIcon;
+                    icon = m_DefaultIcon;
                 }
             }
 
@@ -575,10 +575,10 @@ namespace Opsive.GraphDesigner.Editor.Elements
             } else {
                 // An event node passes the change on to the logic node it connects to.
                 // ushort.MaxValue marks an event node that has no connection.
-                var connectedNode = (editorNode as EventNode).Node.ConnectedIndex;
+                var connectedIndex = (editorNode as EventNode).Node.ConnectedIndex;
                 // Change the color state of the attached logic node.
-                if (connectedNode != ushort.MaxValue) {
-                    logicNode = graphWindow.GraphView.NodeByNodeIndex[connectedNode] as LogicNode;
+                if (connectedIndex != ushort.MaxValue) {
+                    logicNode = graphWindow.GraphView.NodeByNodeIndex[connectedIndex] as LogicNode;
                     logicNode.SetColorState(enable ? ColorState.Default : ColorState.Disabled);
                 }
             }
@@ -760,7 +760,7 @@ namespace Opsive.GraphDesigner.Editor.Elements
 
             // Disabled nodes halve the border alpha. For example, the default border alpha of 1.0
             // becomes 0.5.
-            var colorAlpha = m_ColorState == ColorState.Disabled ? DisabledBorderAlphaMultiplier : 1;
+            var colorAlpha = m_ColorState == ColorState.Disabled ? c_DisabledBorderAlphaMultiplier : 1;
 
             // Change the border different colors depending on whether it is a DOTS node.
             var borderColor = m_GraphWindow.GraphEditor.IsComponentNode(RuntimeNode) ? DOTSBorderColor : BorderColor;
