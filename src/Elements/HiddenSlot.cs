@@ -99,8 +99,8 @@ namespace Opsive.GraphDesigner.Editor.Elements
             if (m_Capacity == Capacity.Single && m_Connections.Count > 0) {
                 // Under Single capacity the old connection is removed from the far slot first,
                 // then from this one, so neither end keeps a stale entry.
-                var connectedNode = (m_Connections[0].Input == this ? m_Connections[0].Output : m_Connections[0].Input);
-                connectedNode.Disconnect(m_Connections[0]);
+                var otherSlot = (m_Connections[0].Input == this ? m_Connections[0].Output : m_Connections[0].Input);
+                otherSlot.Disconnect(m_Connections[0]);
 
                 Disconnect(m_Connections[0]);
             }

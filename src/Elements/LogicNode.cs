@@ -64,7 +64,7 @@ namespace Opsive.GraphDesigner.Editor.Elements
                                                              new HorizontalSlot(m_GraphWindow.GraphView, this, Direction.Input, Capacity.Single));
             // In a tree the slots live inside the selection container; otherwise they are added to
             // the node itself.
-            var container = (m_GraphWindow.GraphEditor.IsTree ? m_SelectionContainer : this as VisualElement);
+            var container = (m_GraphWindow.GraphEditor.IsTree ? m_SelectionContainer : this);
             // A hidden slot is not a VisualElement and is only added to the graph view, so it is
             // skipped here.
             if (m_InputSlot is VisualElement) {
@@ -114,8 +114,8 @@ namespace Opsive.GraphDesigner.Editor.Elements
             for (int i = 0; i < nodeProperties.WatchedElements.Length; ++i) {
                 // Watched elements whose parent object cannot be found are skipped instead of
                 // stopping the loop.
-                var obj = watchedFieldControl.GetWatchedParent(m_Node, nodeProperties.WatchedElements[i].ObjectIndex);
-                if (obj == null) {
+                var watchedParent = watchedFieldControl.GetWatchedParent(m_Node, nodeProperties.WatchedElements[i].ObjectIndex);
+                if (watchedParent == null) {
                     continue;
                 }
 
@@ -124,7 +124,7 @@ namespace Opsive.GraphDesigner.Editor.Elements
                 var fieldInfo = watchedObjectType.GetField(watchedElement.FieldName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
                 var label = ObjectNames.NicifyVariableName(watchedElement.DisplayName);
                 var tooltip = Opsive.Shared.Editor.Utility.EditorUtility.GetTooltip(fieldInfo);
-                FieldInspectorView.AddField(graphObject, obj, fieldInfo, null, (VisualElement element, FieldInfo addField) =>
+                FieldInspectorView.AddField(graphObject, watchedParent, fieldInfo, null, (VisualElement element, FieldInfo addField) =>
                 {
                     m_WatchedContents.Add(element);
                     var labelControl = element.Q<LabelControl>( );
