@@ -498,12 +498,12 @@ namespace Opsive.GraphDesigner.Editor.Views
             }
 
             if (addNodeProperties) {
-                var nodeProperties2 = m_GraphWindow.Graph.LogicNodeProperties;
-                if (nodeProperties2 == null) {
-                    nodeProperties2 = new LogicNodeProperties[0];
+                var logicNodeProperties = m_GraphWindow.Graph.LogicNodeProperties;
+                if (logicNodeProperties == null) {
+                    logicNodeProperties = new LogicNodeProperties[0];
                 }
-                ArrayUtility.Add(ref nodeProperties2, nodeProperties);
-                m_GraphWindow.Graph.LogicNodeProperties = nodeProperties2;
+                ArrayUtility.Add(ref logicNodeProperties, nodeProperties);
+                m_GraphWindow.Graph.LogicNodeProperties = logicNodeProperties;
             }
 
             // Create the editor representation.
@@ -1355,17 +1355,17 @@ namespace Opsive.GraphDesigner.Editor.Views
                 return logicNode;
             }
 
-            var nodeType2 = m_GraphWindow.GetNodeTypeFromSelection(selectedObject, baseType);
+            var selectedNodeType = m_GraphWindow.GetNodeTypeFromSelection(selectedObject, baseType);
             // A type that does not implement ILogicNode is logged and nothing is created.
-            if (!typeof(ILogicNode).IsAssignableFrom(nodeType2)) {
-                Debug.LogError("Error: Unable to create node of type " + nodeType2.Name + " as it does not implement the ILogicNode interface.");
+            if (!typeof(ILogicNode).IsAssignableFrom(selectedNodeType)) {
+                Debug.LogError("Error: Unable to create node of type " + selectedNodeType.Name + " as it does not implement the ILogicNode interface.");
                 return null;
             }
 
             m_GraphWindow.RecordUndo("Add " + m_GraphWindow.GraphEditor.NodeType.Name);
 
             // Create the runtime node.
-            var node = Activator.CreateInstance(nodeType2, true) as ILogicNode;
+            var node = Activator.CreateInstance(selectedNodeType, true) as ILogicNode;
             // A container node receives the selected object, unless the selection is the
             // container's own type.
             if (node is IContainerNode && (!(selectedObject is Type) || (Type)selectedObject != node.GetType())) {
@@ -1380,9 +1380,9 @@ namespace Opsive.GraphDesigner.Editor.Views
 
             // Add the editor node.
             var nodeProperties = new LogicNodeProperties(Guid.NewGuid(), position, 0, new LogicNodeProperties.NodeData(), m_GraphWindow.GraphEditor.DefaultNodeDisplayName, null);
-            var logicNode2 = CreateEditorLogicNode(node, nodeProperties, true, true);
+            var editorNode = CreateEditorLogicNode(node, nodeProperties, true, true);
 
-            var eventNodeAttribute = nodeType2.GetCustomAttribute<AutoAddEventNode>();
+            var eventNodeAttribute = selectedNodeType.GetCustomAttribute<AutoAddEventNode>();
             if (eventNodeAttribute != null) {
                 // Auto-added event nodes go above the new node. The gap is
                 // c_InitialEventNodeOffset for trees and c_InitialAttachedEventNodeOffset
@@ -1401,19 +1401,19 @@ namespace Opsive.GraphDesigner.Editor.Views
                 if (initialEventNode == null) {
                     initialEventNode = CreateEditorEventNode(AddEventNode(initialEventType, ushort.MaxValue), new NodeProperties(Guid.NewGuid(), nodeProperties.Position - new Vector2(0, m_GraphWindow.GraphEditor.IsTree ? c_InitialEventNodeOffset : c_InitialAttachedEventNodeOffset)), true);
                 }
-                initialEventNode.Node.ConnectedIndex = logicNode2.Node.Index;
+                initialEventNode.Node.ConnectedIndex = editorNode.Node.Index;
 
                 if (m_GraphWindow.GraphEditor.IsTree) {
                     // Trees show the event as a separate node with a connection; other graphs
                     // attach it to the node.
-                    initialEventNode.OutputSlot.ConnectTo(logicNode2.InputSlot);
+                    initialEventNode.OutputSlot.ConnectTo(editorNode.InputSlot);
                 } else {
-                    initialEventNode.AttachNode(logicNode2.Node.Index);
+                    initialEventNode.AttachNode(editorNode.Node.Index);
                 }
                 initialEventNode.MarkDirtyRepaint();
             }
 
-            return logicNode2;
+            return editorNode;
         }
 
         /// <summary>
@@ -1625,8 +1625,8 @@ namespace Opsive.GraphDesigner.Editor.Views
             } else if (UnityEditor.Selection.activeGameObject != null) {
                 var nodeName = ObjectNames.NicifyVariableName(m_GraphWindow.GraphEditor.NodeType.Name);
                 // A leading capital vowel takes "an" instead of "a", for example "an Action".
-                var pluralize = nodeName[0] == 'A' || nodeName[0] == 'E' || nodeName[0] == 'I' || nodeName[0] == 'O' || nodeName[0] == 'U'; // Capitalized vowels.
-                m_StatusLabel.text = "Press the Spacebar, Add a" + (pluralize ? "n" : string.Empty) + " " + nodeName;
+                var startsWithVowel = nodeName[0] == 'A' || nodeName[0] == 'E' || nodeName[0] == 'I' || nodeName[0] == 'O' || nodeName[0] == 'U'; // Capitalized vowels.
+                m_StatusLabel.text = "Press the Spacebar, Add a" + (startsWithVowel ? "n" : string.Empty) + " " + nodeName;
             } else {
                 m_StatusLabel.text = "Select a GameObject";
             }
@@ -1641,9 +1641,9 @@ namespace Opsive.GraphDesigner.Editor.Views
         {
             // If any component is NaN or infinite, the sum is too, so one check rejects the whole
             // transform.
-            var v = newPosition.x + newPosition.y + newPosition.z + newScale.x + newScale.y + newScale.z;
+            var sum = newPosition.x + newPosition.y + newPosition.z + newScale.x + newScale.y + newScale.z;
 
-            if (float.IsInfinity(v) || float.IsNaN(v)) {
+            if (float.IsInfinity(sum) || float.IsNaN(sum)) {
                 return;
             }
 
