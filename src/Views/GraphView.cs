@@ -764,7 +764,7 @@ namespace Opsive.GraphDesigner.Editor.Views
             else if (selectable is Connection) {
                 var transition = selectable as Connection;
                 if (transition.Output != null && transition.Input != null) {
-                    m_GraphWindow.EditorData.AddSelectedTransition((selectable as Connection).Output.EditorNode.Guid, (selectable as Connection).Input.EditorNode.Guid);
+                    m_GraphWindow.EditorData.AddSelectedTransition(transition.Output.EditorNode.Guid, transition.Input.EditorNode.Guid);
                     m_GraphWindow.ElementInspector.UpdateInspector(m_GraphWindow.EditorData.SelectedTransitions.Count, transition);
                 }
             }
@@ -788,7 +788,7 @@ namespace Opsive.GraphDesigner.Editor.Views
             EditorNode editorNode;
             // A description is shown only when exactly one node is selected.
             if (m_GraphWindow.Graph != null && m_GraphWindow.EditorData.SelectedNodes != null && m_GraphWindow.EditorData.SelectedNodes.Count == 1 && m_NodeByGuid.TryGetValue(m_GraphWindow.EditorData.SelectedNodes[0], out editorNode)) {
-                var runtimeNode = (object)editorNode.RuntimeNode;
+                var runtimeNode = editorNode.RuntimeNode;
                 var currentRuntimeNode = runtimeNode;
                 var containerNode = editorNode.RuntimeNode as IContainerNode;
                 if (containerNode != null) {
@@ -920,8 +920,7 @@ namespace Opsive.GraphDesigner.Editor.Views
 
                 var logicNode = element as LogicNode;
                 if (logicNode != null && logicNode.AttachedEventNode != null) {
-                    var attachedEventNode = logicNode.AttachedEventNode;
-                    attachedEventNode.Transform.position += (Vector3)deltaAmount;
+                    logicNode.AttachedEventNode.Transform.position += (Vector3)deltaAmount;
                 }
             } else if (element is NodeGroup) {
                 var nodeGroup = element as NodeGroup;
@@ -1828,7 +1827,7 @@ namespace Opsive.GraphDesigner.Editor.Views
 
             // Cut, copy and duplicate are enabled when any selected item is a logic node, a group,
             // or an event node whose type is marked AllowMultipleTypes.
-            return ((ListUtility.Any(m_Selection, s => s is LogicNode || s is NodeGroup || (s is EventNode && (s as EventNode).RuntimeNode.GetType().GetCustomAttribute<AllowMultipleTypes>() != null)) ? 1 : 0) != 0);
+            return ListUtility.Any(m_Selection, s => s is LogicNode || s is NodeGroup || (s is EventNode && (s as EventNode).RuntimeNode.GetType().GetCustomAttribute<AllowMultipleTypes>() != null));
         }
 
         /// <summary>
