@@ -43,7 +43,7 @@ namespace Opsive.GraphDesigner.Editor
 		[Tooltip("The instance ID of the locked object.")]
 		[SerializeField] private int m_LockInstanceID;
 		
-		private Dictionary<string, int> m_NodePropertiesByGuid;
+		private Dictionary<string, int> m_InspectorDataByGuid;
 		public int GraphID { get { return m_GraphID; } }
 		public Object ActiveObject { 
 			get { return m_ActiveObject; } 
@@ -283,14 +283,14 @@ namespace Opsive.GraphDesigner.Editor
 		/// <returns>The inspector data.</returns>
 		public int GetInspectorData(string guid)
 		{
-			if (m_NodePropertiesByGuid == null && m_ElementInspectorGuid != null && m_ElementInspectorGuid.Count > 0) {
-				m_NodePropertiesByGuid = new Dictionary<string, int>();
+			if (m_InspectorDataByGuid == null && m_ElementInspectorGuid != null && m_ElementInspectorGuid.Count > 0) {
+				m_InspectorDataByGuid = new Dictionary<string, int>();
 				for (int i = 0; i < m_ElementInspectorGuid.Count; ++i) {
-					m_NodePropertiesByGuid.Add(m_ElementInspectorGuid[i], m_ElementInspectorData[i]);
+					m_InspectorDataByGuid.Add(m_ElementInspectorGuid[i], m_ElementInspectorData[i]);
 				}
 			}
 
-			if (m_NodePropertiesByGuid != null && m_NodePropertiesByGuid.TryGetValue(guid, out var data)) {
+			if (m_InspectorDataByGuid != null && m_InspectorDataByGuid.TryGetValue(guid, out var data)) {
 				return data;
 			}
 			return -1;
@@ -305,18 +305,18 @@ namespace Opsive.GraphDesigner.Editor
 		{
 			// Reads in the stored data first so that it is kept.
 			GetInspectorData(guid);
-			if (m_NodePropertiesByGuid == null) {
-				m_NodePropertiesByGuid = new Dictionary<string, int>();
+			if (m_InspectorDataByGuid == null) {
+				m_InspectorDataByGuid = new Dictionary<string, int>();
 				m_ElementInspectorGuid = new List<string>();
 				m_ElementInspectorData = new List<int>();
 			}
 
-			if (m_NodePropertiesByGuid.ContainsKey(guid)) {
-				m_NodePropertiesByGuid[guid] = data;
+			if (m_InspectorDataByGuid.ContainsKey(guid)) {
+				m_InspectorDataByGuid[guid] = data;
 				var index = m_ElementInspectorGuid.IndexOf(guid);
 				m_ElementInspectorData[index] = data;
 			} else {
-				m_NodePropertiesByGuid.Add(guid, data);
+				m_InspectorDataByGuid.Add(guid, data);
 				m_ElementInspectorGuid.Add(guid);
 				m_ElementInspectorData.Add(data);
 			}
