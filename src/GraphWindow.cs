@@ -376,7 +376,7 @@ namespace Opsive.GraphDesigner.Editor
                         if (arraySizeDifference > 0) {
                             for (int i = nodeProperties.Length - arraySizeDifference; i < nodeProperties.Length; ++i) {
                                 nodeProperties[i] = new LogicNodeProperties(System.Guid.NewGuid(), Vector2.zero, 0f,
-                                                    new LogicNodeProperties.NodeData(), m_GraphEditor.DefaultNodeDisplayName, (LogicNodeProperties.WatchedElement[])null);
+                                                    new LogicNodeProperties.NodeData(), m_GraphEditor.DefaultNodeDisplayName, null);
                             }
                         }
                         m_Graph.LogicNodeProperties = nodeProperties;
