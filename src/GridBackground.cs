@@ -198,16 +198,16 @@ namespace Opsive.GraphDesigner.Editor
         /// Restricts the grid to the graph editor window.
         /// </summary>
         /// <param name="clipRect">The rectangle that the grid should be restricted to.</param>
-        /// <param name="_in">The position of the grid.</param>
-        private Vector3 Clip(Rect clipRect, Vector3 _in)
+        /// <param name="position">The position of the grid.</param>
+        private Vector3 Clip(Rect clipRect, Vector3 position)
         {
             // Clamps each end inside the view so lines that start outside it are drawn along the
             // edge rather than outside the window.
-            if (_in.x < clipRect.xMin) _in.x = clipRect.xMin;
-            if (_in.x > clipRect.xMax) _in.x = clipRect.xMax;
-            if (_in.y < clipRect.yMin) _in.y = clipRect.yMin;
-            if (_in.y > clipRect.yMax) _in.y = clipRect.yMax;
-            return _in;
+            if (position.x < clipRect.xMin) position.x = clipRect.xMin;
+            if (position.x > clipRect.xMax) position.x = clipRect.xMax;
+            if (position.y < clipRect.yMin) position.y = clipRect.yMin;
+            if (position.y > clipRect.yMax) position.y = clipRect.yMax;
+            return position;
         }
     }
 }
