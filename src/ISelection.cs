@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace Opsive.GraphDesigner.Editor
 {
     /// <summary>
-    /// Interface for editor element hierarchy parents that can select child ENs.
+    /// Interface for editor element hierarchy parents that can select child elements.
     /// </summary>
     public interface ISelection
     {
