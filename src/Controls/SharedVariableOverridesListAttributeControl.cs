@@ -46,9 +46,7 @@ namespace Opsive.GraphDesigner.Editor.Controls
 
             // Target is cast with "as", so a target that is not an ILogicNode gives the element a
             // null node.
-            var variableOverridesElement = new SharedVariableOverrideElement(GraphWindow.Instance, input.UnityObject, input.Target as ILogicNode, input.Field, input.Value);
-            
-            return variableOverridesElement;
+            return new SharedVariableOverrideElement(GraphWindow.Instance, input.UnityObject, input.Target as ILogicNode, input.Field, input.Value);
         }
 
         /// <summary>
@@ -161,7 +159,7 @@ namespace Opsive.GraphDesigner.Editor.Controls
             /// Each template element is reused by the reorderable list and rebound to a new index
             /// on each BindToVariable.
             /// </summary>
-            private GraphWindow m_GraphWndow;
+            private GraphWindow m_GraphWindow;
             private IGraph m_Graph;
             private ILogicNode m_Node;
             private SharedVariableOverrideElement m_ParentElement = null;
@@ -174,7 +172,7 @@ namespace Opsive.GraphDesigner.Editor.Controls
             /// </summary>
             public SharedVariableOverrideListElement(GraphWindow graphWindow, IGraph graph, ILogicNode node, SharedVariableOverrideElement parentElement, FieldInfo field)
             {
-                m_GraphWndow = graphWindow;
+                m_GraphWindow = graphWindow;
                 m_Graph = graph;
                 m_Node = node;
                 m_ParentElement = parentElement;
@@ -212,7 +210,7 @@ namespace Opsive.GraphDesigner.Editor.Controls
                     m_Field.SetValue(m_Node, list);
 
                     // Always serialize the graph to ensure that the patched changes will be reflected in the editor.
-                    m_GraphWndow.SerializeGraph(false, false);
+                    m_GraphWindow.SerializeGraph(false, false);
                 }, null, null, false, null, LabelControl.WidthAdjustment.Default, null, value);
             }
         }
