@@ -311,9 +311,9 @@ namespace Opsive.GraphDesigner.Editor.Controls
 	    /// <returns>The SharedVariable with the specified name.</returns>
 	    public static SharedVariable GetSharedVariable(IGraph graph, string fullName)
 	    {
-		    var typeScope = GetVariableNameAndScope(fullName);
-		    var name = typeScope.Item1;
-		    var scope = typeScope.Item2;
+		    var nameAndScope = GetVariableNameAndScope(fullName);
+		    var name = nameAndScope.Item1;
+		    var scope = nameAndScope.Item2;
 		    return GetSharedVariable(graph, name, scope);
 	    }
 
@@ -416,9 +416,9 @@ namespace Opsive.GraphDesigner.Editor.Controls
 		    /// </summary>
 		    internal void OnVariableNameChanged(ChangeEvent<string> c)
 		    {
-			    var typeScope = SharedVariableControl.GetVariableNameAndScope(c.newValue);
-			    var variableName = typeScope.Item1;
-			    var scope = typeScope.Item2;
+			    var nameAndScope = SharedVariableControl.GetVariableNameAndScope(c.newValue);
+			    var variableName = nameAndScope.Item1;
+			    var scope = nameAndScope.Item2;
 			    if (scope == SharedVariable.SharingScope.Dynamic) {
 				    dynamicTextfield.value = string.Empty;
 			    }
