@@ -83,8 +83,8 @@ namespace Opsive.GraphDesigner.Editor.Controls
                 if (prefabObject is GameObject) {
                     // Builds the reference from the prefab's asset GUID; the value stored is the
                     // reference, never the GameObject.
-                    var newGUID = new EntityPrefabReference(prefabObject);
-                    if (!input.OnChangeEvent(newGUID)) {
+                    var prefabReference = new EntityPrefabReference(prefabObject);
+                    if (!input.OnChangeEvent(prefabReference)) {
                         // A rejected change puts the previous object back so the field never shows
                         // a value that was not stored.
                         objectField.SetValueWithoutNotify(c.previousValue);
