@@ -179,7 +179,7 @@ namespace Opsive.GraphDesigner.Editor.Manipulators
                 var elementRect = m_GraphView.ContentViewContainer.ChangeCoordinatesTo(element, rectangle);
                 if (element is ISelectable selectable && selectable.CanSelect && element.Overlaps(elementRect))
                 {
-                    m_NewSelection.Add(element as ISelectable);
+                    m_NewSelection.Add(selectable);
                 }
             }
 
