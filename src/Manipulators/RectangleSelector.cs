@@ -307,7 +307,7 @@ namespace Opsive.GraphDesigner.Editor.Manipulators
                 set { m_End = value; }
             }
 
-            private Vector3[] m_Transition = new Vector3[4];
+            private Vector3[] m_Corners = new Vector3[4];
 
             /// <summary>
             /// Repaint the element.
@@ -324,10 +324,10 @@ namespace Opsive.GraphDesigner.Editor.Manipulators
                 rectangle.min = new Vector2(Math.Min(m_Start.x, m_End.x), Math.Min(m_Start.y, m_End.y));
                 rectangle.max = new Vector2(Math.Max(m_Start.x, m_End.x), Math.Max(m_Start.y, m_End.y));
                 
-                m_Transition[0] = new Vector3(rectangle.xMin, rectangle.yMin, 0);
-                m_Transition[1] = new Vector3(rectangle.xMax, rectangle.yMin, 0);
-                m_Transition[2] = new Vector3(rectangle.xMax, rectangle.yMax, 0);
-                m_Transition[3] = new Vector3(rectangle.xMin, rectangle.yMax, 0);
+                m_Corners[0] = new Vector3(rectangle.xMin, rectangle.yMin, 0);
+                m_Corners[1] = new Vector3(rectangle.xMax, rectangle.yMin, 0);
+                m_Corners[2] = new Vector3(rectangle.xMax, rectangle.yMax, 0);
+                m_Corners[3] = new Vector3(rectangle.xMin, rectangle.yMax, 0);
 
                 // This empty Handles call runs before the raw GL calls, whose material state comes
                 // from it.
@@ -336,15 +336,15 @@ namespace Opsive.GraphDesigner.Editor.Manipulators
                 GL.Color(m_SelectionColor);
                 for (int i = 0; i < 4; ++i)
                 {
-                    GL.Vertex(m_Transition[i]);
+                    GL.Vertex(m_Corners[i]);
                 }
                 GL.End();
 
                 var lineColor = new Color(m_SelectionColor.r, m_SelectionColor.g, m_SelectionColor.b, 1);
-                DrawLine(m_Transition[0], m_Transition[1], lineColor);
-                DrawLine(m_Transition[1], m_Transition[2], lineColor);
-                DrawLine(m_Transition[2], m_Transition[3], lineColor);
-                DrawLine(m_Transition[3], m_Transition[0], lineColor);
+                DrawLine(m_Corners[0], m_Corners[1], lineColor);
+                DrawLine(m_Corners[1], m_Corners[2], lineColor);
+                DrawLine(m_Corners[2], m_Corners[3], lineColor);
+                DrawLine(m_Corners[3], m_Corners[0], lineColor);
             }
             
             /// <summary>
