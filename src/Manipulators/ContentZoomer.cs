@@ -12,8 +12,8 @@ namespace Opsive.GraphDesigner.Editor.Manipulators
         private const float c_ScaleStep = 0.15f;
         private const float c_ScrollSpeed = 10f;
 
-        public float minScale { get; set; } = 0.1f;
-        public float maxScale { get; set; } = 4f;
+        public float minScale { get; set; } = Constants.MinScaleAmount;
+        public float maxScale { get; set; } = Constants.MaxScaleAmount;
 
         /// <summary>
         /// Registers the callbacks on the target.
@@ -55,8 +55,7 @@ namespace Opsive.GraphDesigner.Editor.Manipulators
             var newScale = Mathf.Clamp(evt.delta.y > 0 ? scale / (1 + c_ScaleStep) : scale * (1 + c_ScaleStep), minScale, maxScale);
             // The content point under the mouse stays under the mouse.
             var mouse = graphView.WorldToLocal(evt.mousePosition);
-            var position = viewTransform.position;
-            var contentPoint = (new Vector3(mouse.x, mouse.y, 0) - position) / scale;
+            var contentPoint = (new Vector3(mouse.x, mouse.y, 0) - viewTransform.position) / scale;
             graphView.UpdateViewTransform(new Vector3(mouse.x, mouse.y, 0) - contentPoint * newScale, new Vector3(newScale, newScale, 1));
             evt.StopPropagation();
         }
