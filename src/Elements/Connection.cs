@@ -64,8 +64,7 @@ namespace Opsive.GraphDesigner.Editor.Elements
         /// <param name="mousePosition">The mouse position.</param>
         public Connection(GraphView graphView, IConnectionSlot inputTarget, IConnectionSlot outputTarget, Vector2 mousePosition) : base(graphView)
         {
-            // Puts connections on their own drawing layer, separate from the default layer the
-            // nodes use.
+            // Puts connections on their own drawing layer, above the groups and behind the nodes.
             m_Layer = (int)Elements.Layer.Connection;
 
             m_InputSlot = inputTarget;

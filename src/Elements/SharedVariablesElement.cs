@@ -1418,11 +1418,11 @@ namespace Opsive.GraphDesigner.Editor.Elements
                     }
                     return graphWindow.Graph as ISharedVariableContainer;
                 case SharedVariable.SharingScope.GameObject:
-                    var graphWindow2 = m_EditorWindow as GraphWindow;
+                    var openGraphWindow = m_EditorWindow as GraphWindow;
                     GameObject gameObject;
                     // If the window is open then use that Game Object instead. This will remove the editor need to select the object.
-                    if (graphWindow2 != null && graphWindow2.Graph != null && graphWindow2.Graph.Parent is GameObject) {
-                        gameObject = graphWindow2.Graph.Parent as GameObject;
+                    if (openGraphWindow != null && openGraphWindow.Graph != null && openGraphWindow.Graph.Parent is GameObject) {
+                        gameObject = openGraphWindow.Graph.Parent as GameObject;
                     } else {
                         gameObject = Selection.activeGameObject;
                     }
